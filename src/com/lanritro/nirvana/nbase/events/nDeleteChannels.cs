@@ -1,0 +1,38 @@
+using com.lanritro.foundation.fbase;
+
+namespace com.lanritro.nirvana.nbase.events
+{
+    /// <summary>
+    /// Batched delete request; the parameterless constructor only exists for createInstance before
+    /// a read.
+    /// </summary>
+    public class nDeleteChannels : nBaseBatchedChannel
+    {
+        public override nEvent createInstance()
+        {
+            return new nDeleteChannels();
+        }
+        public nDeleteChannels()
+        {
+
+        }
+        public nDeleteChannels(nDeleteChannel[] channels)
+            : base(38)
+        {
+            base.setRequestAttributes(channels);
+        }
+        /// <summary>
+        /// Tells the batched base which element type to build when it reads the request list.
+        /// </summary>
+        public override fExternalable[] getRequestAttributes(int size)
+        {
+            return (fExternalable[])new nDeleteChannel[size];
+        }
+
+        public override fExternalable getRequestAttribute()
+        {
+            return new nDeleteChannel();
+        }
+
+    }
+}
