@@ -28,14 +28,14 @@ namespace com.lanritro.foundation.collections
         }
 
         /// <summary>
-        /// Returns null when the key is absent. A key stored with a null value gives the same
-        /// result as a missing key.
+        /// Returns the default value (null for references) when the key is absent. A key stored with
+        /// a null value gives the same result as a missing key.
         /// </summary>
-        public object find(TKey k)
+        public TValue find(TKey k)
         {
             int idx = IndexOfKey(k);
             if(idx < 0)
-                return null;
+                return default;
             return Values[idx];
         }
 

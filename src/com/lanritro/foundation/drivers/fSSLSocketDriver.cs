@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using com.lanritro.foundation.fbase;
 using com.lanritro.foundation.io;
 using com.lanritro.foundation.security;
-using com.lanritro.foundation.utils;
 using com.lanritro.nirvana.client;
 
 namespace com.lanritro.foundation.drivers

@@ -15,6 +15,14 @@ namespace com.lanritro.foundation.fbase {
 		public const int sSecurity = 5;
 		public const int sSuccess = 0;
 		public const int sWarning = 2;
+		public const int WARNING = sWarning;
+		public const int ERROR = sFailure;
+
+		/// <summary> Levels named by what they report: NONE for detail, ERROR for failures</summary>
+		public static class Level {
+			public const int NONE = sSuccess;
+			public const int ERROR = sFailure;
+		}
 		/// <summary>
 		/// The timestamp is day.month.year with microseconds, for example 05.03.2024
 		/// 14:07:09:123456.

@@ -2,7 +2,6 @@ namespace com.lanritro.foundation.fbase
 {
 
     using System;
-    using fQueueHandler = com.lanritro.foundation.io.fQueueHandler;
 
     /// <summary>
     /// The base version hands each object straight to the handler on the calling thread and keeps

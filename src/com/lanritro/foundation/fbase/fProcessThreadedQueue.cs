@@ -4,7 +4,6 @@ namespace com.lanritro.foundation.fbase
     using System;
     using System.Threading;
     using com.lanritro.foundation.collections;
-    using fQueueHandler = com.lanritro.foundation.io.fQueueHandler;
 
 
     /// <summary>
@@ -32,7 +31,7 @@ namespace com.lanritro.foundation.fbase
 
         public static bool writeDirect = true;
 
-        private readonly com.lanritro.foundation.io.fQueueHandler myHandler;
+        private readonly fQueueHandler myHandler;
 
         private object myMutex;
         private readonly fPump myPump;

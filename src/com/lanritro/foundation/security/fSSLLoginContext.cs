@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using com.lanritro.foundation.drivers;
 using com.lanritro.foundation.fbase;
 using com.lanritro.foundation.io;
-using com.lanritro.foundation.stream.driver;
 
 namespace com.lanritro.foundation.security
 {
@@ -79,7 +78,7 @@ namespace com.lanritro.foundation.security
             eos.flush();
 
             //Get the result
-            fLoginResponse resp = new fDefaultResponse();
+            fDefaultResponse resp = new fDefaultResponse();
             resp.readExternal(eis);
 
             if (fLogger.isDebugEnabled())

@@ -1,7 +1,6 @@
 namespace com.lanritro.foundation.security
 {
 	using System.Collections.Generic;
-	using fServerConfiguration = com.lanritro.foundation.configuration.server.fServerConfiguration;
 
 
 	/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using com.lanritro.foundation.fbase;
+using com.lanritro.foundation.io;
 
 namespace com.lanritro.foundation.security {
     /// <summary>

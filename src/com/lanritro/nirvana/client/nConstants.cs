@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using com.lanritro.foundation.fbase;
-using com.lanritro.foundation.katanalibrarynet.Security.SignedObject;
 using com.lanritro.foundation.io;
 using com.lanritro.nirvana.nbase;
-using com.lanritro.nirvana.nApi;
-using com.lanritro.nirvana.nbase.nMetaData;
 using com.lanritro.foundation.drivers;
-using com.lanritro.foundation.fValidators;
 using com.lanritro.foundation.collections.multiq;
-using com.lanritro.nirvana.nAdminAPI;
 using System.Globalization;
 using System.Net.Security;
 using System.Net.NetworkInformation;

@@ -1,7 +1,5 @@
 using System;
-using com.lanritro.foundation.fExceptions;
 using com.lanritro.foundation.io;
-using com.lanritro.foundation.drivers.transport.services;
 namespace com.lanritro.foundation.drivers.configuration
 {
 	/// <summary>
