@@ -131,7 +131,7 @@ namespace GarnoNia.Nirvana
                 }
                 // Keyed by the resolved name. Messages are looked up with their original key, so a
                 // name that resolves differently throws KeyNotFoundException.
-                var dest = fr.Select(fr1 => (!fr1.isChannel()) ? fr1.getQueue() : fr1.getChannel())
+                var dest = fr.Select(fr1 => (!fr1.isChannel()) ? (nAbstractChannel)fr1.getQueue() : fr1.getChannel())
                                                           .ToDictionary(x => x.getBaseAttributes().getName());
                 if (this._messages.Count > 0)
                 {

@@ -11,7 +11,7 @@ namespace GarnoNia.Nirvana
     /// <summary>
     /// Non-transactional queue consumer; popping an event takes it from the queue for this reader.
     /// </summary>
-    internal class QueueConsumer : AbstractConsumer
+    internal class QueueConsumer : AbstractConsumer, IConsumer
     {
         private readonly IOperationFixture fixture;
         private readonly string filter;

@@ -3,8 +3,6 @@ using System.IO;
 using com.lanritro.nirvana.client;
 using com.lanritro.foundation.io;
 using com.lanritro.foundation.fbase;
-using com.lanritro.nirvana.nbase.security;
-using com.lanritro.nirvana.nJMS;
 namespace com.lanritro.nirvana.client
 {
     public static class MapMessage

@@ -1,6 +1,5 @@
 using System;
 using com.lanritro.nirvana.nbase.events;
-using com.lanritro.foundation.utils;
 
 namespace com.lanritro.nirvana.client
 {

@@ -13,6 +13,15 @@ namespace com.lanritro.nirvana.client
 		public const int sDropEvents = 0;
 		/// <summary>  Possible conflation action of merge</summary>
 		public const int sMergeEvents = 1;
+
+		/// <summary>
+		/// The actions under the names the data groups compare getAction with.
+		/// </summary>
+		public static class nAction
+		{
+			public const int DROP = sDropEvents;
+			public const int MERGE = sMergeEvents;
+		}
 		/// <summary>
 		/// Action is always 0 (drop) or 1 (merge); the constructor and setAction enforce this, but
 		/// the interval is never range-checked.

@@ -1,7 +1,5 @@
 using System;
 using com.lanritro.nirvana.nbase.events;
-using com.lanritro.foundation.utils;
-using com.lanritro.nirvana.nbase.common;
 
 namespace com.lanritro.nirvana.client
 {

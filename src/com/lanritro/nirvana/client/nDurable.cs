@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.lanritro.foundation.utils;
 
 namespace com.lanritro.nirvana.client
 {

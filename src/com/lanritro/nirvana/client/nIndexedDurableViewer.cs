@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using com.lanritro.nirvana.nbase.events;
-using com.lanritro.nirvana.nClient;
 
 namespace com.lanritro.nirvana.client
 {

@@ -4,7 +4,6 @@ using com.lanritro.foundation.drivers;
 using com.lanritro.foundation.drivers.multicast;
 using com.lanritro.foundation.fbase;
 using com.lanritro.foundation.io;
-using com.lanritro.foundation.utils;
 using com.lanritro.nirvana.nbase;
 using com.lanritro.nirvana.nbase.events;
 

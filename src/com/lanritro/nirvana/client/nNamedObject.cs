@@ -1,5 +1,4 @@
 using System;
-using com.lanritro.foundation.utils;
 
 namespace com.lanritro.nirvana.client
 {

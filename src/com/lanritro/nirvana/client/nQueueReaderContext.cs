@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using com.lanritro.foundation.fValidators;
-using com.lanritro.foundation.katanalibrarynet.Security.SignedObject;
 
 namespace com.lanritro.nirvana.client
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using com.lanritro.foundation.fbase;
 using com.lanritro.nirvana.nbase;
 using com.lanritro.nirvana.nbase.events;
-using com.lanritro.nirvana.nClient;
 
 namespace com.lanritro.nirvana.client
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using com.lanritro.nirvana.nbase.events;
 using com.lanritro.foundation.security;
-using com.lanritro.foundation.fEvents;
 using com.lanritro.foundation.io;
 using com.lanritro.foundation.drivers;
 using System.Runtime.CompilerServices;

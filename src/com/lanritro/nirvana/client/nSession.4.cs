@@ -904,6 +904,90 @@ namespace com.lanritro.nirvana.client
 		}
 
 		/// <summary>
+		/// Find a queue on the Nirvana Server and return an nQueue object that can perform operations on it.
+		/// If the server redirects the request to another realm, the queue is looked up on that realm.
+		/// </summary>
+		/// <throws>  nChannelNotFoundException thrown if the queue was not found on the server </throws>
+		/// <throws>  nIllegalChannelMode thrown if what was found is a channel </throws>
+		public nQueue findQueue(nChannelAttributes attr)
+		{
+			if (attr == null)
+			{
+				throw new nIllegalArgumentException("Must supply a valid non null nChannelAttributes");
+			}
+			nChannelImpl localCI = getChannelFromCache(attr.myAttributes);
+			if (localCI == null)
+			{
+				nEvent answ = writeEvent(new nUserFind(attr.myAttributes));
+				if (answ is nUserFind)
+				{
+					com.lanritro.nirvana.nbase.nChannelAttributes ca = ((nUserFind) answ).getChannelAttributes();
+					localCI = new nChannelImpl(ca, this);
+					nClientChannelList listItem = new nClientChannelList(localCI);
+					listItem.setAttributes(ca);
+					lock (channelList)
+					{
+						channelList.Remove(ca.getUniqueId());
+						channelList.Add(ca.getUniqueId(), listItem);
+					}
+				}
+				else if (answ is nRedirection)
+				{
+					nRedirection redirectTo = (nRedirection) answ;
+					string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
+					if (!redirList.ContainsKey(redirKey))
+					{
+						nSession redirectedSession = handleRedirect(redirectTo.getRealm());
+						attr.setInternalName(redirectTo.getNormalizedName());
+						redirList.Add(redirKey, redirectedSession.findQueue(attr).myChannel);
+					}
+					localCI = redirList.find(redirKey);
+				}
+				else if (answ is nSecurity)
+				{
+					throw new nSecurityException(((nSecurity) answ).getMessage());
+				}
+				else if (answ is nExceptionEvent)
+				{
+					nExceptionEvent error = (nExceptionEvent) answ;
+					throw nExceptionFactory.getException(error.getExceptionId(), error.getMessage());
+				}
+				else
+				{
+					throw new nUnexpectedResponseException("findQueue");
+				}
+			}
+			if (localCI.getChannelAttributes().getChannelMode() == 100)
+			{
+				throw new nIllegalChannelMode("Channel is not a queue");
+			}
+			return new nQueue(localCI);
+		}
+
+		/// <summary>
+		/// The cached channel or queue with the name of the given attributes, or null.
+		/// </summary>
+		internal nChannelImpl getChannelFromCache(com.lanritro.nirvana.nbase.nChannelAttributes attr)
+		{
+			lock (channelList)
+			{
+				foreach (nClientChannelList entry in channelList.Values)
+				{
+					if (entry.getAttributes().getName() == attr.getName())
+					{
+						return (nChannelImpl) entry.getBaseStore();
+					}
+				}
+			}
+			return null;
+		}
+
+		internal void removeChannelFromCache(nChannelAttributes attr)
+		{
+			channelList.Remove(attr.getUniqueId());
+		}
+
+		/// <summary>
 		/// This builds an nChannel from attributes already known from the server, without a
 		/// request. A cached entry takes precedence, and a cached queue is rejected.
 		/// </summary>

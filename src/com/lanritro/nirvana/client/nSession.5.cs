@@ -33,7 +33,7 @@ namespace com.lanritro.nirvana.client
                     container = (nRequestResponseContainer)myEventVector.find(((nSynchronous)evt).getRequestId());
                     if (container != null)
                     {
-                        myEventVector.RemoveAt(((nSynchronous)evt).getRequestId());
+                        myEventVector.Remove(((nSynchronous)evt).getRequestId());
                     }
                 }
                 // The callback runs outside the myEventVector lock, so a slow callback does not

@@ -1,17 +1,10 @@
 using com.lanritro.foundation.collections;
 using com.lanritro.foundation.drivers;
-using com.lanritro.foundation.events;
-using com.lanritro.foundation.fTimer;
 using com.lanritro.foundation.fbase;
 using com.lanritro.foundation.io;
 using com.lanritro.foundation.security;
-using com.lanritro.foundation.threadpool;
-using com.lanritro.foundation.utils;
-using com.lanritro.nirvana.client.DataStream;
 using com.lanritro.nirvana.nbase;
 using com.lanritro.nirvana.nbase.events;
-using com.lanritro.nirvana.nbase.logging;
-using com.lanritro.nirvana.nbase.rtEvent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -823,7 +816,7 @@ namespace com.lanritro.nirvana.client
         private int mySessionId;
         private long myServerTransactionTTL;
         private fAuthCredential myCreds;
-        private RunLoop myRunLoop = new RunLoop();
+        private RunLoop myRunLoop;
         private Thread myReadThread;
         protected internal LinkedList<nMulticastReceiver> myMulticastRecievers;
         internal fSortedList<long, string> myGroupMapping = new fSortedList<long, string>();

@@ -5,22 +5,11 @@ using System.Security;
 using System.Threading;
 using System.Collections.Generic;
 using com.lanritro.foundation.io;
-using com.lanritro.foundation.fSecurity;
-using com.lanritro.foundation.security.fAuth;
 using com.lanritro.foundation.drivers;
-using com.lanritro.nirvana.nAdminAPI;
-using com.lanritro.foundation.security.fRealm;
-using com.lanritro.foundation.io.fProtocol;
 using com.lanritro.foundation.collections;
-using com.lanritro.foundation.fClientExceptions;
 using com.lanritro.foundation.fbase;
-using com.lanritro.foundation.fExceptions;
-using com.lanritro.foundation.drivers.repository;
 using com.lanritro.nirvana.nbase;
-using com.lanritro.nirvana.nbase.nRealmspace;
-using com.lanritro.nirvana.nbase.nRealmspace.nClusterStats;
 using com.lanritro.nirvana.nbase.events;
-using com.lanritro.nirvana.nbase.elements;
 using com.lanritro.nirvana.client;
 
 namespace com.lanritro.nirvana.client
@@ -101,6 +90,166 @@ namespace com.lanritro.nirvana.client
 
 
 
+
+        /// <summary>
+        /// Connects the session: builds the driver factory from the attributes, makes the first
+        /// connection (with retries), starts the read loop and completes the handshake.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+        public void init()
+        {
+            if (isInitialised)
+            {
+                throw new nSessionAlreadyInitialisedException();
+            }
+            createFactory(myAttributes);
+            establishFirstConnection();
+            // A first connection made by doReconnect has already sent its handshake.
+            if (!handshakeSent)
+            {
+                createNewRunLoop();
+                try
+                {
+                    requestHandshake(true);
+                }
+                catch (Exception)
+                {
+                    myRunLoop.cont = false;
+                    if (connection != null)
+                    {
+                        connection.close();
+                        connection = null;
+                    }
+                    throw;
+                }
+            }
+            isInitialised = true;
+        }
+
+        /// <summary>
+        /// Connects as init() does, keeping the cluster flag for the handshake and the listener
+        /// for this session's data stream, and returns that data stream.
+        /// </summary>
+        public nDataStream init(bool disconnectIfClusterFails, nDataStreamListener listener)
+        {
+            if (isInitialised)
+            {
+                throw new nSessionAlreadyInitialisedException();
+            }
+            disconnectifClusterFails = disconnectIfClusterFails;
+            myStreamListener = listener;
+            init();
+            return new nDataStream(myStreamId, myDriver.getSubject().ToString());
+        }
+
+        public bool isConnected()
+        {
+            fConnection con = connection;
+            return con != null && con.isAlive();
+        }
+
+        private void createFactory(nSessionAttributes attr)
+        {
+            fDriverFactory factory = new fDriverFactory(myCreds);
+            for (int i = 0; i < attr.getNumberOfConnections(); i++)
+            {
+                factory.addConnection(attr.getConnection(i));
+            }
+            myFactory = factory;
+        }
+
+        private void createNewRunLoop()
+        {
+            myRunLoop = new RunLoop(this);
+            myReadThread = new Thread(myRunLoop.run);
+            myReadThread.IsBackground = true;
+            myReadThread.Name = "nSession RunLoop " + Interlocked.Increment(ref sMyCount);
+            myReadThread.Start();
+        }
+
+        /// <summary>
+        /// The realm sent the session elsewhere: the given RNAME list replaces the connection list
+        /// and the connection is dropped, so the read loop reconnects to the new list.
+        /// </summary>
+        private void handleServerRedirection(string rname)
+        {
+            nSessionAttributes attr = new nSessionAttributes(rname);
+            createFactory(attr);
+            myAttributes.setConnectionDetails(myFactory.getConnectionList());
+            if (connection != null)
+            {
+                connection.close();
+            }
+        }
+
+        public void addConnectionQueueListener(nConnectionQueueListener listener)
+        {
+            myConnectionQueueListener = new conQueueListener(this, listener);
+        }
+
+        internal nEvent writeEvent(nEvent evt)
+        {
+            return writeEvent(evt, nbase.nConstants.getEVENTWAIT());
+        }
+
+        /// <summary>
+        /// Sends an event. A synchronous request waits up to timeout ms for the reply with its
+        /// request id and returns it; a request with a callback but no waiter is registered for
+        /// the reply and returns null, as does any other event.
+        /// </summary>
+        internal nEvent writeEvent(nEvent evt, long timeout)
+        {
+            if (MYisPaused && !isEventAllowedOnSessionPause(evt))
+            {
+                throw new nSessionPausedException();
+            }
+            fConnection con = connection;
+            if (con == null)
+            {
+                throw new nSessionNotConnectedException();
+            }
+            nSynchronous request = evt as nSynchronous;
+            bool wait = request != null && evt.isSynchronous();
+            if (request == null || (!wait && evt.getCallback() == null))
+            {
+                con.write(evt);
+                return null;
+            }
+            nRequestResponseContainer container = new nRequestResponseContainer(request);
+            lock (myEventVector)
+            {
+                myEventVector.Remove(request.getRequestId());
+                myEventVector.Add(request.getRequestId(), container);
+            }
+            if (!wait)
+            {
+                con.write(evt);
+                return null;
+            }
+            lock (request)
+            {
+                con.write(evt);
+                // The reply is matched on the read loop, which pulses the request under this lock,
+                // so it cannot be missed between the write and the wait.
+                if (container.getResponse() == null && !container.clearIt)
+                {
+                    Monitor.Wait(request, (int)Math.Min(timeout, int.MaxValue));
+                }
+            }
+            lock (myEventVector)
+            {
+                myEventVector.Remove(request.getRequestId());
+            }
+            if (container.clearIt)
+            {
+                throw new nSessionNotConnectedException();
+            }
+            if (container.getResponse() == null)
+            {
+                throw new nRequestTimedOutException("No reply to " + evt.GetType().Name + " within " + timeout + " ms");
+            }
+            return container.getResponse();
+        }
 
         protected internal nClientChannelList findChannel(long id)
         {
@@ -236,7 +385,7 @@ namespace com.lanritro.nirvana.client
             nConstants.setEVENTWAIT(update.getEventWait());
 
             //Handle txPub wait
-            nConstants.setTXPUBWAIT(update.getTxPubWait());
+            nbase.nConstants.setTXPUBWAIT(update.getTxPubWait());
 
             //Handle low water mark
             nConstants.setSubLowWater(update.getLowWater());
@@ -515,7 +664,7 @@ namespace com.lanritro.nirvana.client
             }
         }
 
-        private nSession handleRedirect(nRealm nr)
+        private nSession handleRedirect(nbase.nRealm nr)
         {
             nSession session = null;
             // A cached session for the realm is reused only while it is connected; a disconnected
@@ -696,7 +845,7 @@ namespace com.lanritro.nirvana.client
                     // is not closing, and the connection has gone.
                     if ((this.mySess.canRun) && (cont) && (!mySess.isClosing) && (mySess.connection == null))
                     {
-                        if (!nConstants.doReconnectAfterACLRevoked())
+                        if (!nbase.nConstants.doReconnectAfterACLRevoked())
                         {
 
                             // If the handshake was sent but never answered, the loop stops instead
@@ -731,7 +880,7 @@ namespace com.lanritro.nirvana.client
                     {
                         fLogger.log.report(LogLevel.DIAGNOSTIC, "RunLoop end: " + System.Threading.Thread.CurrentThread.Name + ", conn: " + (mySess.connection != null ? mySess.connection.getID() : "null"));
                     }
-                    fLogger.log.report(LogLevel.WARNING, "Exiting read thread hs(" + mySess.handshakeSent + ") hr(" + mySess.handshakeRecd + ") dr(" + nConstants.doReconnectAfterACLRevoked() + ")");
+                    fLogger.log.report(LogLevel.WARNING, "Exiting read thread hs(" + mySess.handshakeSent + ") hr(" + mySess.handshakeRecd + ") dr(" + nbase.nConstants.doReconnectAfterACLRevoked() + ")");
                 }
             }
         }
@@ -805,7 +954,7 @@ namespace com.lanritro.nirvana.client
             return nConsumeEventConverter.nPublishedTonConsumeEvent(p_event);
         }
 
-        protected internal nChannelImpl createChannelImpl(nChannelAttributes ca, nSession session)
+        protected internal nChannelImpl createChannelImpl(nbase.nChannelAttributes ca, nSession session)
         {
             return new nChannelImpl(ca, session);
         }
@@ -899,7 +1048,7 @@ namespace com.lanritro.nirvana.client
                 {
                     nFindAndSubscribe ans = (nFindAndSubscribe)response;
 
-                    nChannelAttributes[] res = ans.getAttributes();
+                    nbase.nChannelAttributes[] res = ans.getAttributes();
                     nBaseClientException[] exceptions = ans.getExceptions();
 
                     // The result arrays are indexed the same as attribs; a null attribute entry
@@ -910,7 +1059,7 @@ namespace com.lanritro.nirvana.client
                     {
                         if (res[x] != null)
                         {
-                            nChannelAttributes ca = (nChannelAttributes)res[x];
+                            nbase.nChannelAttributes ca = (nbase.nChannelAttributes)res[x];
 
                             if (ca != null)
                             {

@@ -2,7 +2,6 @@ using System;
 
 using com.lanritro.foundation;
 using com.lanritro.foundation.fbase;
-using com.lanritro.foundation.fExceptions;
 using com.lanritro.nirvana.nbase;
 
 namespace com.lanritro.nirvana.client
@@ -18,7 +17,7 @@ namespace com.lanritro.nirvana.client
         public bool getHonorCapacityWhenFull()
         {
             // An absent key reads as false, not as whatever getBoolean returns for a missing key.
-            return this.myParameters.containsKey(nChannelAttributes.sHonorCapacity) && this.myParameters.getBoolean(nChannelAttributes.sHonorCapacity);
+            return this.myParameters.containsKey(nbase.nChannelAttributes.sHonorCapacity) && this.myParameters.getBoolean(nbase.nChannelAttributes.sHonorCapacity);
         }
 
         /// <summary>
@@ -27,7 +26,7 @@ namespace com.lanritro.nirvana.client
         /// <param name="flag">true to honor the settings, false to allow writes</param>
         public void setHonorCapacityWhenFull(bool flag)
         {
-            this.myParameters.put(nChannelAttributes.sHonorCapacity, flag);
+            this.myParameters.put(nbase.nChannelAttributes.sHonorCapacity, flag);
         }
 
         /// <summary>
@@ -36,7 +35,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public bool canSyncOnEachWrite()
         {
-            return this.myParameters.getBoolean(nChannelAttributes.sSyncOnWrite);
+            return this.myParameters.getBoolean(nbase.nChannelAttributes.sSyncOnWrite);
         }
 
         /// <summary>
@@ -49,11 +48,11 @@ namespace com.lanritro.nirvana.client
             // false removes the key rather than storing false.
             if (flag)
             {
-                this.myParameters.put(nChannelAttributes.sSyncOnWrite, true);
+                this.myParameters.put(nbase.nChannelAttributes.sSyncOnWrite, true);
             }
             else
             {
-                this.myParameters.remove(nChannelAttributes.sSyncOnWrite);
+                this.myParameters.remove(nbase.nChannelAttributes.sSyncOnWrite);
             }
         }
 
@@ -62,7 +61,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public int getSyncMaxBatchSize()
         {
-            return this.myParameters.getInt(nChannelAttributes.sSyncBatchSize);
+            return this.myParameters.getInt(nbase.nChannelAttributes.sSyncBatchSize);
         }
 
         /// <summary>
@@ -75,11 +74,11 @@ namespace com.lanritro.nirvana.client
             // restore the default.
             if (size >= 1 && size < 1000)
             {
-                this.myParameters.put(nChannelAttributes.sSyncBatchSize, size);
+                this.myParameters.put(nbase.nChannelAttributes.sSyncBatchSize, size);
             }
             else
             {
-                this.myParameters.remove(nChannelAttributes.sSyncBatchSize);
+                this.myParameters.remove(nbase.nChannelAttributes.sSyncBatchSize);
             }
         }
 
@@ -88,7 +87,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public int getSyncBatchTime()
         {
-            return this.myParameters.getInt(nChannelAttributes.sSyncTime);
+            return this.myParameters.getInt(nbase.nChannelAttributes.sSyncTime);
         }
 
         /// <summary>
@@ -101,11 +100,11 @@ namespace com.lanritro.nirvana.client
             // setting.
             if (time > 1 && time < 1000)
             {
-                this.myParameters.put(nChannelAttributes.sSyncTime, time);
+                this.myParameters.put(nbase.nChannelAttributes.sSyncTime, time);
             }
             else
             {
-                this.myParameters.remove(nChannelAttributes.sSyncTime);
+                this.myParameters.remove(nbase.nChannelAttributes.sSyncTime);
             }
         }
 
@@ -114,7 +113,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public bool getPerformAutomaticMaintenance()
         {
-            return this.myParameters.containsKey(nChannelAttributes.sPerformMaint) && this.myParameters.getBoolean(nChannelAttributes.sPerformMaint);
+            return this.myParameters.containsKey(nbase.nChannelAttributes.sPerformMaint) && this.myParameters.getBoolean(nbase.nChannelAttributes.sPerformMaint);
         }
 
         /// <summary>
@@ -123,7 +122,7 @@ namespace com.lanritro.nirvana.client
         /// <param name="flag">true to allow the channel to perform self maintenance operations</param>
         public void setPerformAutomaticMaintenance(bool flag)
         {
-            this.myParameters.put(nChannelAttributes.sPerformMaint, flag);
+            this.myParameters.put(nbase.nChannelAttributes.sPerformMaint, flag);
         }
 
         /// <summary>
@@ -133,7 +132,7 @@ namespace com.lanritro.nirvana.client
         [Obsolete("This method is deprecated since 10.5. The Archive functionality is not complete and has various limitations. It will be removed from the product in the next releases")]
         public virtual string getFanoutArchiveTarget()
         {
-            return this.myParameters.getString(nChannelAttributes.sFanoutArchiveTarget);
+            return this.myParameters.getString(nbase.nChannelAttributes.sFanoutArchiveTarget);
         }
 
         /// <summary>
@@ -146,11 +145,11 @@ namespace com.lanritro.nirvana.client
             // null clears the setting rather than storing null.
             if (name != null)
             {
-                this.myParameters.put(nChannelAttributes.sFanoutArchiveTarget, name);
+                this.myParameters.put(nbase.nChannelAttributes.sFanoutArchiveTarget, name);
             }
             else
             {
-                this.myParameters.remove(nChannelAttributes.sFanoutArchiveTarget);
+                this.myParameters.remove(nbase.nChannelAttributes.sFanoutArchiveTarget);
             }
         }
 
@@ -160,7 +159,7 @@ namespace com.lanritro.nirvana.client
         /// <returns>the merge classname/handler of this channel, or null</returns>
         public string getClientMergeEngineClassname()
         {
-            return this.myParameters.getString(nChannelAttributes.sMergeClassname);
+            return this.myParameters.getString(nbase.nChannelAttributes.sMergeClassname);
         }
 
         /// <summary>
@@ -174,11 +173,11 @@ namespace com.lanritro.nirvana.client
             // null removes the merge handler setting.
             if (name != null)
             {
-                this.myParameters.put(nChannelAttributes.sMergeClassname, name);
+                this.myParameters.put(nbase.nChannelAttributes.sMergeClassname, name);
             }
             else
             {
-                this.myParameters.remove(nChannelAttributes.sMergeClassname);
+                this.myParameters.remove(nbase.nChannelAttributes.sMergeClassname);
             }
         }
 
@@ -187,7 +186,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public bool getEnableCaching()
         {
-            return this.myParameters.getBoolean(nChannelAttributes.sEnableCaching);
+            return this.myParameters.getBoolean(nbase.nChannelAttributes.sEnableCaching);
         }
 
         /// <summary>
@@ -196,7 +195,7 @@ namespace com.lanritro.nirvana.client
         /// <param name="flag">true to enable caching</param>
         public void setEnableCaching(bool flag)
         {
-            this.myParameters.put(nChannelAttributes.sEnableCaching, flag);
+            this.myParameters.put(nbase.nChannelAttributes.sEnableCaching, flag);
         }
 
         /// <summary>
@@ -204,7 +203,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public bool getCacheOnReload()
         {
-            return this.myParameters.getBoolean(nChannelAttributes.sCacheOnReload);
+            return this.myParameters.getBoolean(nbase.nChannelAttributes.sCacheOnReload);
         }
 
         /// <summary>
@@ -213,7 +212,7 @@ namespace com.lanritro.nirvana.client
         /// <param name="flag">true to enable caching</param>
         public void setCacheOnReload(bool flag)
         {
-            this.myParameters.put(nChannelAttributes.sCacheOnReload, flag);
+            this.myParameters.put(nbase.nChannelAttributes.sCacheOnReload, flag);
         }
 
         /// <summary>
@@ -223,7 +222,7 @@ namespace com.lanritro.nirvana.client
         [Obsolete("This method is deprecated since 10.3. Read buffering is always enabled.")]
         public bool getEnableReadBuffering()
         {
-            return this.myParameters.getBoolean(nChannelAttributes.sEnableStoreBuffering);
+            return this.myParameters.getBoolean(nbase.nChannelAttributes.sEnableStoreBuffering);
         }
 
         /// <summary>
@@ -234,7 +233,7 @@ namespace com.lanritro.nirvana.client
         [Obsolete("This method is deprecated since 10.3. Read buffering is always enabled.")]
         public void setEnableReadBuffering(bool flag)
         {
-            this.myParameters.put(nChannelAttributes.sEnableStoreBuffering, flag);
+            this.myParameters.put(nbase.nChannelAttributes.sEnableStoreBuffering, flag);
         }
 
         /// <summary>
@@ -246,7 +245,7 @@ namespace com.lanritro.nirvana.client
         [Obsolete("This method is deprecated since 10.3. Stores will always use the global 'StoreReadBufferSize' realm configuration.")]
         public long getReadBufferSize()
         {
-            return this.myParameters.getLong(nChannelAttributes.sStoreBufferSize);
+            return this.myParameters.getLong(nbase.nChannelAttributes.sStoreBufferSize);
         }
 
         /// <summary>
@@ -262,11 +261,11 @@ namespace com.lanritro.nirvana.client
             // A buffer of 1024 or less removes the setting rather than storing it.
             if (bufferSize > 1024)
             {
-                this.myParameters.put(nChannelAttributes.sStoreBufferSize, bufferSize);
+                this.myParameters.put(nbase.nChannelAttributes.sStoreBufferSize, bufferSize);
             }
             else
             {
-                this.myParameters.remove(nChannelAttributes.sStoreBufferSize);
+                this.myParameters.remove(nbase.nChannelAttributes.sStoreBufferSize);
             }
         }
 
@@ -286,7 +285,7 @@ namespace com.lanritro.nirvana.client
             // Valid priorities run from 0 to 9 inclusive. Values outside that range throw before
             // anything is stored.
             if (newPriority < 0 || newPriority > 9) throw new ArgumentOutOfRangeException("Priority must be between " + 0 + " and " + 9);
-            myParameters.put(nChannelAttributes.sPriority, newPriority);
+            myParameters.put(nbase.nChannelAttributes.sPriority, newPriority);
         }
 
         /// <summary>
@@ -298,9 +297,9 @@ namespace com.lanritro.nirvana.client
             // 4 is returned when the key is absent or holds a value outside 0 to 9, for example a
             // stored 12 reads as 4.
             int priority = 4;
-            if (myParameters.containsKey(nChannelAttributes.sPriority))
+            if (myParameters.containsKey(nbase.nChannelAttributes.sPriority))
             {
-                priority = myParameters.getInt(nChannelAttributes.sPriority);
+                priority = myParameters.getInt(nbase.nChannelAttributes.sPriority);
                 if (priority < 0 || priority > 9) priority = 4;
             }
             return priority;
@@ -319,7 +318,7 @@ namespace com.lanritro.nirvana.client
                 stampDictionary == -1 ||
                 stampDictionary == 0)
             {
-                myParameters.put(nChannelAttributes.sStampDictionary, stampDictionary);
+                myParameters.put(nbase.nChannelAttributes.sStampDictionary, stampDictionary);
             }
             else
             {
@@ -332,7 +331,7 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public int getStampDictionary()
         {
-            return myParameters.getInt(nChannelAttributes.sStampDictionary);
+            return myParameters.getInt(nbase.nChannelAttributes.sStampDictionary);
         }
 
         /// <summary>
@@ -341,8 +340,8 @@ namespace com.lanritro.nirvana.client
         public int getMultiFileEventsPerSpindle()
         {
             // An absent setting reads as 0.
-            if (myParameters.containsKey(nChannelAttributes.sMultiFileEventsPerSpindle))
-                return myParameters.getInt(nChannelAttributes.sMultiFileEventsPerSpindle);
+            if (myParameters.containsKey(nbase.nChannelAttributes.sMultiFileEventsPerSpindle))
+                return myParameters.getInt(nbase.nChannelAttributes.sMultiFileEventsPerSpindle);
             return 0;
         }
 
@@ -352,7 +351,7 @@ namespace com.lanritro.nirvana.client
         public void setMultiFileEventsPerSpindle(int count)
         {
             // No range check is made on count.
-            myParameters.put(nChannelAttributes.sMultiFileEventsPerSpindle, count);
+            myParameters.put(nbase.nChannelAttributes.sMultiFileEventsPerSpindle, count);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 
-using com.lanritro.foundation.fExceptions;
 
 namespace com.lanritro.nirvana.client
 {

@@ -36,7 +36,7 @@ namespace com.lanritro.nirvana.nbase
 					{
 						if (evt != null && !this.isClosed)
 						{
-							this.myListener.go(evt);
+							this.myListener.go((client.nConsumeEvent) evt);
 						}
 					}
 					catch (System.Exception e)

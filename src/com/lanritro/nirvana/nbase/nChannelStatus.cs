@@ -2,7 +2,6 @@ namespace com.lanritro.nirvana.nbase
 {
 	using System;
 	using System.Runtime.CompilerServices;
-	using nChannelAttributes = com.lanritro.nirvana.nbase.events.nChannelAttributes;
 	using Observable = com.lanritro.nirvana.client.Observable;
 	using fExternalable = com.lanritro.foundation.fbase.fExternalable;
 

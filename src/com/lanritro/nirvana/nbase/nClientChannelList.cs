@@ -6,14 +6,13 @@ namespace com.lanritro.nirvana.nbase
 	using fPrioritized = com.lanritro.foundation.fbase.fPrioritized;
 	using fLogger = com.lanritro.foundation.fbase.fLogger;
 	using fTask = com.lanritro.foundation.fbase.fTask;
-	using fQueue = com.lanritro.foundation.collections.fQueue;
+	using com.lanritro.foundation.collections;
 	using fPriorityQueueFactory = com.lanritro.foundation.collections.multiq.fPriorityQueueFactory;
 	using fSubject = com.lanritro.foundation.security.fSubject;
 	using nChannelAlreadySubscribedException = com.lanritro.nirvana.client.nChannelAlreadySubscribedException;
 	using nChannelConnectionListener = com.lanritro.nirvana.client.nChannelConnectionListener;
 	using nChannelImpl = com.lanritro.nirvana.client.nChannelImpl;
 	using nChannelWatcher = com.lanritro.nirvana.client.nChannelWatcher;
-	using nConsumeEvent = com.lanritro.nirvana.client.nConsumeEvent;
 	using nEventListener = com.lanritro.nirvana.client.nEventListener;
 	using nIllegalStateException = com.lanritro.nirvana.client.nIllegalStateException;
 	using nRegisteredEventListener = com.lanritro.nirvana.client.nRegisteredEventListener;
@@ -355,9 +354,9 @@ namespace com.lanritro.nirvana.nbase
 
 		public class WrappedConsumeEvent : fPrioritized
 		{
-			public readonly nConsumeEvent e;
+			public readonly client.nConsumeEvent e;
 
-			public WrappedConsumeEvent(nConsumeEvent evt)
+			public WrappedConsumeEvent(client.nConsumeEvent evt)
 			{
 				e = evt;
 			}
@@ -374,7 +373,7 @@ namespace com.lanritro.nirvana.nbase
 		/// </summary>
 		public class nEventSignaturePair
 		{
-			public nConsumeEvent evt;
+			public client.nConsumeEvent evt;
 			public byte[] signature;
 
 			public int getPriority()
@@ -398,7 +397,7 @@ namespace com.lanritro.nirvana.nbase
 		/// <summary>
 		/// Queue a new event to the async handler
 		/// </summary>
-		public void push(nConsumeEvent evt)
+		public void push(client.nConsumeEvent evt)
 		{
 			if (!isSubscribed)
 			{
@@ -470,11 +469,11 @@ namespace com.lanritro.nirvana.nbase
 			}
 		}
 
-		private void pushCallback(nConsumeEvent evt, byte[] signature)
+		private void pushCallback(client.nConsumeEvent evt, byte[] signature)
 		{
 			try
 			{
-				nConsumeEvent updatedEvent = null;
+				client.nConsumeEvent updatedEvent = null;
 				// Merging is skipped for update listeners, which get the raw event as it arrived.
 				if (this.myRegisteredEventMgr != null && !(channelSub is nRegisteredEventUpdateListener))
 				{
@@ -733,7 +732,7 @@ namespace com.lanritro.nirvana.nbase
 					myChannel.callbackListeners((nConnectionUpdate) evt);
 					return;
 				}
-				nConsumeEvent customEvt = null;
+				client.nConsumeEvent customEvt = null;
 				byte[] signature = null;
 				if (evt is WrappedConsumeEvent)
 				{

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using com.lanritro.foundation.io.dump;
 using com.lanritro.foundation.fbase;
 using com.lanritro.foundation.io;
 using com.lanritro.nirvana.nbase.events;

@@ -20,6 +20,14 @@ namespace com.lanritro.nirvana.nbase.events
 		public const int sNext = 2;
 		public const int sOpen = 5;
 		public const int sPrev = 3;
+
+		/// <summary>
+		/// The command values under the names the client compares getCommand with.
+		/// </summary>
+		public static class Command
+		{
+			public const int Close = sClose;
+		}
 		protected long myAbsoluteTime;
 		protected int myCommand;
 		protected com.lanritro.foundation.io.fBaseConnection myCon;

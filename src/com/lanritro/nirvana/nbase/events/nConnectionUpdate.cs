@@ -94,7 +94,7 @@ namespace com.lanritro.nirvana.nbase.events
 		/// <summary>
 		/// Always false, whatever the event's fields hold.
 		/// </summary>
-		public bool isSynchronous()
+		public override bool isSynchronous()
 		{
 			return false;
 		}

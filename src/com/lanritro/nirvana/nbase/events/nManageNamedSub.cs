@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using com.lanritro.nirvana.client;
 using com.lanritro.foundation.io;
-using com.lanritro.foundation.fSupport;
-using com.lanritro.foundation.fExceptions;
 
 namespace com.lanritro.nirvana.nbase.events
 {
@@ -48,6 +46,15 @@ namespace com.lanritro.nirvana.nbase.events
         public const int sUnbind = 3;
         public const int sAddOrFail = 4;
         public const int sRebuild = 5;
+
+        /// <summary>
+        /// Commands the server sends: Start tells the client to start the subscribers of the
+        /// channel. The client never sends it, so its own requests' replies are not taken for it.
+        /// </summary>
+        public static class Command
+        {
+            public const int Start = 6;
+        }
 
 
         public nManageNamedSub()

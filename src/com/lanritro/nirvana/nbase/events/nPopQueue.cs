@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.lanritro.foundation.drivers.rnd;
 using com.lanritro.foundation.io;
 using com.lanritro.nirvana.client;
 
@@ -14,7 +13,12 @@ namespace com.lanritro.nirvana.nbase.events
         public enum Command : byte
         {
             Pop = 0,
-            Close = 1
+            Close = 1,
+            // The names the readers use: a pop that returns what is there (NEXT) and one that
+            // waits out the timeout for an event (WAIT) are both a Pop.
+            NEXT = Pop,
+            WAIT = Pop,
+            CLOSE = Close
         }
 
         protected nPublished evt;

@@ -75,7 +75,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
 
-        public bool isSynchronous()
+        public override bool isSynchronous()
         {
             return false;
         }

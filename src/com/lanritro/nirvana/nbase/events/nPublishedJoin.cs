@@ -1,5 +1,4 @@
 using System;
-using com.lanritro.foundation.fExceptions;
 using com.lanritro.foundation.io;
 
 namespace com.lanritro.nirvana.nbase.events

@@ -54,7 +54,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
 
-        public bool isSynchronous()
+        public override bool isSynchronous()
         {
             return mySyncFlag;
         }

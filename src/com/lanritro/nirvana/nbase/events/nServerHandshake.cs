@@ -1,5 +1,4 @@
 using System;
-using com.lanritro.nirvana.nConn;
 using com.lanritro.foundation.io;
 
 namespace com.lanritro.nirvana.nbase.events

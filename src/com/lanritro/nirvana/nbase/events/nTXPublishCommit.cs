@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.lanritro.foundation.io;
-using com.lanritro.nirvana.nConn;
 namespace com.lanritro.nirvana.nbase.events
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.lanritro.foundation.io;
-using com.lanritro.nirvana.nConn;
 namespace com.lanritro.nirvana.nbase.events
 {
 	/// <summary>
@@ -49,7 +48,7 @@ namespace com.lanritro.nirvana.nbase.events
     /// <summary>
     /// Always reports false, whatever the base class holds.
     /// </summary>
-    public bool isSynchronous()
+    public override bool isSynchronous()
     {
       return false; 
     }

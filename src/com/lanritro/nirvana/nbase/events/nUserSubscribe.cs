@@ -106,7 +106,7 @@ namespace com.lanritro.nirvana.nbase.events
 			sync = flag;
 		}
 
-		public virtual bool isSynchronous()
+		public override bool isSynchronous()
 		{
 			return sync;
 		}
