@@ -1,0 +1,220 @@
+// Stand-in for the realm server: one client connection, from the login to the disconnect.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using com.lanritro.foundation.io;
+using com.lanritro.foundation.security;
+using com.lanritro.nirvana.nbase.events;
+
+namespace RealmServerStandIn
+{
+    /// <summary>
+    /// Reads the login, the version byte and then events from one client, and answers them.
+    /// </summary>
+    public class ClientConnection
+    {
+        private const byte SaslSelector = 254;
+        private const byte SaslStatusFail = 3;
+
+        private readonly RealmServer myRealm;
+        private readonly TcpClient myClient;
+        private readonly NetworkStream myStream;
+        private readonly string myClientHost;
+        private fEventInputStream myIn;
+        private fEventOutputStream myOut;
+        private fSubject mySubject;
+        private volatile bool isClosed;
+
+        public ClientConnection(RealmServer realm, TcpClient client)
+        {
+            myRealm = realm;
+            myClient = client;
+            myClient.NoDelay = true;
+            myStream = client.GetStream();
+            myClientHost = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
+        }
+
+        public void Run()
+        {
+            try
+            {
+                if (!login())
+                {
+                    return;
+                }
+                int version = myStream.ReadByte();
+                if (version != nEventFactory.MainVersion)
+                {
+                    return;
+                }
+                myIn = new fEventInputStream(new BufferedStream(myStream), nEventFactory.getDefault(), 0, true);
+                myOut = new fEventOutputStream(new fBufferedStream(myStream), nEventFactory.getDefault(), true);
+                myRealm.Joined(this);
+                while (!isClosed)
+                {
+                    int id = myIn.readInt();
+                    if (id == 0)
+                    {
+                        id = myIn.readInt();
+                    }
+                    nEvent evt = (nEvent)nEventFactory.getDefault().getEvent(id);
+                    if (evt == null)
+                    {
+                        return;
+                    }
+                    evt.readExternal(myIn);
+                    dispatch(evt);
+                }
+            }
+            catch (Exception)
+            {
+                // The client went away or sent what cannot be read: the session ends.
+            }
+            finally
+            {
+                Close();
+            }
+        }
+
+        public void Close()
+        {
+            if (isClosed)
+            {
+                return;
+            }
+            isClosed = true;
+            myRealm.Left(this);
+            myClient.Close();
+        }
+
+        /// <summary>
+        /// The login on the raw stream: a subject, answered with "authenticated", or a SASL
+        /// exchange (selector 254), refused while no users with passwords are set up.
+        /// </summary>
+        private bool login()
+        {
+            int first = myStream.ReadByte();
+            if (first < 0)
+            {
+                return false;
+            }
+            fEventInputStream raw = new fEventInputStream(new PushbackStream((byte)first, myStream));
+            fEventOutputStream rawOut = new fEventOutputStream(myStream);
+            if (first == SaslSelector)
+            {
+                raw.readByte();
+                raw.readString();
+                if (raw.readBoolean())
+                {
+                    raw.readByteArray();
+                }
+                rawOut.writeByte(SaslStatusFail);
+                rawOut.flush();
+                return false;
+            }
+            mySubject = fSubject.parseFromExternal(raw);
+            new fDefaultResponse(true).writeExternal(rawOut);
+            rawOut.flush();
+            return true;
+        }
+
+        private void dispatch(nEvent evt)
+        {
+            if (evt is nServerHandshake)
+            {
+                handshake((nServerHandshake)evt);
+            }
+            else if (evt is nServerDisconnect)
+            {
+                send(evt);
+                Close();
+            }
+            else if (evt is nHeartBeat)
+            {
+                // Keep-alives need no answer.
+            }
+            else if (evt is nSynchronous && evt.isSynchronous())
+            {
+                send(new nExceptionEvent(-1, "Not supported by the stand-in realm server: " + evt.GetType().Name, ((nSynchronous)evt).getRequestId()));
+            }
+        }
+
+        /// <summary>
+        /// Answers the handshake with the request filled in: a new session id, this realm's name
+        /// and what the realm sees of the client (its address and user).
+        /// </summary>
+        private void handshake(nServerHandshake request)
+        {
+            request.setSessionId(myRealm.NextSessionId());
+            request.setTransactionTTL(0);
+            request.setMaxBufferSize(1024 * 1024);
+            request.setRealmName(myRealm.RealmName);
+            request.setClientHostName(myClientHost);
+            request.setClientUser(userName());
+            request.setServerRNames("nsp://" + myClientHost + ":" + myRealm.Port);
+            request.setMemberOfCluster(false);
+            if (request.isEnableDataStream() && request.getDataStreamId() == null)
+            {
+                request.setDataStreamId(Guid.NewGuid().ToString());
+            }
+            send(request);
+        }
+
+        private string userName()
+        {
+            string principal = mySubject.getPrincipals()[0].getName();
+            int at = principal.IndexOf('@');
+            return at < 0 ? principal : principal.Substring(0, at);
+        }
+
+        private void send(nEvent evt)
+        {
+            lock (myOut)
+            {
+                myOut.writeEvent(evt);
+                myOut.flush();
+            }
+        }
+
+        /// <summary>
+        /// A stream that gives back one byte already read, then the rest of the inner stream.
+        /// </summary>
+        private class PushbackStream : Stream
+        {
+            private readonly Stream myInner;
+            private int myPending;
+
+            public PushbackStream(byte first, Stream inner)
+            {
+                myPending = first;
+                myInner = inner;
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                if (myPending < 0 || count == 0)
+                {
+                    return myInner.Read(buffer, offset, count);
+                }
+                buffer[offset] = (byte)myPending;
+                myPending = -1;
+                return 1;
+            }
+
+            public override bool CanRead { get { return true; } }
+            public override bool CanSeek { get { return false; } }
+            public override bool CanWrite { get { return false; } }
+            public override long Length { get { throw new NotSupportedException(); } }
+            public override long Position
+            {
+                get { throw new NotSupportedException(); }
+                set { throw new NotSupportedException(); }
+            }
+            public override void Flush() { }
+            public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+            public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+        }
+    }
+}

@@ -1,0 +1,109 @@
+// Stand-in for the realm server: accepts the library's nsp connections on 127.0.0.1 and keeps
+// the realm's state in memory.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace RealmServerStandIn
+{
+    /// <summary>
+    /// The stand-in realm: a listener on 127.0.0.1 and the sessions connected to it.
+    /// </summary>
+    public class RealmServer
+    {
+        private TcpListener myListener;
+        private Thread myAcceptThread;
+        private readonly List<ClientConnection> mySessions = new List<ClientConnection>();
+        private long myLastSessionId;
+
+        public RealmServer(string realmName = "standin")
+        {
+            RealmName = realmName;
+        }
+
+        public string RealmName { get; private set; }
+
+        /// <summary>
+        /// The port listened on; Start(0) picks a free one.
+        /// </summary>
+        public int Port { get; private set; }
+
+        /// <summary>
+        /// The number of sessions connected now.
+        /// </summary>
+        public int SessionCount
+        {
+            get { lock (mySessions) { return mySessions.Count; } }
+        }
+
+        public void Start(int port)
+        {
+            myListener = new TcpListener(IPAddress.Loopback, port);
+            myListener.Start();
+            Port = ((IPEndPoint)myListener.LocalEndpoint).Port;
+            myAcceptThread = new Thread(acceptLoop) { IsBackground = true, Name = "RealmServer accept " + Port };
+            myAcceptThread.Start();
+        }
+
+        public void Stop()
+        {
+            myListener.Stop();
+            ClientConnection[] sessions;
+            lock (mySessions)
+            {
+                sessions = mySessions.ToArray();
+            }
+            foreach (ClientConnection session in sessions)
+            {
+                session.Close();
+            }
+        }
+
+        private void acceptLoop()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient client = myListener.AcceptTcpClient();
+                    ClientConnection session = new ClientConnection(this, client);
+                    new Thread(session.Run) { IsBackground = true, Name = "RealmServer session" }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+                // The listener was stopped.
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// A new server session id; transaction ids are the session id plus a counter, so ids
+        /// leave room below the next session's.
+        /// </summary>
+        internal long NextSessionId()
+        {
+            return Interlocked.Increment(ref myLastSessionId) << 32;
+        }
+
+        internal void Joined(ClientConnection session)
+        {
+            lock (mySessions)
+            {
+                mySessions.Add(session);
+            }
+        }
+
+        internal void Left(ClientConnection session)
+        {
+            lock (mySessions)
+            {
+                mySessions.Remove(session);
+            }
+        }
+    }
+}

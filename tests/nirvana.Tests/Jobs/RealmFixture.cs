@@ -1,0 +1,64 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using RealmServerStandIn;
+using Xunit;
+
+namespace nirvana.Tests.Jobs
+{
+    /// <summary>
+    /// The stand-in realm server, run in-process on a free loopback port for the job tests.
+    /// </summary>
+    public sealed class RealmFixture : IDisposable
+    {
+        public RealmFixture()
+        {
+            Server = new RealmServer();
+            Server.Start(0);
+        }
+
+        public RealmServer Server { get; }
+
+        public string Url => "nsp://localhost:" + Server.Port;
+
+        /// <summary>
+        /// A URL on a loopback port with nothing listening.
+        /// </summary>
+        public static string DeadUrl()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "nsp://localhost:" + port;
+        }
+
+        /// <summary>
+        /// Waits up to five seconds for a condition that another thread makes true.
+        /// </summary>
+        public static bool Eventually(Func<bool> condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(5);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+        }
+    }
+
+    [CollectionDefinition("realm")]
+    public class RealmCollection : ICollectionFixture<RealmFixture>
+    {
+    }
+}
