@@ -922,14 +922,11 @@ namespace com.lanritro.nirvana.client
 				if (answ is nUserFind)
 				{
 					com.lanritro.nirvana.nbase.nChannelAttributes ca = ((nUserFind) answ).getChannelAttributes();
-					localCI = new nChannelImpl(ca, this);
-					nClientChannelList listItem = new nClientChannelList(localCI);
-					listItem.setAttributes(ca);
-					lock (channelList)
+					if (ca.getChannelMode() == 100)
 					{
-						channelList.Remove(ca.getUniqueId());
-						channelList.Add(ca.getUniqueId(), listItem);
+						throw new nIllegalChannelMode("Channel is not a queue");
 					}
+					return constructQueue(ca);
 				}
 				else if (answ is nRedirection)
 				{

@@ -95,7 +95,6 @@ namespace com.lanritro.nirvana.client
         /// Connects the session: builds the driver factory from the attributes, makes the first
         /// connection (with retries), starts the read loop and completes the handshake.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void init()
         {
             if (isInitialised)
@@ -114,7 +113,11 @@ namespace com.lanritro.nirvana.client
                 }
                 catch (Exception)
                 {
-                    myRunLoop.cont = false;
+                    // A master redirect has already stopped the loop and dropped it.
+                    if (myRunLoop != null)
+                    {
+                        myRunLoop.cont = false;
+                    }
                     if (connection != null)
                     {
                         connection.close();
@@ -218,7 +221,6 @@ namespace com.lanritro.nirvana.client
             nRequestResponseContainer container = new nRequestResponseContainer(request);
             lock (myEventVector)
             {
-                myEventVector.Remove(request.getRequestId());
                 myEventVector.Add(request.getRequestId(), container);
             }
             if (!wait)
