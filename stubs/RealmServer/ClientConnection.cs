@@ -1,8 +1,12 @@
 // Stand-in for the realm server: one client connection, from the login to the disconnect.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using com.lanritro.foundation.io;
 using com.lanritro.foundation.security;
 using com.lanritro.nirvana.nbase.events;
@@ -12,8 +16,17 @@ namespace RealmServerStandIn
     /// <summary>
     /// Reads the login, the version byte and then events from one client, and answers them.
     /// </summary>
-    public class ClientConnection
+    public partial class ClientConnection
     {
+        /// <summary>
+        /// The request handlers: each <c>handle(T request)</c> method of this class, by the
+        /// event type it takes.
+        /// </summary>
+        private static readonly Dictionary<Type, MethodInfo> sHandlers = typeof(ClientConnection)
+            .GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+            .Where(m => m.Name == "handle" && m.GetParameters().Length == 1)
+            .ToDictionary(m => m.GetParameters()[0].ParameterType);
+
         private const byte SaslSelector = 254;
         private const byte SaslStatusFail = 3;
 
@@ -121,18 +134,17 @@ namespace RealmServerStandIn
 
         private void dispatch(nEvent evt)
         {
-            if (evt is nServerHandshake)
+            MethodInfo handler;
+            if (sHandlers.TryGetValue(evt.GetType(), out handler))
             {
-                handshake((nServerHandshake)evt);
-            }
-            else if (evt is nServerDisconnect)
-            {
-                send(evt);
-                Close();
-            }
-            else if (evt is nHeartBeat)
-            {
-                // Keep-alives need no answer.
+                try
+                {
+                    handler.Invoke(this, new object[] { evt });
+                }
+                catch (TargetInvocationException e)
+                {
+                    throw e.InnerException;
+                }
             }
             else if (evt is nSynchronous && evt.isSynchronous())
             {
@@ -140,11 +152,75 @@ namespace RealmServerStandIn
             }
         }
 
+        private void handle(nServerDisconnect request)
+        {
+            send(request);
+            Close();
+        }
+
+        /// <summary>
+        /// Keep-alives need no answer.
+        /// </summary>
+        private void handle(nHeartBeat request)
+        {
+        }
+
+        /// <summary>
+        /// Answers the request with the exception event the client turns into the exception
+        /// with this id (nExceptionFactory).
+        /// </summary>
+        private void fail(nSynchronous request, int exceptionId, string message)
+        {
+            send(new nExceptionEvent(exceptionId, message, request.getRequestId()));
+        }
+
+        /// <summary>
+        /// Answers now if <paramref name="tryAnswer"/> can (it runs under the realm's lock and
+        /// sends the answer itself), else waits on the realm for up to timeout ms (-1: without
+        /// limit) on a thread of its own, so that the session's other requests go on, and then
+        /// calls <paramref name="onTimeout"/>.
+        /// </summary>
+        internal void answerWhen(long timeout, Func<bool> tryAnswer, Action onTimeout)
+        {
+            lock (myRealm.Lock)
+            {
+                if (tryAnswer() || timeout == 0)
+                {
+                    if (timeout == 0)
+                    {
+                        onTimeout();
+                    }
+                    return;
+                }
+            }
+            DateTime end = timeout < 0 ? DateTime.MaxValue : DateTime.UtcNow.AddMilliseconds(timeout);
+            new Thread(() =>
+            {
+                lock (myRealm.Lock)
+                {
+                    while (!isClosed)
+                    {
+                        TimeSpan left = end - DateTime.UtcNow;
+                        if (left <= TimeSpan.Zero)
+                        {
+                            onTimeout();
+                            return;
+                        }
+                        Monitor.Wait(myRealm.Lock, left > TimeSpan.FromSeconds(1) ? TimeSpan.FromSeconds(1) : left);
+                        if (tryAnswer())
+                        {
+                            return;
+                        }
+                    }
+                }
+            }) { IsBackground = true, Name = "RealmServer wait" }.Start();
+        }
+
         /// <summary>
         /// Answers the handshake with the request filled in: a new session id, this realm's name
         /// and what the realm sees of the client (its address and user).
         /// </summary>
-        private void handshake(nServerHandshake request)
+        private void handle(nServerHandshake request)
         {
             request.setSessionId(myRealm.NextSessionId());
             request.setTransactionTTL(0);
@@ -168,12 +244,22 @@ namespace RealmServerStandIn
             return at < 0 ? principal : principal.Substring(0, at);
         }
 
-        private void send(nEvent evt)
+        /// <summary>
+        /// Sends an event to this session; a session that can no longer be written to is closed.
+        /// </summary>
+        internal void send(nEvent evt)
         {
-            lock (myOut)
+            try
             {
-                myOut.writeEvent(evt);
-                myOut.flush();
+                lock (myOut)
+                {
+                    myOut.writeEvent(evt);
+                    myOut.flush();
+                }
+            }
+            catch (Exception)
+            {
+                Close();
             }
         }
 

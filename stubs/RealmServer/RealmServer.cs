@@ -11,8 +11,14 @@ namespace RealmServerStandIn
     /// <summary>
     /// The stand-in realm: a listener on 127.0.0.1 and the sessions connected to it.
     /// </summary>
-    public class RealmServer
+    public partial class RealmServer
     {
+        /// <summary>
+        /// Guards the realm's state (channels, queues, subscriptions and the rest); waiting
+        /// requests wait on it and are pulsed whenever that state changes.
+        /// </summary>
+        internal readonly object Lock = new object();
+
         private TcpListener myListener;
         private Thread myAcceptThread;
         private readonly List<ClientConnection> mySessions = new List<ClientConnection>();
@@ -90,6 +96,14 @@ namespace RealmServerStandIn
             return Interlocked.Increment(ref myLastSessionId) << 32;
         }
 
+        /// <summary>
+        /// The sessions connected now.
+        /// </summary>
+        internal ClientConnection[] Sessions
+        {
+            get { lock (mySessions) { return mySessions.ToArray(); } }
+        }
+
         internal void Joined(ClientConnection session)
         {
             lock (mySessions)
@@ -103,6 +117,11 @@ namespace RealmServerStandIn
             lock (mySessions)
             {
                 mySessions.Remove(session);
+            }
+            lock (Lock)
+            {
+                SessionLeft(session);
+                Monitor.PulseAll(Lock);
             }
         }
     }
