@@ -1,11 +1,15 @@
 using System;
+using System.Text;
+using System.Threading;
+using com.lanritro.nirvana.client;
 using GarnoNia.Nirvana;
 
 namespace Example
 {
     /// <summary>
     /// Connects a session to the realm at the URL given (default nsp://localhost:9000), prints
-    /// its subject and closes it.
+    /// its subject, publishes a message to a topic and prints it as a consumer receives it, then
+    /// closes.
     /// </summary>
     public static class Program
     {
@@ -16,6 +20,27 @@ namespace Example
             {
                 session.Initialize();
                 Console.WriteLine("Connected to " + url + " as " + session.Subject);
+
+                // The facade finds topics; the client API makes one.
+                string topic = "example-topic-" + Guid.NewGuid().ToString("N");
+                nSession client = nSessionFactory.create(new nSessionAttributes(url));
+                client.init();
+                client.createChannel(new nChannelAttributes(topic));
+                client.close();
+
+                ManualResetEventSlim received = new ManualResetEventSlim();
+                IConsumer consumer = session.Topics.CreateConsumer(topic);
+                consumer.MessageReceived += (sender, e) =>
+                {
+                    Console.WriteLine("Received from " + topic + ": " + e.Message.Tag + " "
+                        + Encoding.UTF8.GetString(e.Message.Payload) + " (greeting="
+                        + e.Message.Properties.GetString("greeting") + ")");
+                    received.Set();
+                };
+                Properties properties = new Properties();
+                properties.Set("greeting", "hello");
+                session.Topics.CreateProducer(topic).Send(new Message(properties, Encoding.UTF8.GetBytes("Hello, topic"), "example"));
+                received.Wait(TimeSpan.FromSeconds(10));
             }
         }
     }

@@ -61,7 +61,7 @@ namespace RealmServerStandIn
                 {
                     return selector;
                 }
-                string join = tokens[i + 3].Value.ToUpperInvariant();
+                string join = tokens[i + 3].Value.Trim().ToUpperInvariant();
                 if (join == "OR")
                 {
                     term = new List<Comparison>();

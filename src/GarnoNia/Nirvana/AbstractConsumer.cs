@@ -49,7 +49,8 @@ namespace GarnoNia.Nirvana
                 using (State state = CreateSynchronousState(timeout))
                 {
                     current = state;
-
+                    try
+                    {
                     while (true)
                     {
                         IMessage message;
@@ -63,6 +64,12 @@ namespace GarnoNia.Nirvana
                             break;
                         }
                         yield return message;
+                    }
+                    }
+                    finally
+                    {
+                        // The reader has ended, by a timeout or by the caller: the consumer is idle again.
+                        current = inactive;
                     }
                 }
             }

@@ -181,7 +181,8 @@ namespace GarnoNia.Nirvana
 
                 // All names are resolved in one call. Each result says whether it succeeded and
                 // whether it is a channel or a queue.
-                var results = session.find(attributes);
+                var results = session.find(attributes)
+                    .OrderBy(c => Array.FindIndex(attributes, a => a.getName() == c.getAttributes().getName()));
 
                 // All or nothing: if any name fails, every failure is gathered into one
                 // CreateProducersException and no producer is returned, not even for the names

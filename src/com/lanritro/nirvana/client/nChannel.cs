@@ -1184,7 +1184,7 @@ namespace com.lanritro.nirvana.client
         /// <returns>The newly created nConsumeEvent</returns>
         protected internal nConsumeEvent nPublishedTonConsumeEvent(nPublished pub)
         {
-            return myChannel.nPublishedTonConsumeEvent(pub);
+            return nConsumeEventConverter.nPublishedTonConsumeEvent(pub);
         }
 
         /// <summary>

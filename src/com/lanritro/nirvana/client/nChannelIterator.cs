@@ -218,13 +218,8 @@ namespace com.lanritro.nirvana.client
                     // returns null and drops through to the timeout check.
                     handleResponse(resp);
                 }
-                // With -1, meaning wait until received, an empty result returns null instead of
-                // throwing. Any positive timeout that yields nothing throws a timed-out exception.
-                if (timeout <= 0)
-                {
-                    return null;
-                }
-                throw new nRequestTimedOutException("Time out exceeded : " + timeout);
+                // A timeout that yields nothing returns null, as getNext(timeout) promises.
+                return null;
             }
         }
 

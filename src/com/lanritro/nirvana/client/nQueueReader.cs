@@ -56,7 +56,7 @@ namespace com.lanritro.nirvana.client
 				var ret = new nConsumeEvent[published.Length];
 				for (int i = 0; i < published.Length; i++)
 				{
-					ret[i] = myQueue.myChannel.nPublishedTonConsumeEvent(published[i]);
+					ret[i] = nConsumeEventConverter.nPublishedTonConsumeEvent(published[i]);
 				}
 				// The context is updated so that the next peek carries on from where this one
 				// stopped.

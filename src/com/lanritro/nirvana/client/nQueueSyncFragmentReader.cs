@@ -179,7 +179,7 @@ namespace com.lanritro.nirvana.client
                         if (event_Renamed != null)
                         {
                             eventsConsumed = true;
-                            return myQueue.myChannel.nPublishedTonConsumeEvent(event_Renamed);
+                            return nConsumeEventConverter.nPublishedTonConsumeEvent(event_Renamed);
                         }
                     }
                     else if (evt is nSecurity)

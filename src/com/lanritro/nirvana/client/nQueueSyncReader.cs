@@ -126,7 +126,7 @@ namespace com.lanritro.nirvana.client
                             // Marks that events were taken so commit and rollback logic knows
                             // there is something outstanding.
                             eventsConsumed = true;
-                            nConsumeEvent cEvt = myQueue.myChannel.nPublishedTonConsumeEvent(single);
+                            nConsumeEvent cEvt = nConsumeEventConverter.nPublishedTonConsumeEvent(single);
                             cEvt.setQueueReader(this);
                             results.Add(cEvt);
                         }

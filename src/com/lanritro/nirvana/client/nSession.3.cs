@@ -227,9 +227,8 @@ namespace com.lanritro.nirvana.client
                     {
                         nChannelImpl channel = new nChannelImpl(attrib, this);
                         nClientChannelList cha = new nClientChannelList(channel);
-                        // The attribute list sent to the server holds only the uncached entries,
-                        // so reply entry x is paired with uncached[x]; this relies on the server
-                        // answering in request order, one entry per request.
+                        // The server answers only the channels it found, so each reply entry is
+                        // filed under its own name.
                         cha.setAttributes(attrib);
                         // Add it to the client hash?
                         try
@@ -250,13 +249,13 @@ namespace com.lanritro.nirvana.client
                         }
                         if (attrib.getChannelMode() == 100)
                         {
-                            resultHash.Add(uncached[x].getName(),
+                            resultHash.Add(attrib.getName(),
                                     new nFindResult(new nChannelAttributes(attrib), new nChannel(
                                             channel)));
                         }
                         else
                         {
-                            resultHash.Add(uncached[x].getName(),
+                            resultHash.Add(attrib.getName(),
                                     new nFindResult(new nChannelAttributes(attrib), new nQueue(
                                             channel)));
                         }
