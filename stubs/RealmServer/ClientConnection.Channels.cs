@@ -103,7 +103,8 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// A publish (no reply): the event is stored on its channel and delivered.
+        /// A publish (no reply): the event is stored on its channel and delivered; a publish to a
+        /// channel that is not there is told to the session as an asynchronous error.
         /// </summary>
         private void handle(nPublished request)
         {
@@ -113,6 +114,10 @@ namespace RealmServerStandIn
                 if (channel != null)
                 {
                     myRealm.Publish(channel, request);
+                }
+                else
+                {
+                    send(new nExceptionEvent(nExceptionFactory.nChannelNotFound, "Channel " + request.getChannelAttributesId() + " not found", 0));
                 }
             }
         }

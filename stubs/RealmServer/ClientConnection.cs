@@ -178,12 +178,14 @@ namespace RealmServerStandIn
         /// Answers now if <paramref name="tryAnswer"/> can (it runs under the realm's lock and
         /// sends the answer itself), else waits on the realm for up to timeout ms (-1: without
         /// limit) on a thread of its own, so that the session's other requests go on, and then
-        /// calls <paramref name="onTimeout"/>.
+        /// calls <paramref name="onTimeout"/> (at once if the session cancels its requests).
         /// </summary>
         internal void answerWhen(long timeout, Func<bool> tryAnswer, Action onTimeout)
         {
+            int cancels;
             lock (myRealm.Lock)
             {
+                cancels = myCancels;
                 if (tryAnswer() || timeout == 0)
                 {
                     if (timeout == 0)
@@ -207,6 +209,11 @@ namespace RealmServerStandIn
                             return;
                         }
                         Monitor.Wait(myRealm.Lock, left > TimeSpan.FromSeconds(1) ? TimeSpan.FromSeconds(1) : left);
+                        if (myCancels != cancels)
+                        {
+                            onTimeout();
+                            return;
+                        }
                         if (tryAnswer())
                         {
                             return;

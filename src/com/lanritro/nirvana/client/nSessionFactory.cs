@@ -620,6 +620,10 @@ namespace com.lanritro.nirvana.client
 
         internal bool isEventAllowedOnSessionPause(nEvent myEvent)
         {
+            if (myEvent is nCancelRequests)
+            {
+                return true;
+            }
             if (myEvent is nPopQueue && ((nPopQueue)myEvent).getCommand() == nPopQueue.Command.Close)
             {
                 return true;
