@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using com.lanritro.foundation.io;
 using com.lanritro.foundation.security;
@@ -28,24 +26,24 @@ namespace RealmServerStandIn
             .ToDictionary(m => m.GetParameters()[0].ParameterType);
 
         private const byte SaslSelector = 254;
-        private const byte SaslStatusFail = 3;
 
         private readonly RealmServer myRealm;
-        private readonly TcpClient myClient;
-        private readonly NetworkStream myStream;
+        private readonly Stream myStream;
         private readonly string myClientHost;
         private fEventInputStream myIn;
         private fEventOutputStream myOut;
         private fSubject mySubject;
         private volatile bool isClosed;
 
-        public ClientConnection(RealmServer realm, TcpClient client)
+        /// <summary>
+        /// A session over any transport: the stream carries the login and then the events; it is
+        /// disposed when the session ends.
+        /// </summary>
+        public ClientConnection(RealmServer realm, Stream stream, string clientHost)
         {
             myRealm = realm;
-            myClient = client;
-            myClient.NoDelay = true;
-            myStream = client.GetStream();
-            myClientHost = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
+            myStream = stream;
+            myClientHost = clientHost;
         }
 
         public void Run()
@@ -98,12 +96,12 @@ namespace RealmServerStandIn
             }
             isClosed = true;
             myRealm.Left(this);
-            myClient.Close();
+            myStream.Dispose();
         }
 
         /// <summary>
         /// The login on the raw stream: a subject, answered with "authenticated", or a SASL
-        /// exchange (selector 254), refused while no users with passwords are set up.
+        /// exchange (selector 254) against the realm's users.
         /// </summary>
         private bool login()
         {
@@ -117,14 +115,7 @@ namespace RealmServerStandIn
             if (first == SaslSelector)
             {
                 raw.readByte();
-                raw.readString();
-                if (raw.readBoolean())
-                {
-                    raw.readByteArray();
-                }
-                rawOut.writeByte(SaslStatusFail);
-                rawOut.flush();
-                return false;
+                return saslLogin(raw, rawOut);
             }
             mySubject = fSubject.parseFromExternal(raw);
             new fDefaultResponse(true).writeExternal(rawOut);

@@ -1,4 +1,5 @@
-// Stand-in for the realm server: starts it on 127.0.0.1, nsp on the port given (default 9000).
+// Stand-in for the realm server: starts it on 127.0.0.1, nsp on the port given (default 9000);
+// options add users with passwords and the other transports.
 using System;
 using System.Threading;
 
@@ -6,12 +7,47 @@ namespace RealmServerStandIn
 {
     public static class Program
     {
+        /// <summary>
+        /// Arguments: [port] [--user name:password]... [--nsps port] [--nhp port] [--nhps port]
+        /// [--shm folder].
+        /// </summary>
         public static void Main(string[] args)
         {
-            int port = args.Length > 0 ? int.Parse(args[0]) : 9000;
+            int first = args.Length > 0 && !args[0].StartsWith("--") ? 1 : 0;
             RealmServer server = new RealmServer();
-            server.Start(port);
+            server.Start(first == 1 ? int.Parse(args[0]) : 9000);
             Console.WriteLine("Stand-in realm server listening on nsp://127.0.0.1:" + server.Port);
+            for (int i = first; i + 1 < args.Length; i += 2)
+            {
+                string value = args[i + 1];
+                switch (args[i])
+                {
+                    case "--user":
+                        int colon = value.IndexOf(':');
+                        if (colon < 1)
+                        {
+                            throw new ArgumentException("--user takes name:password");
+                        }
+                        server.Users[value.Substring(0, colon)] = value.Substring(colon + 1);
+                        Console.WriteLine("User " + value.Substring(0, colon));
+                        break;
+                    case "--nsps":
+                        Console.WriteLine("nsps://127.0.0.1:" + server.StartTls(int.Parse(value)) + ", certificate " + server.Certificate.Thumbprint);
+                        break;
+                    case "--nhp":
+                        Console.WriteLine("nhp://127.0.0.1:" + server.StartHttp(int.Parse(value)));
+                        break;
+                    case "--nhps":
+                        Console.WriteLine("nhps://127.0.0.1:" + server.StartHttps(int.Parse(value)) + ", certificate " + server.Certificate.Thumbprint);
+                        break;
+                    case "--shm":
+                        server.StartShm(value);
+                        Console.WriteLine("shm://" + value);
+                        break;
+                    default:
+                        throw new ArgumentException("Unknown option " + args[i]);
+                }
+            }
             ManualResetEvent stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
             stop.WaitOne();

@@ -49,13 +49,14 @@ namespace RealmServerStandIn
             myListener = new TcpListener(IPAddress.Loopback, port);
             myListener.Start();
             Port = ((IPEndPoint)myListener.LocalEndpoint).Port;
-            myAcceptThread = new Thread(acceptLoop) { IsBackground = true, Name = "RealmServer accept " + Port };
+            myAcceptThread = new Thread(() => acceptLoop(myListener, client => new ClientConnection(this, client.GetStream(), clientHost(client)).Run())) { IsBackground = true, Name = "RealmServer accept " + Port };
             myAcceptThread.Start();
         }
 
         public void Stop()
         {
             myListener.Stop();
+            stopTransports();
             ClientConnection[] sessions;
             lock (mySessions)
             {
@@ -67,15 +68,29 @@ namespace RealmServerStandIn
             }
         }
 
-        private void acceptLoop()
+        /// <summary>
+        /// Accepts connections and serves each on a thread of its own.
+        /// </summary>
+        private void acceptLoop(TcpListener listener, Action<TcpClient> serve)
         {
             try
             {
                 while (true)
                 {
-                    TcpClient client = myListener.AcceptTcpClient();
-                    ClientConnection session = new ClientConnection(this, client);
-                    new Thread(session.Run) { IsBackground = true, Name = "RealmServer session" }.Start();
+                    TcpClient client = listener.AcceptTcpClient();
+                    client.NoDelay = true;
+                    new Thread(() =>
+                    {
+                        try
+                        {
+                            serve(client);
+                        }
+                        catch (Exception)
+                        {
+                            // A TLS handshake or HTTP request that failed: the connection ends.
+                            client.Close();
+                        }
+                    }) { IsBackground = true, Name = "RealmServer session" }.Start();
                 }
             }
             catch (SocketException)
@@ -85,6 +100,11 @@ namespace RealmServerStandIn
             catch (ObjectDisposedException)
             {
             }
+        }
+
+        private static string clientHost(TcpClient client)
+        {
+            return ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
         }
 
         /// <summary>

@@ -139,6 +139,7 @@ namespace com.lanritro.foundation.drivers
 				ServicePointManager.UseNagleAlgorithm = false;
 				if (isSSL)
 				{
+					httpCon.ServerCertificateValidationCallback = com.lanritro.nirvana.client.nConstants.RemoteCertificateValidation;
 					if (fConnectionSettings.Certificate == null)
 					{
 						httpCon.ClientCertificates.AddRange(
@@ -655,6 +656,7 @@ namespace com.lanritro.foundation.drivers
 			httpCon.ReadWriteTimeout = sReadTimeout;
 			if (isSSL)
 			{
+				httpCon.ServerCertificateValidationCallback = com.lanritro.nirvana.client.nConstants.RemoteCertificateValidation;
 				if (fConnectionSettings.Certificate == null)
 				{
 					httpCon.ClientCertificates.AddRange(
