@@ -33,8 +33,8 @@ namespace com.lanritro.nirvana.client
         public void rollback()
         {
             testClosed();
-            // A rollback with 0 rolls back all outstanding events for this reader.
-            myQueue.myChannel.rollback(myReaderUniqueId, 0);
+            // A rollback with -1 rolls back all outstanding events for this reader.
+            myQueue.myChannel.rollback(myReaderUniqueId, -1);
             eventsConsumed = false;
         }
 

@@ -154,7 +154,8 @@ namespace com.lanritro.nirvana.client
             {
 
                 testClosed();
-                nPopQueue pop = new nPopQueue(myQueue.myChannel.getChannelAttributes().myAttributes, nPopQueue.Command.WAIT, myReaderUniqueId, selector, false);
+                // Only the transactional fragment reader leaves what it pops pending for a commit.
+                nPopQueue pop = new nPopQueue(myQueue.myChannel.getChannelAttributes().myAttributes, nPopQueue.Command.WAIT, myReaderUniqueId, selector, !(this is nQueueTransactionReader));
                 pop.setTimeout(timeout);
                 pop.setWindowSize(myContext.getWindow());
                 long myTimeout = timeout;
