@@ -136,6 +136,11 @@ namespace RealmServerStandIn
                     failNotFound(request, "Channel " + request.getChannelAttributesId());
                     return;
                 }
+                if (channel.IsQueue)
+                {
+                    subscribeQueue(channel, request, selector);
+                    return;
+                }
                 channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
                 channel.Subscriptions.Add(new Subscription(this, selector, request.getNameId(), request.sendPurge()));
                 send(request);
@@ -160,6 +165,10 @@ namespace RealmServerStandIn
                 if (channel != null)
                 {
                     channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
+                    if (channel.IsQueue)
+                    {
+                        myRealm.CloseQueueReader(myRealm.ReaderOf(channel, this, QueueReader.AsyncReaderId));
+                    }
                 }
             }
             send(request);

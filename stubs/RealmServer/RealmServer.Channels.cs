@@ -90,6 +90,10 @@ namespace RealmServerStandIn
             stored.setChannelAttributesId(channel.Id);
             stored.setEID(channel.NextEid++);
             channel.Events.Add(stored);
+            if (channel.IsQueue)
+            {
+                return Pushed(channel, stored);
+            }
             foreach (Subscription subscription in channel.Subscriptions.ToArray())
             {
                 if (Selector.Matches(subscription.Filter, stored))
@@ -110,6 +114,7 @@ namespace RealmServerStandIn
             {
                 channel.Subscriptions.RemoveAll(s => s.Session == session);
             }
+            QueuesLeft(session);
         }
     }
 }
