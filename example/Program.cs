@@ -41,6 +41,18 @@ namespace Example
                 properties.Set("greeting", "hello");
                 session.Topics.CreateProducer(topic).Send(new Message(properties, Encoding.UTF8.GetBytes("Hello, topic"), "example"));
                 received.Wait(TimeSpan.FromSeconds(10));
+
+                // A queue, made through the client API: a message pushed to it is popped once.
+                string queue = "example-queue-" + Guid.NewGuid().ToString("N");
+                nSession queues = nSessionFactory.create(new nSessionAttributes(url));
+                queues.init();
+                queues.createQueue(new nChannelAttributes(queue));
+                queues.close();
+                session.Queues.CreateProducer(queue).Send(new Message(properties, Encoding.UTF8.GetBytes("Hello, queue"), "example"));
+                foreach (IMessage popped in session.Queues.CreateConsumer(queue).GetSynchronousReader(TimeSpan.FromSeconds(1)))
+                {
+                    Console.WriteLine("Popped from " + queue + ": " + popped.Tag + " " + Encoding.UTF8.GetString(popped.Payload));
+                }
             }
         }
     }
