@@ -235,6 +235,7 @@ namespace RealmServerStandIn
                 request.setDataStreamId(Guid.NewGuid().ToString());
             }
             send(request);
+            dataStreamJoined(request);
         }
 
         private string userName()

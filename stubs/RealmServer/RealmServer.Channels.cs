@@ -87,6 +87,7 @@ namespace RealmServerStandIn
         {
             nPublished stored = new nPublished(request);
             stored.setHeader(request.getHeader());
+            MarkDelta(stored);
             stored.setChannelAttributesId(channel.Id);
             stored.setEID(channel.NextEid++);
             channel.Events.Add(stored);
@@ -110,6 +111,7 @@ namespace RealmServerStandIn
             {
                 channel.Subscriptions.RemoveAll(s => s.Session == session);
             }
+            dataStreamLeft(session);
         }
     }
 }

@@ -209,9 +209,6 @@ namespace GarnoNia.Nirvana
 
         IProducer IDataGroupSession.CreateProducer(string name)
         {
-            if (string.IsNullOrEmpty(name))
-                throw new ArgumentNullException("name");
-
             lock (gate)
             {
                 CheckIsInitialized();

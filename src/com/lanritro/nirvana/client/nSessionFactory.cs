@@ -141,6 +141,10 @@ namespace com.lanritro.nirvana.client
             }
             disconnectifClusterFails = disconnectIfClusterFails;
             myStreamListener = listener;
+            if (listener != null)
+            {
+                myDataGroupPump = new nDataGroupEventPump(new nDataGroupPumpImpl(this));
+            }
             init();
             return new nDataStream(myStreamId, myDriver.getSubject().ToString());
         }
