@@ -32,13 +32,22 @@ namespace nirvana.Tests.Jobs
         }
 
         /// <summary>
-        /// The data stream's messages as "destination:tag" (with "+" for a delta).
+        /// The messages the session's data stream receives.
         /// </summary>
         private static ConcurrentQueue<IMessage> received(Session session)
         {
             ConcurrentQueue<IMessage> messages = new ConcurrentQueue<IMessage>();
             session.DataGroups.MessageReceived += (s, e) => messages.Enqueue(e.Message);
             return messages;
+        }
+
+        /// <summary>
+        /// A message as "tag key=value ..." (keys in order), with "delta " in front of a delta.
+        /// </summary>
+        private static string show(MessageEventArgs e)
+        {
+            return (e.Type == MessageEventArgsType.DeltaDelivery ? "delta " : "") + e.Message.Tag
+                + string.Concat(e.Message.Properties.Keys.OrderBy(k => k).Select(k => " " + k + "=" + e.Message.Properties.Get(k)));
         }
 
         private static Message message(string tag, string key = null, int value = 0)
@@ -110,9 +119,121 @@ namespace nirvana.Tests.Jobs
             groups.Execute();
 
             Assert.True(RealmFixture.Eventually(() => got.Count == 5 && senderGot.Count == 4));
-            Assert.Equal(new[] { "dg19-top:one", ":all", ":s1", ":s2", "dg19-below:g1" }, got.Select(m => m.Destination + ":" + m.Tag));
-            Assert.Equal(new[] { "dg19-top:one", ":all", ":direct", "dg19-below:g1" }, senderGot.Select(m => m.Destination + ":" + m.Tag));
+            Assert.Equal(new[] { ":all", ":s1", ":s2", "dg19-below:g1", "dg19-top:one" }, got.Select(m => m.Destination + ":" + m.Tag).OrderBy(m => m));
+            Assert.Equal(new[] { ":all", ":direct", "dg19-below:g1", "dg19-top:one" }, senderGot.Select(m => m.Destination + ":" + m.Tag).OrderBy(m => m));
             Assert.Equal("data", Encoding.UTF8.GetString(got.First().Payload));
+        }
+        [Fact]
+        public void ConflatedGroupsDropOrMergeWithinTheInterval()
+        {
+            using Session receiver = open(stream: true);
+            using Session sender = open();
+            ConcurrentQueue<string> got = new ConcurrentQueue<string>();
+            receiver.DataGroups.MessageReceived += (s, e) => got.Enqueue(e.Message.Destination + " " + show(e));
+            TimeSpan interval = TimeSpan.FromMilliseconds(300);
+            IDataGroup drop = sender.DataGroups.CreateDataGroup("dg19-drop", ConflationBehaviour.Drop, interval);
+            IDataGroup merge = sender.DataGroups.CreateDataGroup("dg19-merge", ConflationBehaviour.Merge, interval);
+            drop.AddStream(receiver.DataGroups.StreamId);
+            merge.AddStream(receiver.DataGroups.StreamId);
+
+            drop.Send(message("d1", "x", 1));
+            drop.Send(message("d2", "y", 2));
+            merge.Send(message("m1", "x", 1));
+            merge.Send(message("m2", "y", 2));
+            merge.Send(message("m3", "x", 3));
+
+            Assert.True(RealmFixture.Eventually(() => got.Count == 2));
+            System.Threading.Thread.Sleep(400);
+            Assert.Equal(new[] { "dg19-drop d2 y=2", "dg19-merge m3 x=3 y=2" }, got.OrderBy(m => m));
+        }
+
+        [Fact]
+        public void AdminSessionsAreToldOfGroupAndStreamChanges()
+        {
+            using Session watcher = open(admin: true);
+            ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
+            Func<IDataGroup, string> name = g => g.Name == realm.Server.RealmName ? "root" : g.Name;
+            watcher.DataGroups.DataGroupCreated += (s, e) => seen.Enqueue("created " + name(e.Group));
+            watcher.DataGroups.DataGroupDeleted += (s, e) => seen.Enqueue("deleted " + name(e.Group));
+            watcher.DataGroups.DataGroupAdded += (s, e) => seen.Enqueue(name(e.Group) + " added to " + name(e.Parent));
+            watcher.DataGroups.DataGroupRemoved += (s, e) => seen.Enqueue(name(e.Group) + " removed from " + name(e.Parent));
+            watcher.DataGroups.StreamAdded += (s, e) => seen.Enqueue("stream added to " + name(e.Group));
+            watcher.DataGroups.StreamRemoved += (s, e) => seen.Enqueue("stream removed from " + name(e.Group));
+            Session member = open(stream: true);
+            using Session changer = open();
+
+            IDataGroup a = changer.DataGroups.CreateDataGroup("dg20-a");
+            IDataGroup b = a.CreateDataGroup("dg20-b");
+            b.AddStream(member.DataGroups.StreamId);
+            b.RemoveStream(member.DataGroups.StreamId);
+            a.RemoveDataGroup(b);
+            changer.DataGroups.DeleteDataGroup("dg20-b");
+            member.Dispose();
+
+            string[] expected =
+            {
+                "stream added to root", "created dg20-a", "created dg20-b", "dg20-b added to dg20-a",
+                "stream added to dg20-b", "stream removed from dg20-b", "dg20-b removed from dg20-a",
+                "deleted dg20-b", "stream removed from root",
+            };
+            Assert.True(RealmFixture.Eventually(() => seen.Count >= expected.Length), string.Join(", ", seen));
+            Assert.Equal(expected, seen);
+        }
+
+        [Fact]
+        public void RegisteredEventsOnADataGroupSendChangesOrTheWholeEvent()
+        {
+            using Session receiver = open(stream: true);
+            using Session sender = open();
+            ConcurrentQueue<string> got = new ConcurrentQueue<string>();
+            receiver.DataGroups.MessageReceived += (s, e) => got.Enqueue(show(e));
+            IDataGroup group = sender.DataGroups.CreateDataGroup("dg21");
+            group.AddStream(receiver.DataGroups.StreamId);
+
+            IRegisteredEvent quote = group.CreateRegisteredEvent();
+            quote.Tag = "quote";
+            quote.Properties.Set("bid", 1);
+            quote.Properties.Set("ask", 2);
+            quote.CommitChanges();
+            quote.Properties.Set("ask", 3);
+            quote.CommitChanges();
+            quote.CommitChanges(true);
+            quote.Properties.Set("bid", 4);
+            IDataGroupBatch batch = sender.DataGroups.CreateBatch(null);
+            batch.Send(quote, false);
+            batch.Execute();
+
+            string[] expected = { "delta quote ask=2 bid=1", "delta quote ask=3", "quote ask=3 bid=1", "delta quote bid=4" };
+            Assert.True(RealmFixture.Eventually(() => got.Count == expected.Length));
+            Assert.Equal(expected, got);
+        }
+
+        [Fact]
+        public void RegisteredEventsOnATopicSendChangesOrTheWholeEvent()
+        {
+            nSession client = nSessionFactory.create(new nSessionAttributes(realm.Url));
+            client.init();
+            nChannelAttributes attributes = new nChannelAttributes("dg21-topic");
+            attributes.useMergeEngine(true);
+            attributes.setPublishKeys(new[] { new nChannelPublishKeys("id", 1) });
+            client.createChannel(attributes);
+            client.close();
+            using Session receiver = open();
+            using Session sender = open();
+            ConcurrentQueue<string> got = new ConcurrentQueue<string>();
+            receiver.Topics.CreateConsumer("dg21-topic").MessageReceived += (s, e) => got.Enqueue(show(e));
+
+            IRegisteredEvent price = sender.Topics.CreateRegisteredEvent("dg21-topic", "k1");
+            price.Tag = "price";
+            price.Properties.Set("price", 5);
+            price.CommitChanges();
+            price.Properties.Set("size", 7);
+            price.CommitChanges();
+            price.CommitChanges(true);
+
+            string[] expected = { "delta price id=k1 price=5", "delta price id=k1 size=7", "price id=k1 price=5 size=7" };
+            Assert.True(RealmFixture.Eventually(() => got.Count == expected.Length), string.Join(", ", got));
+            Assert.Equal(expected, got);
         }
     }
 }

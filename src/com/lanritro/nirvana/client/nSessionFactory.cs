@@ -131,7 +131,8 @@ namespace com.lanritro.nirvana.client
 
         /// <summary>
         /// Connects as init() does, keeping the cluster flag for the handshake and the listener
-        /// for this session's data stream, and returns that data stream.
+        /// for this session's data stream (with the pump that hands it its messages), and returns
+        /// that data stream.
         /// </summary>
         public nDataStream init(bool disconnectIfClusterFails, nDataStreamListener listener)
         {
