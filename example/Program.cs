@@ -8,8 +8,9 @@ namespace Example
 {
     /// <summary>
     /// Connects a session to the realm at the URL given (default nsp://localhost:9000), prints
-    /// its subject, publishes a message to a topic and prints it as a consumer receives it, then
-    /// closes.
+    /// its subject, publishes a message to a topic and prints it as a consumer receives it, pushes
+    /// a message to a queue and pops it, and closes; then sends a message to a data group and
+    /// prints it as the session's data stream receives it.
     /// </summary>
     public static class Program
     {
@@ -53,6 +54,23 @@ namespace Example
                 {
                     Console.WriteLine("Popped from " + queue + ": " + popped.Tag + " " + Encoding.UTF8.GetString(popped.Payload));
                 }
+            }
+
+            // Data groups: a message sent to a group that holds this session's data stream.
+            using (Session streams = new Session(url))
+            {
+                streams.DataGroups.Enable = true;
+                ManualResetEventSlim arrived = new ManualResetEventSlim();
+                streams.DataGroups.MessageReceived += (s, e) =>
+                {
+                    Console.WriteLine("Data stream received '" + Encoding.UTF8.GetString(e.Message.Payload) + "' from data group " + e.Message.Destination);
+                    arrived.Set();
+                };
+                streams.Initialize();
+                IDataGroup group = streams.DataGroups.CreateDataGroup("example-group");
+                group.AddStream(streams.DataGroups.StreamId);
+                group.Send(new Message("greeting", Encoding.UTF8.GetBytes("hello, data group")));
+                arrived.Wait(TimeSpan.FromSeconds(5));
             }
         }
     }

@@ -87,6 +87,7 @@ namespace RealmServerStandIn
         {
             nPublished stored = new nPublished(request);
             stored.setHeader(request.getHeader());
+            MarkDelta(stored);
             stored.setChannelAttributesId(channel.Id);
             stored.setEID(channel.NextEid++);
             channel.Events.Add(stored);
@@ -115,6 +116,7 @@ namespace RealmServerStandIn
                 channel.Subscriptions.RemoveAll(s => s.Session == session);
             }
             QueuesLeft(session);
+            dataStreamLeft(session);
         }
     }
 }
