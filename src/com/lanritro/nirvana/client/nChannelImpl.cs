@@ -925,7 +925,7 @@ namespace com.lanritro.nirvana.client
 
         internal override void sendNamedRollback(long eid, long[] eids, long uniqueId, bool sync, bool individual)
         {
-            nAckEvent evt = new nAckEvent(nca, eid, uniqueId, eids, sync, individual);
+            nAckEvent evt = new nAckEvent(nca, eid, uniqueId, eids, individual, false);
             evt.setCommit(false);
             evt.setSynchronous(sync);
             nEvent rsp = writeEvent(evt);
