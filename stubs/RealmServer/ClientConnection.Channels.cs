@@ -136,6 +136,11 @@ namespace RealmServerStandIn
                     failNotFound(request, "Channel " + request.getChannelAttributesId());
                     return;
                 }
+                if (request.getNameId() != -1)
+                {
+                    subscribeDurable(request, channel, selector);
+                    return;
+                }
                 channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
                 channel.Subscriptions.Add(new Subscription(this, selector, request.getNameId(), request.sendPurge()));
                 send(request);
@@ -160,6 +165,7 @@ namespace RealmServerStandIn
                 if (channel != null)
                 {
                     channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
+                    unsubscribedDurable(channel, request.getNameId());
                 }
             }
             send(request);
@@ -187,6 +193,9 @@ namespace RealmServerStandIn
             }
             switch (request.getCommand())
             {
+                case nChannelIterate.sNext when request.getNameId() != -1:
+                    iterateDurable(request, selector);
+                    return;
                 case nChannelIterate.sNext:
                     int prefetch = Math.Max(1, (int)sPrefetchSize.GetValue(request));
                     answerWhen(request.getTimeout(), () =>

@@ -92,11 +92,12 @@ namespace RealmServerStandIn
             channel.Events.Add(stored);
             foreach (Subscription subscription in channel.Subscriptions.ToArray())
             {
-                if (Selector.Matches(subscription.Filter, stored))
+                if (subscription.NameId == -1 && Selector.Matches(subscription.Filter, stored))
                 {
                     subscription.Session.send(stored);
                 }
             }
+            DeliverDurables(channel);
             Monitor.PulseAll(Lock);
             return stored;
         }
@@ -110,6 +111,7 @@ namespace RealmServerStandIn
             {
                 channel.Subscriptions.RemoveAll(s => s.Session == session);
             }
+            DurablesLeft(session);
         }
     }
 }
