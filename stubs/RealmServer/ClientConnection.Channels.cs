@@ -146,6 +146,11 @@ namespace RealmServerStandIn
                     subscribeQueue(channel, request, selector);
                     return;
                 }
+                if (request.getNameId() != -1)
+                {
+                    subscribeDurable(request, channel, selector);
+                    return;
+                }
                 channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
                 channel.Subscriptions.Add(new Subscription(this, selector, request.getNameId(), request.sendPurge()));
                 send(request);
@@ -174,6 +179,7 @@ namespace RealmServerStandIn
                     {
                         myRealm.CloseQueueReader(myRealm.ReaderOf(channel, this, QueueReader.AsyncReaderId));
                     }
+                    unsubscribedDurable(channel, request.getNameId());
                 }
             }
             send(request);
@@ -201,6 +207,9 @@ namespace RealmServerStandIn
             }
             switch (request.getCommand())
             {
+                case nChannelIterate.sNext when request.getNameId() != -1:
+                    iterateDurable(request, selector);
+                    return;
                 case nChannelIterate.sNext:
                     int prefetch = Math.Max(1, (int)sPrefetchSize.GetValue(request));
                     answerWhen(request.getTimeout(), () =>

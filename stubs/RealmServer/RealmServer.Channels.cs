@@ -97,11 +97,12 @@ namespace RealmServerStandIn
             }
             foreach (Subscription subscription in channel.Subscriptions.ToArray())
             {
-                if (Selector.Matches(subscription.Filter, stored))
+                if (subscription.NameId == -1 && Selector.Matches(subscription.Filter, stored))
                 {
                     subscription.Session.send(stored);
                 }
             }
+            DeliverDurables(channel);
             Monitor.PulseAll(Lock);
             return stored;
         }
@@ -117,6 +118,7 @@ namespace RealmServerStandIn
             }
             QueuesLeft(session);
             dataStreamLeft(session);
+            DurablesLeft(session);
         }
     }
 }
