@@ -138,6 +138,7 @@ namespace RealmServerStandIn
                 }
                 channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
                 channel.Subscriptions.Add(new Subscription(this, selector, request.getNameId(), request.sendPurge()));
+                myRealm.ConnectionChanged(channel, this, request.getSelector(), nConnectionUpdate.add);
                 send(request);
                 if (request.getEID() >= 0)
                 {
@@ -159,6 +160,10 @@ namespace RealmServerStandIn
                 Channel channel = myRealm.FindChannel(request.getChannelAttributesId());
                 if (channel != null)
                 {
+                    if (channel.Subscriptions.Any(s => s.Session == this && s.NameId == request.getNameId()))
+                    {
+                        myRealm.ConnectionChanged(channel, this, null, nConnectionUpdate.del);
+                    }
                     channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == request.getNameId());
                 }
             }

@@ -97,6 +97,7 @@ namespace RealmServerStandIn
                     subscription.Session.send(stored);
                 }
             }
+            publishToJoins(channel, stored);
             Monitor.PulseAll(Lock);
             return stored;
         }
@@ -106,6 +107,7 @@ namespace RealmServerStandIn
         /// </summary>
         private void SessionLeft(ClientConnection session)
         {
+            connectionsLeft(session);
             foreach (Channel channel in myChannels.Values)
             {
                 channel.Subscriptions.RemoveAll(s => s.Session == session);
