@@ -115,8 +115,13 @@ namespace nirvana.Tests.Jobs
         public void ASubscriptionBatchGivesEachConsumerItsTopicsEvents()
         {
             nChannel a = createTopic(), b = createTopic();
-            session.Topics.CreateProducer(a.getName()).Send(message("a0", 0));
             BlockingCollection<string> got = new BlockingCollection<string>();
+            // A consumer of the same session on a, which the batch's subscription replaces.
+            session.Topics.CreateConsumer(a.getName()).MessageReceived += (s, e) => got.Add("plain:" + e.Message.Tag);
+            session.Topics.CreateProducer(a.getName()).Send(message("a0", 0));
+            string tag;
+            Assert.True(got.TryTake(out tag, 5000));
+            Assert.Equal("plain:a0", tag);
             using (IBatchedSubscription batch = session.Topics.CreateSubscriptionBatch())
             {
                 batch.CreateConsumer(a.getName()).MessageReceived += (s, e) => got.Add("a:" + e.Message.Tag);
@@ -126,7 +131,6 @@ namespace nirvana.Tests.Jobs
                 producer.Send(message("b1", 1));
                 producer.Send(message("b2", 2));
 
-                string tag;
                 Assert.True(got.TryTake(out tag, 5000));
                 Assert.Equal("a:a0", tag);
                 Assert.True(got.TryTake(out tag, 5000));

@@ -1081,9 +1081,11 @@ namespace com.lanritro.nirvana.client
                                         {
                                             // Removing before adding replaces an existing entry
                                             // with the same unique id instead of failing on a
-                                            // duplicate key.
+                                            // duplicate key; the session's cached list of the
+                                            // last publish may be the replaced one, so it is dropped.
                                             myChannelList.Remove(clc.getAttributes().getUniqueId());
                                             myChannelList.Add(clc.getAttributes().getUniqueId(), clc);
+                                            mySession.myLastPublish = null;
                                         }
                                     }
                                     catch (Exception)
