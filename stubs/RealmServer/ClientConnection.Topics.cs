@@ -6,7 +6,6 @@ using com.lanritro.foundation.fbase;
 using com.lanritro.nirvana.client;
 using com.lanritro.nirvana.nbase;
 using com.lanritro.nirvana.nbase.events;
-using nChannelAttributes = com.lanritro.nirvana.nbase.nChannelAttributes;
 
 namespace RealmServerStandIn
 {

@@ -14,7 +14,8 @@ namespace RealmServerStandIn
         private readonly HashSet<Channel> myJoinPath = new HashSet<Channel>();
 
         /// <summary>
-        /// The joins that stand with the channel as their source or destination.
+        /// The joins that stand with the channel as their source or destination; joins whose
+        /// source or destination was deleted are dropped first.
         /// </summary>
         internal IEnumerable<Join> JoinsOf(Channel channel)
         {
