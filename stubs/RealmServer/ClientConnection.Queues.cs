@@ -23,7 +23,7 @@ namespace RealmServerStandIn
             }
             lock (myRealm.Lock)
             {
-                Channel queue = find(request);
+                Channel queue = channelOf(request);
                 if (queue == null)
                 {
                     return;
@@ -76,7 +76,7 @@ namespace RealmServerStandIn
         {
             lock (myRealm.Lock)
             {
-                Channel queue = find(request);
+                Channel queue = channelOf(request);
                 if (queue == null)
                 {
                     return;
@@ -102,7 +102,7 @@ namespace RealmServerStandIn
             }
             lock (myRealm.Lock)
             {
-                Channel queue = find(request);
+                Channel queue = channelOf(request);
                 if (queue == null)
                 {
                     return;
@@ -122,7 +122,7 @@ namespace RealmServerStandIn
         {
             lock (myRealm.Lock)
             {
-                Channel queue = find(request);
+                Channel queue = channelOf(request);
                 if (queue == null)
                 {
                     return;
@@ -130,35 +130,6 @@ namespace RealmServerStandIn
                 myRealm.QueueDetails(queue, request);
             }
             send(request);
-        }
-
-        /// <summary>
-        /// A purge of a queue: the held events from the start to the end event id that the
-        /// selector lets through are removed; the request goes back.
-        /// </summary>
-        private void purgeQueue(Channel queue, nPurge request)
-        {
-            Selector selector;
-            if (!parse(request, request.getSelector(), out selector))
-            {
-                return;
-            }
-            myRealm.PurgeQueue(queue, request.getStartEID(), request.getEndEID(), selector);
-            send(request);
-        }
-
-        /// <summary>
-        /// The channel or queue the request is for; null, with the not-found error sent, if
-        /// there is none. Called under the realm's lock.
-        /// </summary>
-        private Channel find(nCachedChannelAttributes request)
-        {
-            Channel channel = myRealm.FindChannel(request.getChannelAttributesId());
-            if (channel == null)
-            {
-                failNotFound(request, "Channel " + request.getChannelAttributesId());
-            }
-            return channel;
         }
     }
 }

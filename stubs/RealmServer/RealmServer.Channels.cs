@@ -103,6 +103,7 @@ namespace RealmServerStandIn
                 }
             }
             DeliverDurables(channel);
+            publishToJoins(channel, stored);
             Monitor.PulseAll(Lock);
             return stored;
         }
@@ -112,6 +113,7 @@ namespace RealmServerStandIn
         /// </summary>
         private void SessionLeft(ClientConnection session)
         {
+            connectionsLeft(session);
             foreach (Channel channel in myChannels.Values)
             {
                 channel.Subscriptions.RemoveAll(s => s.Session == session);
