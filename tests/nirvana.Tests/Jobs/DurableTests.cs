@@ -15,30 +15,15 @@ namespace nirvana.Tests.Jobs
     /// the events they hold.
     /// </summary>
     [Collection("realm")]
-    public class DurableTests : IDisposable
+    public class DurableTests : RealmTest
     {
-        private readonly RealmFixture realm;
-        private readonly nSession client;
-        private readonly Session session;
-
-        public DurableTests(RealmFixture realm)
+        public DurableTests(RealmFixture realm) : base(realm)
         {
-            this.realm = realm;
-            client = nSessionFactory.create(new nSessionAttributes(realm.Url));
-            client.init();
-            session = new Session(realm.Url);
-            session.Initialize();
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            client.close();
         }
 
         private string createTopic(int events)
         {
-            string name = "topic" + Guid.NewGuid().ToString("N");
+            string name = RealmFixture.Unique("topic");
             nChannel channel = client.createChannel(new nChannelAttributes(name));
             publish(channel, 0, events);
             return name;

@@ -28,7 +28,7 @@ namespace nirvana.Tests.Jobs
         {
             RealmServer server = new RealmServer();
             server.Start(0);
-            string url = "nsp://localhost:" + server.Port, topic = "topic" + Guid.NewGuid().ToString("N");
+            string url = "nsp://localhost:" + server.Port, topic = RealmFixture.Unique("topic");
             nSession client = nSessionFactory.create(new nSessionAttributes(url));
             client.init();
             client.createChannel(new nChannelAttributes(topic));
@@ -72,7 +72,7 @@ namespace nirvana.Tests.Jobs
         [Fact]
         public void APublishToADeletedChannelRaisesAnAsynchronousException()
         {
-            string topic = "topic" + Guid.NewGuid().ToString("N");
+            string topic = RealmFixture.Unique("topic");
             nSession client = nSessionFactory.create(new nSessionAttributes(realm.Url));
             client.init();
             client.createChannel(new nChannelAttributes(topic));

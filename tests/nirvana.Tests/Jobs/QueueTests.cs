@@ -14,30 +14,15 @@ namespace nirvana.Tests.Jobs
     /// each, in order; transactional readers commit and roll back; peek, details, size and purge.
     /// </summary>
     [Collection("realm")]
-    public class QueueTests : IDisposable
+    public class QueueTests : RealmTest
     {
-        private readonly RealmFixture realm;
-        private readonly nSession client;
-        private readonly Session session;
-
-        public QueueTests(RealmFixture realm)
+        public QueueTests(RealmFixture realm) : base(realm)
         {
-            this.realm = realm;
-            client = nSessionFactory.create(new nSessionAttributes(realm.Url));
-            client.init();
-            session = new Session(realm.Url);
-            session.Initialize();
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            client.close();
         }
 
         private nQueue createQueue()
         {
-            return client.createQueue(new nChannelAttributes("queue" + Guid.NewGuid().ToString("N")));
+            return client.createQueue(new nChannelAttributes(RealmFixture.Unique("queue")));
         }
 
         private static Message message(string tag, int count)

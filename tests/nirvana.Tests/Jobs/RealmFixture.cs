@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using com.lanritro.nirvana.client;
+using GarnoNia.Nirvana;
 using RealmServerStandIn;
 using Xunit;
 
@@ -35,6 +37,14 @@ namespace nirvana.Tests.Jobs
         }
 
         /// <summary>
+        /// A name that no other test uses.
+        /// </summary>
+        public static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N");
+        }
+
+        /// <summary>
         /// Waits up to five seconds for a condition that another thread makes true.
         /// </summary>
         public static bool Eventually(Func<bool> condition)
@@ -54,6 +64,32 @@ namespace nirvana.Tests.Jobs
         public void Dispose()
         {
             Server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A job test's two sessions on the in-process realm: one through the client API, which
+    /// makes the channels and queues, and one through the facade.
+    /// </summary>
+    public abstract class RealmTest : IDisposable
+    {
+        protected readonly RealmFixture realm;
+        protected readonly nSession client;
+        protected readonly Session session;
+
+        protected RealmTest(RealmFixture realm)
+        {
+            this.realm = realm;
+            client = nSessionFactory.create(new nSessionAttributes(realm.Url));
+            client.init();
+            session = new Session(realm.Url);
+            session.Initialize();
+        }
+
+        public void Dispose()
+        {
+            session.Dispose();
+            client.close();
         }
     }
 

@@ -14,30 +14,15 @@ namespace nirvana.Tests.Jobs
     /// joins and channel connection listeners.
     /// </summary>
     [Collection("realm")]
-    public class TopicExtrasTests : IDisposable
+    public class TopicExtrasTests : RealmTest
     {
-        private readonly RealmFixture realm;
-        private readonly nSession client;
-        private readonly Session session;
-
-        public TopicExtrasTests(RealmFixture realm)
+        public TopicExtrasTests(RealmFixture realm) : base(realm)
         {
-            this.realm = realm;
-            client = nSessionFactory.create(new nSessionAttributes(realm.Url));
-            client.init();
-            session = new Session(realm.Url);
-            session.Initialize();
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            client.close();
         }
 
         private nChannel createTopic()
         {
-            return client.createChannel(new nChannelAttributes("topic" + Guid.NewGuid().ToString("N")));
+            return client.createChannel(new nChannelAttributes(RealmFixture.Unique("topic")));
         }
 
         private static Message message(string tag, int count)
@@ -138,7 +123,7 @@ namespace nirvana.Tests.Jobs
                 Assert.False(got.TryTake(out tag, 300));
             }
             IBatchedSubscription missing = session.Topics.CreateSubscriptionBatch();
-            missing.CreateConsumer("missing" + Guid.NewGuid().ToString("N"));
+            missing.CreateConsumer(RealmFixture.Unique("missing"));
             Assert.Throws<nChannelNotFoundException>(() => missing.Execute());
         }
 
@@ -171,7 +156,7 @@ namespace nirvana.Tests.Jobs
         [Fact]
         public void ProtobufEventsKeepTheirTypeAndChannelsTheirDescriptors()
         {
-            nChannelAttributes attributes = new nChannelAttributes("proto" + Guid.NewGuid().ToString("N"));
+            nChannelAttributes attributes = new nChannelAttributes(RealmFixture.Unique("proto"));
             attributes.setProtobufDescriptors(new[] { new byte[] { 1, 2, 3 } });
             nChannel channel = client.createChannel(attributes);
             BlockingCollection<nConsumeEvent> received = new BlockingCollection<nConsumeEvent>();

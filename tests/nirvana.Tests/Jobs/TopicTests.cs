@@ -14,35 +14,15 @@ namespace nirvana.Tests.Jobs
     /// reach its asynchronous consumers and its synchronous readers.
     /// </summary>
     [Collection("realm")]
-    public class TopicTests : IDisposable
+    public class TopicTests : RealmTest
     {
-        private readonly RealmFixture realm;
-        private readonly nSession client;
-        private readonly Session session;
-
-        public TopicTests(RealmFixture realm)
+        public TopicTests(RealmFixture realm) : base(realm)
         {
-            this.realm = realm;
-            client = nSessionFactory.create(new nSessionAttributes(realm.Url));
-            client.init();
-            session = new Session(realm.Url);
-            session.Initialize();
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            client.close();
-        }
-
-        private static string unique(string name)
-        {
-            return name + Guid.NewGuid().ToString("N");
         }
 
         private string createTopic()
         {
-            string name = unique("topic");
+            string name = RealmFixture.Unique("topic");
             client.createChannel(new nChannelAttributes(name));
             return name;
         }
@@ -59,7 +39,7 @@ namespace nirvana.Tests.Jobs
         [Fact]
         public void ChannelsAreCreatedFoundListedAndDeleted()
         {
-            string a = unique("a"), b = unique("b"), missing = unique("missing");
+            string a = RealmFixture.Unique("a"), b = RealmFixture.Unique("b"), missing = RealmFixture.Unique("missing");
             nCreateResult[] made = client.create(new[] { new nChannelAttributes(a), new nChannelAttributes(b), new nChannelAttributes(a) });
             Assert.True(made[0].wasSuccessful() && made[1].wasSuccessful());
             Assert.IsType<nChannelAlreadyExistsException>(made[2].getException());

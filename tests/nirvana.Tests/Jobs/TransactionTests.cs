@@ -13,28 +13,15 @@ namespace nirvana.Tests.Jobs
     /// and in order; an aborted transaction's never do.
     /// </summary>
     [Collection("realm")]
-    public class TransactionTests : IDisposable
+    public class TransactionTests : RealmTest
     {
-        private readonly nSession client;
-        private readonly Session session;
-
-        public TransactionTests(RealmFixture realm)
+        public TransactionTests(RealmFixture realm) : base(realm)
         {
-            client = nSessionFactory.create(new nSessionAttributes(realm.Url));
-            client.init();
-            session = new Session(realm.Url);
-            session.Initialize();
-        }
-
-        public void Dispose()
-        {
-            session.Dispose();
-            client.close();
         }
 
         private nChannel createTopic()
         {
-            return client.createChannel(new nChannelAttributes("tx" + Guid.NewGuid().ToString("N")));
+            return client.createChannel(new nChannelAttributes(RealmFixture.Unique("tx")));
         }
 
         private BlockingCollection<IMessage> consume(IConsumer consumer)
@@ -152,7 +139,7 @@ namespace nirvana.Tests.Jobs
         [Fact]
         public void AQueueProducersCommittedTransactionReachesTheQueue()
         {
-            string queue = "txq" + Guid.NewGuid().ToString("N");
+            string queue = RealmFixture.Unique("txq");
             client.createQueue(new nChannelAttributes(queue));
             BlockingCollection<IMessage> received = consume(session.Queues.CreateConsumer(queue));
 
