@@ -114,7 +114,9 @@ namespace com.lanritro.foundation.drivers.multicast.client {
             // Address reuse lets several receivers on one host bind the same port.
             myMulticast.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             if (localAddress != null) {
-                myEndPoint = new IPEndPoint(localAddress, myConfig.getActivePort());
+                // The port is bound on every address, as a socket bound to a unicast address gets
+                // no group datagrams on Linux; the group is joined on the local interface below.
+                myEndPoint = new IPEndPoint(myMulticast.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, myConfig.getActivePort());
                 myMulticast.Bind(myEndPoint);
 
             }
@@ -125,7 +127,7 @@ namespace com.lanritro.foundation.drivers.multicast.client {
             } else {
                 myMulticast.SetSocketOption(SocketOptionLevel.IP,
                     SocketOptionName.AddMembership,
-                    new MulticastOption(myMulticastAddr));
+                    new MulticastOption(myMulticastAddr, localAddress ?? IPAddress.Any));
             }
             myMulticast.ReceiveBufferSize = myConfig.getAdapeterBufferSize();
             // Only datagrams from this exact sender address and port are accepted; processPacket
