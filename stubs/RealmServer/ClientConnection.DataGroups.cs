@@ -37,6 +37,7 @@ namespace RealmServerStandIn
         /// </summary>
         private void dataStreamJoined(nServerHandshake handshake)
         {
+            TakesMulticast = handshake.isMulticastSupport();
             if (handshake.isEnableDataStream())
             {
                 DataStreamId = handshake.getDataStreamId();
@@ -55,6 +56,7 @@ namespace RealmServerStandIn
                 WatchesDataGroups |= request.hasRegisterListener() || request.hasGroupRegistration();
                 List<nStreamStatusUpdate> notices = new List<nStreamStatusUpdate>();
                 send(dataGroupAdmin(request, notices));
+                myRealm.SyncMulticast();
                 foreach (nStreamStatusUpdate notice in notices)
                 {
                     myRealm.NotifyDataGroupWatchers(this, notice);

@@ -69,6 +69,11 @@ namespace RealmServerStandIn
                     {
                         id = myIn.readInt();
                     }
+                    if (id == MulticastSender.OutOfBandId)
+                    {
+                        readOutOfBand();
+                        continue;
+                    }
                     nEvent evt = (nEvent)nEventFactory.getDefault().getEvent(id);
                     if (evt == null)
                     {

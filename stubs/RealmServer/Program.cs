@@ -1,6 +1,7 @@
 // Stand-in for the realm server: starts it on 127.0.0.1, nsp on the port given (default 9000);
 // options add users with passwords and the other transports.
 using System;
+using System.Net;
 using System.Threading;
 
 namespace RealmServerStandIn
@@ -9,7 +10,7 @@ namespace RealmServerStandIn
     {
         /// <summary>
         /// Arguments: [port] [--user name:password]... [--nsps port] [--nhp port] [--nhps port]
-        /// [--shm folder].
+        /// [--shm folder] [--multicast address:port].
         /// </summary>
         public static void Main(string[] args)
         {
@@ -39,6 +40,10 @@ namespace RealmServerStandIn
                         break;
                     case "--nhps":
                         Console.WriteLine("nhps://127.0.0.1:" + server.StartHttps(int.Parse(value)) + ", certificate " + server.Certificate.Thumbprint);
+                        break;
+                    case "--multicast":
+                        server.MulticastGroup = IPEndPoint.Parse(value);
+                        Console.WriteLine("Multicast data groups on " + value + " (one port each from there)");
                         break;
                     case "--shm":
                         server.StartShm(value);

@@ -120,6 +120,7 @@ namespace RealmServerStandIn
             }
             QueuesLeft(session);
             dataStreamLeft(session);
+            multicastLeft(session);
             DurablesLeft(session);
         }
     }

@@ -140,10 +140,11 @@ namespace RealmServerStandIn
                 {
                     continue;
                 }
+                multicast(group, toSend);
                 foreach (string stream in group.AllStreams())
                 {
                     ClientConnection session;
-                    if (myDataStreams.TryGetValue(stream, out session))
+                    if (myDataStreams.TryGetValue(stream, out session) && !multicastsTo(group, session))
                     {
                         foreach (nPublished evt in toSend)
                         {

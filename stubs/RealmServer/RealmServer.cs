@@ -57,6 +57,7 @@ namespace RealmServerStandIn
         {
             myListener.Stop();
             stopTransports();
+            stopMulticast();
             ClientConnection[] sessions;
             lock (mySessions)
             {
