@@ -135,10 +135,9 @@ namespace RealmServerStandIn
             }
             lock (myRealm.Lock)
             {
-                Channel channel = myRealm.FindChannel(request.getChannelAttributesId());
+                Channel channel = channelOf(request);
                 if (channel == null)
                 {
-                    failNotFound(request, "Channel " + request.getChannelAttributesId());
                     return;
                 }
                 if (channel.IsQueue)
@@ -204,9 +203,8 @@ namespace RealmServerStandIn
             }
             lock (myRealm.Lock)
             {
-                if (myRealm.FindChannel(request.getChannelAttributesId()) == null)
+                if (channelOf(request) == null)
                 {
-                    failNotFound(request, "Channel " + request.getChannelAttributesId());
                     return;
                 }
             }

@@ -33,10 +33,9 @@ namespace RealmServerStandIn
             }
             lock (myRealm.Lock)
             {
-                Channel channel = myRealm.FindChannel(request.getChannelAttributesId());
+                Channel channel = channelOf(request);
                 if (channel == null)
                 {
-                    failNotFound(request, "Channel " + request.getChannelAttributesId());
                     return;
                 }
                 int command = request.getCommand();
@@ -245,13 +244,9 @@ namespace RealmServerStandIn
         /// </summary>
         private Durable findIndexed(nCachedChannelAttributes request, long durableId)
         {
-            Channel channel = myRealm.FindChannel(request.getChannelAttributesId());
+            Channel channel = channelOf(request);
             Durable durable = channel == null ? null : myRealm.FindDurable(channel, durableId);
-            if (channel == null)
-            {
-                failNotFound(request, "Channel " + request.getChannelAttributesId());
-            }
-            else if (durable == null)
+            if (channel != null && durable == null)
             {
                 fail(request, nExceptionFactory.nNameDoesNotExist, "Durable " + durableId + " not found");
             }
