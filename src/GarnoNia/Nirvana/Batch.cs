@@ -129,15 +129,14 @@ namespace GarnoNia.Nirvana
                         i++;
                     }
                 }
-                // Keyed by the resolved name. Messages are looked up with their original key, so a
-                // name that resolves differently throws KeyNotFoundException.
+                // Keyed by the resolved name, under which each message's destination is looked up.
                 var dest = fr.Select(fr1 => (!fr1.isChannel()) ? (nAbstractChannel)fr1.getQueue() : fr1.getChannel())
                                                           .ToDictionary(x => x.getBaseAttributes().getName());
                 if (this._messages.Count > 0)
                 {
                     // Each message maps to its own event as a dictionary key, letting one write
                     // carry a different target per event.
-                    this._session.write(this._messages.Select(kvp => new { kvp, channel = dest[kvp.Key] })
+                    this._session.write(this._messages.Select(kvp => new { kvp, channel = dest[new nChannelAttributes(kvp.Key).getName()] })
                                                      .Select(b => new { b, evt = b.kvp.Value.ToConsumeEvent() })
                                                      .Select(b => new { evt = b.evt, channel = b.b.channel })
                                                      .ToDictionary(x => x.evt, x => x.channel),

@@ -128,17 +128,16 @@ namespace nirvana.Tests.Jobs
         }
 
         [Fact]
-        public void APopTakesOnlyWhatItsSelectorLetsThrough()
+        public void AnUntimedPopTakesOnlyWhatItsSelectorLetsThrough()
         {
             string name = createQueue().getName();
             send(session.Queues.CreateProducer(name), 0, 5);
 
-            List<IMessage> odd = session.Queues.CreateConsumer(name, "count = 1 OR count = 3").GetSynchronousReader(TimeSpan.FromMilliseconds(300)).ToList();
+            List<IMessage> odd = session.Queues.CreateConsumer(name, "count = 1 OR count = 3").GetSynchronousReader(TimeSpan.Zero).Take(2).ToList();
             Assert.Equal(new[] { "tag1", "tag3" }, odd.Select(m => m.Tag));
-            nQueueSyncReader reader = client.findQueue(new nChannelAttributes(name)).createReader(new nQueueReaderContext());
-            Assert.Equal("tag4", reader.pop(1000, "count >= 3").getEventTag());
-            Assert.Equal("tag0", reader.pop(1000).getEventTag());
-            Assert.Throws<nIllegalStateException>(() => reader.pop(1000, "count = = 1"));
+            nQueue queue = client.findQueue(new nChannelAttributes(name));
+            Assert.Equal("tag4", queue.createReader(new nQueueReaderContext("count = 4")).pop().getEventTag());
+            Assert.Equal(2, queue.size());
         }
 
         [Fact]

@@ -89,11 +89,15 @@ namespace nirvana.Tests.Jobs
             each.Send(a.getName(), message("t2", 2));
             each.Send(b.getName(), message("t3", 3));
             each.Send(b.getName(), message("t4", 4));
+            string inFolder = RealmFixture.Unique("folder") + "/b11f";
+            nChannel c = client.createChannel(new nChannelAttributes(inFolder));
+            each.Send(inFolder, message("t5", 5));
             each.Execute(false);
 
-            Assert.True(RealmFixture.Eventually(() => b.getEventCount() == 4));
+            Assert.True(RealmFixture.Eventually(() => b.getEventCount() == 4 && c.getEventCount() == 1));
             Assert.Equal(new[] { "t0", "t1", "t2" }, tags(a));
             Assert.Equal(new[] { "t0", "t1", "t3", "t4" }, tags(b));
+            Assert.Equal(new[] { "t5" }, tags(c));
         }
 
         [Fact]

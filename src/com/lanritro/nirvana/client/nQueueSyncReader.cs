@@ -34,9 +34,8 @@ namespace com.lanritro.nirvana.client
         /// <returns>the next event in the queue</returns>
         public nConsumeEvent pop()
         {
-            // A timeout of -1 waits forever and a null selector is passed instead of the reader's
-            // own.
-            return pop(-1,null);
+            // A timeout of -1 waits forever.
+            return pop(-1,myContext.getSelector());
         }
         
         /// <summary>
