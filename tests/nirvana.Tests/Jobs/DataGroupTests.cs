@@ -69,25 +69,28 @@ namespace nirvana.Tests.Jobs
 
             IDataGroup parent = admin.DataGroups.CreateDataGroup("dg18-parent");
             IDataGroup child = parent.CreateDataGroup("dg18-child", ConflationBehaviour.Merge, TimeSpan.FromMilliseconds(50));
+            parent.CreateDataGroup("dg18-leaf");
             child.AddStream(stream);
             child.AddPublisher("someone@somewhere");
 
             Assert.Equal(new[] { "someone@somewhere" }, child.Publishers);
             Assert.Contains(stream, admin.DataGroups.Root.Streams.Select(s => s.Name));
-            using (Session other = open())
-            {
-                IDataGroup seen = other.DataGroups.GetDataGroup("dg18-parent");
-                IDataGroup seenChild = Assert.Single(seen.Children);
-                Assert.Equal("dg18-child", seenChild.Name);
-                Assert.Equal(new[] { "dg18-parent" }, seenChild.Parents.Select(g => g.Name));
-                Assert.Equal(new[] { stream }, seenChild.Streams.Select(s => s.Name));
-            }
+            using Session other = open();
+            IDataGroup seen = other.DataGroups.GetDataGroup("dg18-parent");
+            Assert.Equal(new[] { "dg18-child", "dg18-leaf" }, seen.Children.Select(g => g.Name).OrderBy(n => n));
+            IDataGroup seenChild = seen.Children.Single(g => g.Name == "dg18-child");
+            Assert.Equal(new[] { "dg18-parent" }, seenChild.Parents.Select(g => g.Name));
+            Assert.Equal(new[] { stream }, seenChild.Streams.Select(s => s.Name));
 
             child.RemoveStream(stream);
             child.RemovePublisher("someone@somewhere");
             parent.RemoveDataGroup(child);
+            admin.DataGroups.DeleteDataGroup("dg18-leaf");
             Assert.True(RealmFixture.Eventually(() => !child.Streams.Any() && !parent.Children.Any()));
+            Assert.Empty(parent.Streams);
             Assert.Empty(child.Publishers);
+            Assert.Empty(other.DataGroups.GetDataGroup("dg18-parent").Children);
+            Assert.Empty(other.DataGroups.GetDataGroup("dg18-child").Streams);
             admin.DataGroups.DeleteDataGroup("dg18-child");
             Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => admin.DataGroups.GetDataGroup("dg18-child"));
             Assert.Equal("dg18-parent", admin.DataGroups.GetDataGroup("dg18-parent").Name);
@@ -150,6 +153,8 @@ namespace nirvana.Tests.Jobs
         [Fact]
         public void AdminSessionsAreToldOfGroupAndStreamChanges()
         {
+            using Session changer = open();
+            IDataGroup a = changer.DataGroups.CreateDataGroup("dg20-a");
             using Session watcher = open(admin: true);
             ConcurrentQueue<string> seen = new ConcurrentQueue<string>();
             Func<IDataGroup, string> name = g => g.Name == realm.Server.RealmName ? "root" : g.Name;
@@ -160,9 +165,7 @@ namespace nirvana.Tests.Jobs
             watcher.DataGroups.StreamAdded += (s, e) => seen.Enqueue("stream added to " + name(e.Group));
             watcher.DataGroups.StreamRemoved += (s, e) => seen.Enqueue("stream removed from " + name(e.Group));
             Session member = open(stream: true);
-            using Session changer = open();
 
-            IDataGroup a = changer.DataGroups.CreateDataGroup("dg20-a");
             IDataGroup b = a.CreateDataGroup("dg20-b");
             b.AddStream(member.DataGroups.StreamId);
             b.RemoveStream(member.DataGroups.StreamId);
@@ -172,7 +175,7 @@ namespace nirvana.Tests.Jobs
 
             string[] expected =
             {
-                "stream added to root", "created dg20-a", "created dg20-b", "dg20-b added to dg20-a",
+                "stream added to root", "created dg20-b", "dg20-b added to dg20-a",
                 "stream added to dg20-b", "stream removed from dg20-b", "dg20-b removed from dg20-a",
                 "deleted dg20-b", "stream removed from root",
             };

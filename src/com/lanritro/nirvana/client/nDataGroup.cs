@@ -783,6 +783,15 @@ namespace com.lanritro.nirvana.client
         internal void initStreams(com.lanritro.nirvana.nbase.nDataGroup bgrp, nSession session, int priority)
         {
 	        System.Collections.Generic.IEnumerable<com.lanritro.nirvana.nbase.nDataStream> iter = bgrp.values();
+	        // The group then holds the reply's streams and child groups, no more.
+	        lock (this.myStreams)
+	        {
+	            this.myStreams.Clear();
+	        }
+	        lock (this.myGroups)
+	        {
+	            this.myGroups.Clear();
+	        }
 	        // Any failure part way through ends population quietly, leaving the lists partly
 	        // filled.
 	        try

@@ -189,8 +189,7 @@ namespace com.lanritro.nirvana.client {
                     bool go2 = false;
                     try {
                         // Lock order is the known groups first, then the deleted groups; the
-                        // group-deleted notice handler takes them one at a time, so it does not
-                        // reverse that order.
+                        // group-deleted notice handler takes them in the same order.
                         Monitor.Enter(myKnownDeletedDataGroups);
                         go2 = true;
                         // A duplicate ID here throws and is caught below, so the group is then
@@ -429,7 +428,9 @@ namespace com.lanritro.nirvana.client {
                         try {
                             // The listener is set on every returned group, even when it is null,
                             // so a null listener replaces any listener already on a known group.
-                            myGroup.setListener(listener);
+                            // The session-wide listener is not set again per group, so that each
+                            // notice reaches it once.
+                            myGroup.setListener(listener == myGroupListener ? null : listener);
                         } catch (nDataGroupDeletedException) {
                             //no-op already deleted
                         }
@@ -618,6 +619,17 @@ namespace com.lanritro.nirvana.client {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
                                 group = (nDataGroup) myKnownDataGroups.find(upd.getGroup().getID());
+                                // If the group is not known, it may have been deleted by this
+                                // session and parked in the deleted set. It is taken from there so
+                                // that its listeners still fire once and its parents are cleaned,
+                                // and that entry is then dropped.
+                                if (group == null) {
+                                    lock (myKnownDeletedDataGroups) {
+                                        group = (nDataGroup) myKnownDeletedDataGroups.find(upd.getGroup().getID());
+                                        if (group != null)
+                                            myKnownDeletedDataGroups.Remove(group.getID());
+                                    }
+                                }
                                 if (group != null) {
                                     myKnownDataGroups.Remove(group.getID());
                                     IEnumerable<nDataGroup> groups = myKnownDataGroups.Values;
@@ -634,23 +646,6 @@ namespace com.lanritro.nirvana.client {
                             } finally {
                                 if (go)
                                     Monitor.Exit(myKnownDataGroups);
-                            }
-                            // If the group is not known, it may have been deleted by this session
-                            // and parked in the deleted set. It is taken from there so that its
-                            // listeners still fire once, and that entry is then dropped.
-                            if (group == null) {
-                                go = false;
-                                try {
-                                    Monitor.Enter(myKnownDeletedDataGroups);
-                                    go = true;
-                                    group = (nDataGroup) myKnownDeletedDataGroups.find(upd.getGroup().getID());
-                                    if (group != null) {
-                                        myKnownDeletedDataGroups.Remove(group.getID());
-                                    }
-                                } finally {
-                                    if (go)
-                                        Monitor.Exit(myKnownDeletedDataGroups);
-                                }
                             }
                             if (group != null) {
                                 if (group.getListener() != null) {
@@ -669,9 +664,6 @@ namespace com.lanritro.nirvana.client {
                                 LinkedList<nDataGroup>.Enumerator it = toRemoveFrom.GetEnumerator();
                                 while (it.MoveNext()) {
                                     nDataGroup tmpg = it.Current;
-                                    // Parent groups are collected only while the group is still
-                                    // known. A group found only in the deleted set therefore has
-                                    // no parents to clean up.
                                     tmpg.removeFromList(group);
                                 }
                             }
