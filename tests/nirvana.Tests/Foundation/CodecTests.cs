@@ -88,7 +88,7 @@ namespace nirvana.Tests.Foundation
             output.writeByteArray(new byte[200]);
             output.flush();
             fEventInputStream input = new fEventInputStream(new MemoryStream(buffer.ToArray()), 100, true);
-            Assert.ThrowsAny<System.Exception>(() => input.readByteArray());
+            Assert.Equal("IO : Input exceeded input buffer size", Assert.Throws<System.Exception>(() => input.readByteArray()).Message);
         }
     }
 }

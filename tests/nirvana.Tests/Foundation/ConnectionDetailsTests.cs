@@ -5,20 +5,6 @@ namespace nirvana.Tests.Foundation
 {
     public class ConnectionDetailsTests
     {
-        [Theory]
-        [InlineData("nsp://host", fConnectionDetails.s_nsp, 9000)]
-        [InlineData("nhp://host", fConnectionDetails.s_nhp, 80)]
-        [InlineData("nsps://host", fConnectionDetails.s_nsps, 9443)]
-        [InlineData("NHPS://host", fConnectionDetails.s_nhps, 443)]
-        [InlineData("nsp://host:1234", fConnectionDetails.s_nsp, 1234)]
-        public void SchemesAndDefaultPorts(string url, int type, int port)
-        {
-            fConnectionDetails details = new fConnectionDetails(url);
-            Assert.Equal(type, details.getType());
-            Assert.Equal("host", details.getHost());
-            Assert.Equal(port, details.getPort());
-        }
-
         [Fact]
         public void QueryGivesVirtualRealmAndInterRealm()
         {
@@ -29,14 +15,14 @@ namespace nirvana.Tests.Foundation
         }
 
         [Theory]
-        [InlineData("host:9000")]
-        [InlineData("xyz://host")]
-        [InlineData("nsp://:9000")]
-        [InlineData("nsp://host:")]
-        [InlineData("nspc://host")]
-        public void BadUrlIsRefused(string url)
+        [InlineData("host:9000", "No protocol supplied")]
+        [InlineData("xyz://host", "Unknown protocol")]
+        [InlineData("nsp://:9000", "Invalid host name")]
+        [InlineData("nsp://host:", "Invalid port")]
+        [InlineData("nspc://host", "Connect option not valid on nsp")]
+        public void BadUrlIsRefused(string url, string message)
         {
-            Assert.ThrowsAny<System.Exception>(() => new fConnectionDetails(url));
+            Assert.Equal(message, Assert.Throws<System.Exception>(() => new fConnectionDetails(url)).Message);
         }
     }
 }

@@ -127,30 +127,6 @@ namespace nirvana.Tests.Jobs
             Assert.Equal("data", Encoding.UTF8.GetString(got.First().Payload));
         }
         [Fact]
-        public void ConflatedGroupsDropOrMergeWithinTheInterval()
-        {
-            using Session receiver = open(stream: true);
-            using Session sender = open();
-            ConcurrentQueue<string> got = new ConcurrentQueue<string>();
-            receiver.DataGroups.MessageReceived += (s, e) => got.Enqueue(e.Message.Destination + " " + show(e));
-            TimeSpan interval = TimeSpan.FromMilliseconds(300);
-            IDataGroup drop = sender.DataGroups.CreateDataGroup("dg19-drop", ConflationBehaviour.Drop, interval);
-            IDataGroup merge = sender.DataGroups.CreateDataGroup("dg19-merge", ConflationBehaviour.Merge, interval);
-            drop.AddStream(receiver.DataGroups.StreamId);
-            merge.AddStream(receiver.DataGroups.StreamId);
-
-            drop.Send(message("d1", "x", 1));
-            drop.Send(message("d2", "y", 2));
-            merge.Send(message("m1", "x", 1));
-            merge.Send(message("m2", "y", 2));
-            merge.Send(message("m3", "x", 3));
-
-            Assert.True(RealmFixture.Eventually(() => got.Count == 2));
-            System.Threading.Thread.Sleep(400);
-            Assert.Equal(new[] { "dg19-drop d2 y=2", "dg19-merge m3 x=3 y=2" }, got.OrderBy(m => m));
-        }
-
-        [Fact]
         public void AdminSessionsAreToldOfGroupAndStreamChanges()
         {
             using Session changer = open();

@@ -111,7 +111,8 @@ namespace nirvana.Tests.Jobs
             Assert.Equal(new long[] { 0, 1, 2 }, take(received, 3));
             consumer.Commit();
             consumer.Rollback();
-            Assert.Empty(take(received, 0));
+            IMessage none;
+            Assert.False(received.TryTake(out none, 300));
         }
 
         [Fact]
@@ -164,7 +165,8 @@ namespace nirvana.Tests.Jobs
             Assert.Equal(new long[] { 0, 1 }, take(received, 2));
             consumer.Commit();
             consumer.Rollback();
-            Assert.Empty(take(received, 0));
+            IMessage none;
+            Assert.False(received.TryTake(out none, 300));
         }
 
         [Fact]

@@ -94,10 +94,18 @@ namespace nirvana.Tests.Jobs
         }
 
         [Fact]
-        public void ServerTimeIsTheRealmsClock()
+        public void APauseEndsWhatWaitsAndServerTimeIsTheRealmsClock()
         {
             nSession client = nSessionFactory.create(new nSessionAttributes(realm.Url));
             client.init();
+            nQueueSyncReader reader = client.createQueue(new nChannelAttributes(RealmFixture.Unique("queue"))).createReader(new nQueueReaderContext());
+            System.Threading.Tasks.Task<nConsumeEvent> waiting = System.Threading.Tasks.Task.Run(() => reader.pop(30000));
+            System.Threading.Thread.Sleep(300);
+            client.pause(true);
+            Assert.True(waiting.Wait(3000));
+            Assert.Null(waiting.Result);
+            Assert.Throws<nSessionPausedException>(() => client.getServerTime());
+            client.resume();
             long before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             long serverTime = client.getServerTime();
             long after = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();

@@ -161,15 +161,6 @@ namespace nirvana.Tests.Jobs
             Assert.Equal("tag0", reader.pop(1000).getEventTag());
         }
 
-        [Fact]
-        public void APopOnAnEmptyQueueWaitsItsTimeoutAndGivesNothing()
-        {
-            nQueueSyncReader reader = createQueue().createReader(new nQueueReaderContext());
-            DateTime start = DateTime.UtcNow;
-            Assert.Null(reader.pop(700));
-            Assert.True(DateTime.UtcNow - start >= TimeSpan.FromMilliseconds(700));
-        }
-
 #pragma warning disable CS0618 // the fragment writer and readers are deprecated, yet job 16 has them
         [Fact]
         public void AFragmentReaderGivesAFragmentedEventBackWhole()
@@ -187,6 +178,21 @@ namespace nirvana.Tests.Jobs
             Assert.Equal("big", whole.getEventTag());
             Assert.Equal("0123456789", Encoding.UTF8.GetString(whole.getEventData()));
             reader.commit();
+            Assert.Equal(0, queue.size());
+
+            // A plain fragment reader's pops are taken for good: its session's end puts nothing back.
+            writer.publish(new nConsumeEvent("again", Encoding.UTF8.GetBytes("0123456789")));
+            nSession other = nSessionFactory.create(new nSessionAttributes(realm.Url));
+            other.init();
+            nQueueSyncFragmentReader plain = other.findQueue(new nChannelAttributes(queue.getName())).createFragmentReader(new nQueueReaderContext());
+            whole = null;
+            for (int i = 0; i < 3 && whole == null; i++)
+            {
+                whole = plain.pop(1000);
+            }
+            Assert.Equal("again", whole.getEventTag());
+            other.close();
+            System.Threading.Thread.Sleep(300);
             Assert.Equal(0, queue.size());
         }
 

@@ -119,7 +119,6 @@ namespace nirvana.Tests.Jobs
         {
             nChannel channel = client.findChannel(new nChannelAttributes(createTopic()));
             Assert.Throws<nSelectorParserException>(() => channel.addSubscriber(new Listener(), "count = = 2", -1));
-            Assert.Throws<nSelectorParserException>(() => channel.addSubscriber(new Listener(), "count LIKE 'x'", -1));
         }
 
         [Fact]

@@ -34,7 +34,6 @@ namespace com.lanritro.foundation.configuration
 		{
 			myGroupName = group;
 			myReadOnly = readOnly;
-			fConfigManager.addGroup(group, this);
 		}
 
 		public fConfigObject(string group, string description) : this(group, description, false, false)

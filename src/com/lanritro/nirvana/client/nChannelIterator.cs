@@ -214,8 +214,8 @@ namespace com.lanritro.nirvana.client
                 }
                 else
                 {
-                    // Any non-iterate response is turned into its exception here. A null response
-                    // returns null and drops through to the timeout check.
+                    // Any non-iterate response is turned into its exception here. A null response,
+                    // a wait that ended with no reply, passes through and null is returned below.
                     handleResponse(resp);
                 }
                 // A timeout that yields nothing returns null, as getNext(timeout) promises.

@@ -26,11 +26,6 @@ namespace com.lanritro.nirvana.nbase.events
             return myChannelAttributeId;
         }
 
-        public void setChannelAttributesId(long channelUniqueId)
-        {
-            myChannelAttributeId = channelUniqueId;
-        }
-
         public override void performRead(fEventInputStream ois)
         {
             base.performRead(ois);

@@ -31,11 +31,6 @@ namespace com.lanritro.nirvana.nbase.events
             return new nIndexedDurableViewerEvent();
         }
 
-        public int getCommand()
-        {
-            return myCommand;
-        }
-
         public long getDurableId()
         {
             return myDurableId;

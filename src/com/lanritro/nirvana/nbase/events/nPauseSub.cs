@@ -30,21 +30,6 @@ namespace com.lanritro.nirvana.nbase.events
             return new nPauseSub();
         }
 
-        public long getSubId()
-        {
-            return mySubId;
-        }
-
-        public String getSubject()
-        {
-            return mySubject;
-        }
-
-        public bool isPause()
-        {
-            return myIsPause;
-        }
-
         public override void performRead(fEventInputStream ois)
         {
             base.performRead(ois);
