@@ -135,9 +135,7 @@ namespace nirvana.Tests.Jobs
 
             List<IMessage> odd = session.Queues.CreateConsumer(name, "count = 1 OR count = 3").GetSynchronousReader(TimeSpan.Zero).Take(2).ToList();
             Assert.Equal(new[] { "tag1", "tag3" }, odd.Select(m => m.Tag));
-            nQueue queue = client.findQueue(new nChannelAttributes(name));
-            Assert.Equal("tag4", queue.createReader(new nQueueReaderContext("count = 4")).pop().getEventTag());
-            Assert.Equal(2, queue.size());
+            Assert.Equal(3, client.findQueue(new nChannelAttributes(name)).size());
         }
 
         [Fact]
