@@ -105,8 +105,9 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// The login on the raw stream: a subject, answered with "authenticated", or a SASL
-        /// exchange (selector 254) against the realm's users.
+        /// The login on the raw stream: a subject, answered with "authenticated" unless its user
+        /// has a password (that user logs in by SASL), or a SASL exchange (selector 254) against
+        /// the realm's users.
         /// </summary>
         private bool login()
         {
@@ -123,9 +124,10 @@ namespace RealmServerStandIn
                 return saslLogin(raw, rawOut);
             }
             mySubject = fSubject.parseFromExternal(raw);
-            new fDefaultResponse(true).writeExternal(rawOut);
+            bool allowed = password(userName()) == null;
+            new fDefaultResponse(allowed).writeExternal(rawOut);
             rawOut.flush();
-            return true;
+            return allowed;
         }
 
         private void dispatch(nEvent evt)

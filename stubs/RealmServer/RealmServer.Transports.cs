@@ -21,7 +21,7 @@ namespace RealmServerStandIn
 
         /// <summary>
         /// The users who log in with a password (SASL), by name. A login without a password is
-        /// taken whatever the user.
+        /// taken for any other user.
         /// </summary>
         public IDictionary<string, string> Users { get; } = new ConcurrentDictionary<string, string>();
 

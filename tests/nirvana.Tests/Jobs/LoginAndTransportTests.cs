@@ -98,6 +98,8 @@ namespace nirvana.Tests.Jobs
                 nRealmUnreachableException e = Assert.Throws<nRealmUnreachableException>(() => session.Initialize());
                 Assert.Contains("Authentication failed", e.Message);
             }
+            nSession plain = nSessionFactory.create(new nSessionAttributes(realm.Url), "alice");
+            Assert.Throws<nRealmUnreachableException>(() => plain.init());
         }
 
         [Theory]
