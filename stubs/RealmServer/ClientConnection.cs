@@ -107,7 +107,7 @@ namespace RealmServerStandIn
         /// <summary>
         /// The login on the raw stream: a subject, answered with "authenticated" unless its user
         /// has a password (that user logs in by SASL), or a SASL exchange (selector 254) against
-        /// the realm's users.
+        /// the realm's users. The session's subject is the user at the client's host.
         /// </summary>
         private bool login()
         {
@@ -125,6 +125,7 @@ namespace RealmServerStandIn
             }
             mySubject = fSubject.parseFromExternal(raw);
             bool allowed = password(userName()) == null;
+            mySubject = new fSubject(userName(), myClientHost);
             new fDefaultResponse(allowed).writeExternal(rawOut);
             rawOut.flush();
             return allowed;

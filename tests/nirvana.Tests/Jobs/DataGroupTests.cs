@@ -103,6 +103,7 @@ namespace nirvana.Tests.Jobs
 
             IDataGroup top = sender.DataGroups.CreateDataGroup("dg19-top");
             IDataGroup below = top.CreateDataGroup("dg19-below");
+            top.AddPublisher(sender.Subject);
             top.AddStream(receiver.DataGroups.StreamId);
             below.AddStream(receiver.DataGroups.StreamId);
             below.AddStream(sender.DataGroups.StreamId);
