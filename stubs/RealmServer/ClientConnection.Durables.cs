@@ -97,8 +97,9 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// Subscribes this session through a durable: the request back, then the events the durable
-        /// holds that wait (those not acknowledged), then what is published.
+        /// Subscribes this session through a durable (the channel's watchers are told): the request
+        /// back, then the events the durable holds that wait (those not acknowledged), then what is
+        /// published.
         /// </summary>
         private void subscribeDurable(nUserSubscribe request, Channel channel, Selector selector)
         {
@@ -110,6 +111,7 @@ namespace RealmServerStandIn
             }
             channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == durable.Id);
             channel.Subscriptions.Add(new Subscription(this, selector, durable.Id, request.sendPurge()));
+            myRealm.ConnectionChanged(channel, this, request.getSelector(), nConnectionUpdate.add, durable.Id);
             send(request);
             myRealm.Deliver(durable);
         }

@@ -26,12 +26,13 @@ namespace RealmServerStandIn
 
         /// <summary>
         /// The update that tells a channel's watchers that this session subscribed with the
-        /// selector (state 0), unsubscribed (1) or closed (2).
+        /// selector (state 0; through the durable of that id, if any), unsubscribed (1) or
+        /// closed (2). A subscribe names the session's transport and the durable.
         /// </summary>
-        internal nConnectionUpdate ConnectionUpdate(Channel channel, string selector, int state)
+        internal nConnectionUpdate ConnectionUpdate(Channel channel, string selector, int state, long nameId)
         {
             nConnectionUpdate update = state == nConnectionUpdate.add
-                ? new nConnectionUpdate(channel.Attributes, "nsp", connectionId(), mySubject, selector, "")
+                ? new nConnectionUpdate(channel.Attributes, myProtocol, connectionId(), mySubject, selector, myRealm.FindDurable(channel, nameId)?.Name ?? "")
                 : new nConnectionUpdate(channel.Attributes, connectionId(), state == nConnectionUpdate.close);
             update.setRequestId(0);
             return update;
@@ -166,7 +167,7 @@ namespace RealmServerStandIn
                     Subscription subscription = new Subscription(this, selector, asked.getNamedSubscriberID(), false);
                     channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == subscription.NameId);
                     channel.Subscriptions.Add(subscription);
-                    myRealm.ConnectionChanged(channel, this, asked.getSelector(), nConnectionUpdate.add);
+                    myRealm.ConnectionChanged(channel, this, asked.getSelector(), nConnectionUpdate.add, subscription.NameId);
                     replays.Add((channel, subscription, asked.getEID()));
                     return channel.Attributes;
                 }).ToArray());

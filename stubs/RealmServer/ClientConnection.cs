@@ -30,20 +30,22 @@ namespace RealmServerStandIn
         private readonly RealmServer myRealm;
         private readonly Stream myStream;
         private readonly string myClientHost;
+        private readonly string myProtocol;
         private fEventInputStream myIn;
         private fEventOutputStream myOut;
         private fSubject mySubject;
         private volatile bool isClosed;
 
         /// <summary>
-        /// A session over any transport: the stream carries the login and then the events; it is
-        /// disposed when the session ends.
+        /// A session over any transport (nsp, nsps, nhp, nhps, shm): the stream carries the login
+        /// and then the events; it is disposed when the session ends.
         /// </summary>
-        public ClientConnection(RealmServer realm, Stream stream, string clientHost)
+        public ClientConnection(RealmServer realm, Stream stream, string clientHost, string protocol)
         {
             myRealm = realm;
             myStream = stream;
             myClientHost = clientHost;
+            myProtocol = protocol;
         }
 
         public void Run()

@@ -27,9 +27,9 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// Serves the requests of one HTTP connection in turn.
+        /// Serves the requests of one HTTP connection (nhp or nhps) in turn.
         /// </summary>
-        public void Serve(Stream stream, string clientHost)
+        public void Serve(Stream stream, string clientHost, string protocol)
         {
             try
             {
@@ -48,7 +48,7 @@ namespace RealmServerStandIn
                     headers.TryGetValue("Connection-Type", out type);
                     if (type == "Connect")
                     {
-                        connect(stream, clientHost);
+                        connect(stream, clientHost, protocol);
                         return;
                     }
                     string expect;
@@ -97,7 +97,7 @@ namespace RealmServerStandIn
         /// through a pipe that the session's POSTs feed. The session ends when the client drops
         /// this connection, or the session ends it.
         /// </summary>
-        private void connect(Stream stream, string clientHost)
+        private void connect(Stream stream, string clientHost, string protocol)
         {
             string id = "nirvana" + Interlocked.Increment(ref myLastId);
             AnonymousPipeServerStream upstream = new AnonymousPipeServerStream(PipeDirection.Out);
@@ -117,7 +117,7 @@ namespace RealmServerStandIn
                     myUpstreams.Remove(id);
                 }
                 upstream.Dispose();
-            }), clientHost);
+            }), clientHost, protocol);
             new Thread(session.Run) { IsBackground = true, Name = "RealmServer session" }.Start();
             try
             {

@@ -61,15 +61,15 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// Tells the channel's watchers that a session subscribed (state 0), unsubscribed (1) or
-        /// closed (2).
+        /// Tells the channel's watchers that a session subscribed (state 0; through the durable
+        /// of that id, if any), unsubscribed (1) or closed (2).
         /// </summary>
-        internal void ConnectionChanged(Channel channel, ClientConnection session, string selector, int state)
+        internal void ConnectionChanged(Channel channel, ClientConnection session, string selector, int state, long nameId = -1)
         {
             List<ClientConnection> watchers;
             if (myConnectionWatchers.TryGetValue(channel.Id, out watchers))
             {
-                nConnectionUpdate update = session.ConnectionUpdate(channel, selector, state);
+                nConnectionUpdate update = session.ConnectionUpdate(channel, selector, state, nameId);
                 foreach (ClientConnection watcher in watchers.ToArray())
                 {
                     watcher.send(update);

@@ -45,7 +45,7 @@ namespace RealmServerStandIn
         /// </summary>
         public int StartTls(int port)
         {
-            return listen(port, client => new ClientConnection(this, secure(client), clientHost(client)).Run());
+            return listen(port, client => new ClientConnection(this, secure(client), clientHost(client), "nsps").Run());
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace RealmServerStandIn
         /// </summary>
         public int StartHttp(int port)
         {
-            return listen(port, client => http().Serve(client.GetStream(), clientHost(client)));
+            return listen(port, client => http().Serve(client.GetStream(), clientHost(client), "nhp"));
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace RealmServerStandIn
         /// </summary>
         public int StartHttps(int port)
         {
-            return listen(port, client => http().Serve(secure(client), clientHost(client)));
+            return listen(port, client => http().Serve(secure(client), clientHost(client), "nhps"));
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace RealmServerStandIn
             myListener = new TcpListener(IPAddress.Loopback, port);
             myListener.Start();
             Port = ((IPEndPoint)myListener.LocalEndpoint).Port;
-            myAcceptThread = new Thread(() => acceptLoop(myListener, client => new ClientConnection(this, client.GetStream(), clientHost(client)).Run())) { IsBackground = true, Name = "RealmServer accept " + Port };
+            myAcceptThread = new Thread(() => acceptLoop(myListener, client => new ClientConnection(this, client.GetStream(), clientHost(client), "nsp").Run())) { IsBackground = true, Name = "RealmServer accept " + Port };
             myAcceptThread.Start();
         }
 

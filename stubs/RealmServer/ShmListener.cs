@@ -102,7 +102,7 @@ namespace RealmServerStandIn
                 remove();
                 return;
             }
-            new ClientConnection(myRealm, new DuplexStream(input, output, remove), "localhost").Run();
+            new ClientConnection(myRealm, new DuplexStream(input, output, remove), "localhost", "shm").Run();
         }
     }
 }
