@@ -57,8 +57,14 @@ namespace RealmServerStandIn
                 {
                     case nManageNamedSub.sAdd:
                     case nManageNamedSub.sAddOrFail:
-                        durable = durable ?? myRealm.CreateDurable(channel, request.getName(), request.getEID(),
-                            (bool)sAskedShared.GetValue(request), (bool)sAskedSerial.GetValue(request), selectorText, selector);
+                        if (durable == null)
+                        {
+                            durable = myRealm.CreateDurable(channel, request.getName(), request.getEID(),
+                                (bool)sAskedShared.GetValue(request), (bool)sAskedSerial.GetValue(request), selectorText, selector);
+                            durable.Persistent = request.isPersistant();
+                            durable.ClusterWide = request.isClusterWide();
+                            durable.Priority = request.getPriorityEnabled();
+                        }
                         break;
                     case nManageNamedSub.sDel:
                         myRealm.DeleteDurable(durable);
@@ -74,7 +80,7 @@ namespace RealmServerStandIn
                         break;
                 }
                 IEnumerable<Durable> listed = durable != null ? new[] { durable } : myRealm.Durables(channel);
-                request.setList(describe(listed, d => request.createNamedObject(d.Name, d.Position, d.Id, true, false, false)));
+                request.setList(describe(listed, d => request.createNamedObject(d.Name, d.Position, d.Id, d.Persistent, d.ClusterWide, d.Priority)));
             }
             send(request);
         }

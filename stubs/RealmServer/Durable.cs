@@ -39,6 +39,15 @@ namespace RealmServerStandIn
 
         public bool Serial { get; private set; }
 
+        /// <summary>
+        /// The persistent, cluster-wide and priority flags of the request that added it.
+        /// </summary>
+        public bool Persistent { get; set; }
+
+        public bool ClusterWide { get; set; }
+
+        public bool Priority { get; set; }
+
         public string SelectorText { get; set; }
 
         public Selector Filter { get; set; }
