@@ -226,7 +226,7 @@ namespace RealmServerStandIn
 
         /// <summary>
         /// Answers the handshake with the request filled in: a new session id, this realm's name
-        /// and what the realm sees of the client (its address and user).
+        /// and listeners, and what the realm sees of the client (its address and user).
         /// </summary>
         private void handle(nServerHandshake request)
         {
@@ -236,7 +236,7 @@ namespace RealmServerStandIn
             request.setRealmName(myRealm.RealmName);
             request.setClientHostName(myClientHost);
             request.setClientUser(userName());
-            request.setServerRNames("nsp://" + myClientHost + ":" + myRealm.Port);
+            request.setServerRNames(string.Join(",", myRealm.ListenerNames));
             request.setMemberOfCluster(false);
             if (request.isEnableDataStream() && request.getDataStreamId() == null)
             {

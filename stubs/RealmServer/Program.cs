@@ -1,5 +1,5 @@
 // Stand-in for the realm server: starts it on 127.0.0.1, nsp on the port given (default 9000);
-// options add users with passwords and the other transports.
+// options name the realm and add users with passwords and the other transports.
 using System;
 using System.Net;
 using System.Threading;
@@ -9,20 +9,23 @@ namespace RealmServerStandIn
     public static class Program
     {
         /// <summary>
-        /// Arguments: [port] [--user name:password]... [--nsps port] [--nhp port] [--nhps port]
-        /// [--shm folder] [--multicast address:port].
+        /// Arguments: [port] [--name realm] [--user name:password]... [--nsps port] [--nhp port]
+        /// [--nhps port] [--shm folder] [--multicast address:port].
         /// </summary>
         public static void Main(string[] args)
         {
             int first = args.Length > 0 && !args[0].StartsWith("--") ? 1 : 0;
-            RealmServer server = new RealmServer();
+            int name = Array.IndexOf(args, "--name") + 1;
+            RealmServer server = name > 0 && name < args.Length ? new RealmServer(args[name]) : new RealmServer();
             server.Start(first == 1 ? int.Parse(args[0]) : 9000);
-            Console.WriteLine("Stand-in realm server listening on nsp://127.0.0.1:" + server.Port);
+            Console.WriteLine("Stand-in realm server " + server.RealmName + " listening on nsp://127.0.0.1:" + server.Port);
             for (int i = first; i + 1 < args.Length; i += 2)
             {
                 string value = args[i + 1];
                 switch (args[i])
                 {
+                    case "--name":
+                        break;
                     case "--user":
                         int colon = value.IndexOf(':');
                         if (colon < 1)

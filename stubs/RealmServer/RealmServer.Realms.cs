@@ -21,7 +21,7 @@ namespace RealmServerStandIn
         {
             get
             {
-                nRealm self = new nRealm(RealmName, new[] { "nsp://127.0.0.1:" + Port });
+                nRealm self = new nRealm(RealmName, ListenerNames);
                 self.setPublicKey(myPublicKey);
                 return self;
             }

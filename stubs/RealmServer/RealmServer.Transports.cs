@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -16,6 +17,7 @@ namespace RealmServerStandIn
     public partial class RealmServer
     {
         private readonly List<Action> myTransportStops = new List<Action>();
+        private readonly List<string> myListenerNames = new List<string>();
         private X509Certificate2 myCertificate;
         private HttpBridge myHttp;
 
@@ -24,6 +26,21 @@ namespace RealmServerStandIn
         /// taken for any other user.
         /// </summary>
         public IDictionary<string, string> Users { get; } = new ConcurrentDictionary<string, string>();
+
+        /// <summary>
+        /// The listeners this realm has started, under its own address: nsp, then the others in
+        /// the order they started.
+        /// </summary>
+        internal string[] ListenerNames
+        {
+            get
+            {
+                lock (myTransportStops)
+                {
+                    return new[] { "nsp://127.0.0.1:" + Port }.Concat(myListenerNames).ToArray();
+                }
+            }
+        }
 
         /// <summary>
         /// The certificate of the nsps and nhps listeners, self-signed for localhost, made when
@@ -45,7 +62,7 @@ namespace RealmServerStandIn
         /// </summary>
         public int StartTls(int port)
         {
-            return listen(port, client => new ClientConnection(this, secure(client), clientHost(client), "nsps").Run());
+            return listen("nsps", port, client => new ClientConnection(this, secure(client), clientHost(client), "nsps").Run());
         }
 
         /// <summary>
@@ -53,7 +70,7 @@ namespace RealmServerStandIn
         /// </summary>
         public int StartHttp(int port)
         {
-            return listen(port, client => http().Serve(client.GetStream(), clientHost(client), "nhp"));
+            return listen("nhp", port, client => http().Serve(client.GetStream(), clientHost(client), "nhp"));
         }
 
         /// <summary>
@@ -61,7 +78,7 @@ namespace RealmServerStandIn
         /// </summary>
         public int StartHttps(int port)
         {
-            return listen(port, client => http().Serve(secure(client), clientHost(client), "nhps"));
+            return listen("nhps", port, client => http().Serve(secure(client), clientHost(client), "nhps"));
         }
 
         /// <summary>
@@ -74,18 +91,20 @@ namespace RealmServerStandIn
             lock (myTransportStops)
             {
                 myTransportStops.Add(listener.Stop);
+                myListenerNames.Add("shm://" + path);
             }
         }
 
-        private int listen(int port, Action<TcpClient> serve)
+        private int listen(string protocol, int port, Action<TcpClient> serve)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
+            int actual = ((IPEndPoint)listener.LocalEndpoint).Port;
             lock (myTransportStops)
             {
                 myTransportStops.Add(listener.Stop);
+                myListenerNames.Add(protocol + "://127.0.0.1:" + actual);
             }
-            int actual = ((IPEndPoint)listener.LocalEndpoint).Port;
             new Thread(() => acceptLoop(listener, serve)) { IsBackground = true, Name = "RealmServer accept " + actual }.Start();
             return actual;
         }
@@ -112,6 +131,7 @@ namespace RealmServerStandIn
             {
                 stops = myTransportStops.ToArray();
                 myTransportStops.Clear();
+                myListenerNames.Clear();
             }
             foreach (Action stop in stops)
             {
