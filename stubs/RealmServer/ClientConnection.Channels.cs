@@ -66,7 +66,7 @@ namespace RealmServerStandIn
 
         /// <summary>
         /// Gives the channels asked for that exist, in the order asked, or, for an empty list,
-        /// every channel (in the folder, if one is given).
+        /// every channel (in the folder or below it, if one is given: "/p" gives "/p/..." ones).
         /// </summary>
         private void handle(nGetChannelList request)
         {
@@ -75,7 +75,7 @@ namespace RealmServerStandIn
                 List<nChannelAttributes> asked = request.getChannelList();
                 IEnumerable<Channel> found = asked.Count > 0
                     ? asked.Select(a => myRealm.FindChannel(a.getName())).Where(c => c != null)
-                    : myRealm.Channels.Where(c => request.getFolder() == null || c.Name.StartsWith(request.getFolder()));
+                    : myRealm.Channels.Where(c => request.getFolder() == null || c.Name.StartsWith("/" + request.getFolder().Trim('/') + "/"));
                 request.setChannelList(found.Select(c => c.Attributes).ToList());
             }
             send(request);
