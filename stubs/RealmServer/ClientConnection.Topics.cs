@@ -142,6 +142,8 @@ namespace RealmServerStandIn
         /// <summary>
         /// Subscribes to each channel named: the request back with, per entry, the channel's
         /// attributes or the error, then the stored events from each start event id asked for.
+        /// The request carries no purge flag, so each subscription is sent purge notices; the
+        /// client hands them only to the listeners that asked.
         /// </summary>
         private void handle(nFindAndSubscribe request)
         {
@@ -164,7 +166,7 @@ namespace RealmServerStandIn
                     {
                         return new nExceptionEvent(nExceptionFactory.nSelectorParser, e.Message, request.getRequestId());
                     }
-                    Subscription subscription = new Subscription(this, selector, asked.getNamedSubscriberID(), false);
+                    Subscription subscription = new Subscription(this, selector, asked.getNamedSubscriberID(), true);
                     channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == subscription.NameId);
                     channel.Subscriptions.Add(subscription);
                     myRealm.ConnectionChanged(channel, this, asked.getSelector(), nConnectionUpdate.add, subscription.NameId);

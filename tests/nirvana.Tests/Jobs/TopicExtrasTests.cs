@@ -114,7 +114,7 @@ namespace nirvana.Tests.Jobs
             using (IBatchedSubscription batch = session.Topics.CreateSubscriptionBatch())
             {
                 batch.CreateConsumer(a.getName()).MessageReceived += (s, e) => got.Add("a:" + e.Message.Tag);
-                batch.CreateConsumer(b.getName(), "count > 1", -1).MessageReceived += (s, e) => got.Add("b:" + e.Message.Tag);
+                batch.CreateConsumer(b.getName(), "count > 1", -1, true).MessageReceived += (s, e) => got.Add("b:" + (e is PurgeEventArgs ? "purge" : e.Message.Tag));
                 batch.Execute();
                 IProducer producer = session.Topics.CreateProducer(b.getName());
                 producer.Send(message("b1", 1));
@@ -124,6 +124,9 @@ namespace nirvana.Tests.Jobs
                 Assert.Equal("a:a0", tag);
                 Assert.True(got.TryTake(out tag, 5000));
                 Assert.Equal("b:b2", tag);
+                producer.Purge(1, 2);
+                Assert.True(got.TryTake(out tag, 5000));
+                Assert.Equal("b:purge", tag);
                 Assert.False(got.TryTake(out tag, 300));
             }
             IBatchedSubscription missing = session.Topics.CreateSubscriptionBatch();
