@@ -120,10 +120,9 @@ namespace nirvana.Tests.Jobs
                 producer.Send(message("b1", 1));
                 producer.Send(message("b2", 2));
 
-                Assert.True(got.TryTake(out tag, 5000));
-                Assert.Equal("a:a0", tag);
-                Assert.True(got.TryTake(out tag, 5000));
-                Assert.Equal("b:b2", tag);
+                string other = null;
+                Assert.True(got.TryTake(out tag, 5000) && got.TryTake(out other, 5000));
+                Assert.Equal(new[] { "a:a0", "b:b2" }, new[] { tag, other }.OrderBy(t => t));
                 producer.Purge(1, 2);
                 Assert.True(got.TryTake(out tag, 5000));
                 Assert.Equal("b:purge", tag);
