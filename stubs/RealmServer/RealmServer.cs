@@ -101,6 +101,10 @@ namespace RealmServerStandIn
             catch (ObjectDisposedException)
             {
             }
+            catch (InvalidOperationException)
+            {
+                // The listener was stopped before this loop first accepted.
+            }
         }
 
         private static string clientHost(TcpClient client)
