@@ -57,8 +57,14 @@ namespace RealmServerStandIn
                 {
                     case nManageNamedSub.sAdd:
                     case nManageNamedSub.sAddOrFail:
-                        durable = durable ?? myRealm.CreateDurable(channel, request.getName(), request.getEID(),
-                            (bool)sAskedShared.GetValue(request), (bool)sAskedSerial.GetValue(request), selectorText, selector);
+                        if (durable == null)
+                        {
+                            durable = myRealm.CreateDurable(channel, request.getName(), request.getEID(),
+                                (bool)sAskedShared.GetValue(request), (bool)sAskedSerial.GetValue(request), selectorText, selector);
+                            durable.Persistent = request.isPersistant();
+                            durable.ClusterWide = request.isClusterWide();
+                            durable.Priority = request.getPriorityEnabled();
+                        }
                         break;
                     case nManageNamedSub.sDel:
                         myRealm.DeleteDurable(durable);
@@ -74,7 +80,7 @@ namespace RealmServerStandIn
                         break;
                 }
                 IEnumerable<Durable> listed = durable != null ? new[] { durable } : myRealm.Durables(channel);
-                request.setList(describe(listed, d => request.createNamedObject(d.Name, d.Position, d.Id, true, false, false)));
+                request.setList(describe(listed, d => request.createNamedObject(d.Name, d.Position, d.Id, d.Persistent, d.ClusterWide, d.Priority)));
             }
             send(request);
         }
@@ -97,8 +103,9 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// Subscribes this session through a durable: the request back, then the events the durable
-        /// holds that wait (those not acknowledged), then what is published.
+        /// Subscribes this session through a durable (the channel's watchers are told): the request
+        /// back, then the events the durable holds that wait (those not acknowledged), then what is
+        /// published.
         /// </summary>
         private void subscribeDurable(nUserSubscribe request, Channel channel, Selector selector)
         {
@@ -110,6 +117,7 @@ namespace RealmServerStandIn
             }
             channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == durable.Id);
             channel.Subscriptions.Add(new Subscription(this, selector, durable.Id, request.sendPurge()));
+            myRealm.ConnectionChanged(channel, this, request.getSelector(), nConnectionUpdate.add, durable.Id);
             send(request);
             myRealm.Deliver(durable);
         }

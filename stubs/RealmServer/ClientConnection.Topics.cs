@@ -26,12 +26,13 @@ namespace RealmServerStandIn
 
         /// <summary>
         /// The update that tells a channel's watchers that this session subscribed with the
-        /// selector (state 0), unsubscribed (1) or closed (2).
+        /// selector (state 0; through the durable of that id, if any), unsubscribed (1) or
+        /// closed (2). A subscribe names the session's transport and the durable.
         /// </summary>
-        internal nConnectionUpdate ConnectionUpdate(Channel channel, string selector, int state)
+        internal nConnectionUpdate ConnectionUpdate(Channel channel, string selector, int state, long nameId)
         {
             nConnectionUpdate update = state == nConnectionUpdate.add
-                ? new nConnectionUpdate(channel.Attributes, "nsp", connectionId(), mySubject, selector, "")
+                ? new nConnectionUpdate(channel.Attributes, myProtocol, connectionId(), mySubject, selector, myRealm.FindDurable(channel, nameId)?.Name ?? "")
                 : new nConnectionUpdate(channel.Attributes, connectionId(), state == nConnectionUpdate.close);
             update.setRequestId(0);
             return update;
@@ -141,6 +142,8 @@ namespace RealmServerStandIn
         /// <summary>
         /// Subscribes to each channel named: the request back with, per entry, the channel's
         /// attributes or the error, then the stored events from each start event id asked for.
+        /// The request carries no purge flag, so each subscription is sent purge notices; the
+        /// client hands them only to the listeners that asked.
         /// </summary>
         private void handle(nFindAndSubscribe request)
         {
@@ -163,10 +166,10 @@ namespace RealmServerStandIn
                     {
                         return new nExceptionEvent(nExceptionFactory.nSelectorParser, e.Message, request.getRequestId());
                     }
-                    Subscription subscription = new Subscription(this, selector, asked.getNamedSubscriberID(), false);
+                    Subscription subscription = new Subscription(this, selector, asked.getNamedSubscriberID(), true);
                     channel.Subscriptions.RemoveAll(s => s.Session == this && s.NameId == subscription.NameId);
                     channel.Subscriptions.Add(subscription);
-                    myRealm.ConnectionChanged(channel, this, asked.getSelector(), nConnectionUpdate.add);
+                    myRealm.ConnectionChanged(channel, this, asked.getSelector(), nConnectionUpdate.add, subscription.NameId);
                     replays.Add((channel, subscription, asked.getEID()));
                     return channel.Attributes;
                 }).ToArray());

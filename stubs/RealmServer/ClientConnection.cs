@@ -30,20 +30,22 @@ namespace RealmServerStandIn
         private readonly RealmServer myRealm;
         private readonly Stream myStream;
         private readonly string myClientHost;
+        private readonly string myProtocol;
         private fEventInputStream myIn;
         private fEventOutputStream myOut;
         private fSubject mySubject;
         private volatile bool isClosed;
 
         /// <summary>
-        /// A session over any transport: the stream carries the login and then the events; it is
-        /// disposed when the session ends.
+        /// A session over any transport (nsp, nsps, nhp, nhps, shm): the stream carries the login
+        /// and then the events; it is disposed when the session ends.
         /// </summary>
-        public ClientConnection(RealmServer realm, Stream stream, string clientHost)
+        public ClientConnection(RealmServer realm, Stream stream, string clientHost, string protocol)
         {
             myRealm = realm;
             myStream = stream;
             myClientHost = clientHost;
+            myProtocol = protocol;
         }
 
         public void Run()
@@ -105,8 +107,9 @@ namespace RealmServerStandIn
         }
 
         /// <summary>
-        /// The login on the raw stream: a subject, answered with "authenticated", or a SASL
-        /// exchange (selector 254) against the realm's users.
+        /// The login on the raw stream: a subject, answered with "authenticated" unless its user
+        /// has a password (that user logs in by SASL), or a SASL exchange (selector 254) against
+        /// the realm's users. The session's subject is the user at the client's host.
         /// </summary>
         private bool login()
         {
@@ -123,9 +126,11 @@ namespace RealmServerStandIn
                 return saslLogin(raw, rawOut);
             }
             mySubject = fSubject.parseFromExternal(raw);
-            new fDefaultResponse(true).writeExternal(rawOut);
+            bool allowed = password(userName()) == null;
+            mySubject = new fSubject(userName(), myClientHost);
+            new fDefaultResponse(allowed).writeExternal(rawOut);
             rawOut.flush();
-            return true;
+            return allowed;
         }
 
         private void dispatch(nEvent evt)
@@ -221,7 +226,7 @@ namespace RealmServerStandIn
 
         /// <summary>
         /// Answers the handshake with the request filled in: a new session id, this realm's name
-        /// and what the realm sees of the client (its address and user).
+        /// and listeners, and what the realm sees of the client (its address and user).
         /// </summary>
         private void handle(nServerHandshake request)
         {
@@ -231,7 +236,7 @@ namespace RealmServerStandIn
             request.setRealmName(myRealm.RealmName);
             request.setClientHostName(myClientHost);
             request.setClientUser(userName());
-            request.setServerRNames("nsp://" + myClientHost + ":" + myRealm.Port);
+            request.setServerRNames(string.Join(",", myRealm.ListenerNames));
             request.setMemberOfCluster(false);
             if (request.isEnableDataStream() && request.getDataStreamId() == null)
             {
