@@ -239,16 +239,24 @@ namespace GarnoNia.Nirvana
 
                 var sessionAttr = new nSessionAttributes(this.urls.ToArray(), initialConnectionRetry);
                 var session = nSessionFactory.create(sessionAttr, (nReconnectHandler)this, this.creds);
-                session.addAsyncExceptionListener(this);
-                // The data-stream listener is passed only when Enable was set; otherwise null goes
-                // in and no messages reach MessageReceived. Cluster-failure behaviour is fixed
-                // here at init.
-                this.stream = session.init(disconnectIfClusterFails, dataStreamEnabled ? (nDataStreamListener)this : null);
-                // Group and stream change events are subscribed only when EnableAdmin was set
-                // before Initialize.
-                if (dataStreamAdminEnabled)
+                try
                 {
-                    session.getDataGroups((nDataGroupListener)this);
+                    session.addAsyncExceptionListener(this);
+                    // The data-stream listener is passed only when Enable was set; otherwise null goes
+                    // in and no messages reach MessageReceived. Cluster-failure behaviour is fixed
+                    // here at init.
+                    this.stream = session.init(disconnectIfClusterFails, dataStreamEnabled ? (nDataStreamListener)this : null);
+                    // Group and stream change events are subscribed only when EnableAdmin was set
+                    // before Initialize.
+                    if (dataStreamAdminEnabled)
+                    {
+                        session.getDataGroups((nDataGroupListener)this);
+                    }
+                }
+                catch
+                {
+                    session.close();
+                    throw;
                 }
 
                 // The field is assigned only after every step above has succeeded. If create or
