@@ -59,10 +59,12 @@ namespace com.lanritro.foundation.collections.multiq
             newNode.next = null;
 
             int priority = priorityObject.getPriority();
-            // Out-of-range priorities go to level 0. Priorities 0 to 9 index the arrays directly,
-            // so the queue needs at least 10 levels to accept them all.
-            if(priority <0 || priority>9)
+            // Negative priorities go to level 0 and priorities above the highest level go to the
+            // highest level; the others index the arrays directly.
+            if(priority <0)
                 priority =0;
+            else if(priority>myPriorityLevels - 1)
+                priority =myPriorityLevels - 1;
             
 
             // Append without locks. Link the new node after the tail with a compare-and-swap, then
@@ -121,8 +123,10 @@ namespace com.lanritro.foundation.collections.multiq
             {
                 fbase.fPrioritized data = myPreviousTop.value;
                 int priority = data.getPriority();
-                if (priority < 0 || priority > 9)
+                if (priority < 0)
                     priority = 0;
+                else if (priority > myPriorityLevels - 1)
+                    priority = myPriorityLevels - 1;
                 myHeads[priority] = myPreviousTop;
                 myPreviousTop = null;
                 pullCount++;
