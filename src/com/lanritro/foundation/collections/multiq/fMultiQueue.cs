@@ -84,7 +84,10 @@ namespace com.lanritro.foundation.collections.multiq
 
 	    public T top()
 	    {
-	        return myPopStrategy.top();
+		    lock (myQueues)
+		    {
+			    return myPopStrategy.top();
+		    }
 	    }
 
 	    public int size()
