@@ -782,8 +782,6 @@ namespace com.lanritro.foundation.drivers.configuration
 		public fMulticastConfig getClone()
 		{
 			// Starting from the default constructor, fields not copied here keep setup defaults.
-			// This includes myLocalBindingAdapter, which is reset to "", and the mode, which goes
-			// back to ACK.
 			fMulticastConfig config = new fMulticastConfig();
 
 			//Driver
@@ -805,6 +803,8 @@ namespace com.lanritro.foundation.drivers.configuration
 			config.myAckWindowSize = myAckWindowSize;
 			config.myMulticastUse = myMulticastUse;
 			config.myClientEstablishmentTimeout = myClientEstablishmentTimeout;
+			config.myMode = myMode;
+			config.myLocalBindingAdapter = myLocalBindingAdapter;
 
 			//DriverConfig
 			config.myAdapter = myAdapter;
