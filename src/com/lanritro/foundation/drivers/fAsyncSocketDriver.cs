@@ -126,20 +126,19 @@ namespace com.lanritro.foundation.drivers
 		}
 		
 		/// <summary>
-		/// Both branches take the text before the first colon, so the reverse lookup setting has no
-		/// effect on the result. An IPv6 endpoint such as "[::1]:80" would be cut at its first
-		/// colon.
+		/// Both branches take the endpoint's address text, so the reverse lookup setting has no
+		/// effect on the result.
 		/// </summary>
 		public override fConnectionDetails getConnectionDetails()
 		{
 			System.String host;
             if (fConnectionDetails.sEnableReverseDNSLookups)
             {
-                host = remoteEP.ToString().Split(':')[0];
+                host = remoteEP.Address.ToString();
             }
             else
             {
-                host = remoteEP.ToString().Split(':')[0];
+                host = remoteEP.Address.ToString();
             }
 
 			int port = 0;
