@@ -215,11 +215,11 @@ public class fConnectionDetails : fBaseObject, fExternalable {
         }
         String proto = aURL.Substring(0, pos).ToLower();
 
-        // Any protocol other than shm that contains an m or a c passes this check, but only a c is
-        // stripped off and sets connect. The multiplex flag is never set here. Because tmp is
+        // Any protocol other than shm that contains an m or a c passes this check, but only a
+        // trailing c is stripped off and sets connect. The multiplex flag is never set here. Because tmp is
         // always less than Length, everything from the last c onwards is cut.
         if (!proto.Equals("shm") && (proto.LastIndexOf("m") != -1 || proto.LastIndexOf("c") != -1)) {
-            if (proto.LastIndexOf("c") != -1) {
+            if (proto.EndsWith("c")) {
                 connect = true;
                 int tmp = proto.LastIndexOf("c");
                 if (tmp == proto.Length) {
@@ -372,8 +372,8 @@ public class fConnectionDetails : fBaseObject, fExternalable {
 
     public String parseSHMPath(String path) {
         // Absolute paths and drive-letter paths are returned unchanged. Other paths without a
-        // colon have their first segment dropped, and the rest are joined with no separators. For
-        // example, "a/b/c" becomes "/bc".
+        // colon have their first segment dropped, and the rest are joined with slashes. For
+        // example, "a/b/c" becomes "/b/c".
         if (path.StartsWith("/")) {
             return path;
         }
@@ -381,6 +381,7 @@ public class fConnectionDetails : fBaseObject, fExternalable {
             String[] bits = path.Split(new char[] { '/' });
             String Path = "/";
             for (int i = 1; i < bits.Length; i++) {
+                if (i > 1) Path += "/";
                 Path += bits[i];
             }
             return Path;
