@@ -95,7 +95,12 @@ namespace com.lanritro.foundation.drivers {
 				// entry, including these on failure, then gets a plain attempt.
 				if (details.getType() == 3 && details.useConnect()) {
 					// We should be able to connect to do it directly via a get URL or if a proxy is present construct a tunnel
-					Uri proxyURI = WebProxy.GetDefaultProxy().Address;
+					Uri proxyURI = null;
+					try {
+						proxyURI = WebProxy.GetDefaultProxy().Address;
+					} catch (Exception e) {
+						fLogger.log.report(4, e);
+					}
 					if (proxyURI != null) {
                         Uri sslUri = null;
 
@@ -107,16 +112,21 @@ namespace com.lanritro.foundation.drivers {
                         else
                             sslUri = new Uri("https://" + details.getHost() + ":" + details.getPort());
 						
-						System.Net.Sockets.Socket ssl = getProxySocket( proxyURI, sslUri );
+						System.Net.Sockets.Socket ssl = null;
+						try {
+							ssl = getProxySocket( proxyURI, sslUri );
+						} catch (Exception e) {
+							fLogger.log.report(4, e);
+						}
 						// Inside the proxy tunnel the server is reached as type 2 (the SSL socket
 						// driver) on the same host and port, rather than as a URL driver.
 						fConnectionDetails directURL = new fConnectionDetails( 2, details.getHost(), details.getPort(), "" );
-						d = attemptConnection( directURL, creds, ssl );
+						d = (ssl == null) ? null : attemptConnection( directURL, creds, ssl );
 						if (d != null) {
 							fLogger.println(6, "Connection: Direct connect to server via proxy successful");
 							return d;
                         }
-                        else {
+                        else if (ssl != null) {
 						    // A tunnel that failed to yield a driver is closed here before falling
 						    // back to connecting the entry without a proxy.
 						    ssl.Close();
@@ -333,10 +343,10 @@ namespace com.lanritro.foundation.drivers {
 		
 		public static System.Net.Sockets.Socket getProxySocket( Uri proxy, Uri url ) {
 			IPHostEntry ipHostInfo = System.Net.Dns.GetHostEntry( proxy.Host );
-            // Only the first resolved address is used, and the socket is created for IPv4, so the
-            // proxy host must resolve to an IPv4 address first.
+            // Only the first resolved address is used, and the socket is created for that
+            // address's family.
             IPAddress ipAddress = ipHostInfo.AddressList[0];
-            System.Net.Sockets.Socket sender = new System.Net.Sockets.Socket( System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp );
+            System.Net.Sockets.Socket sender = new System.Net.Sockets.Socket( ipAddress.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp );
             IPEndPoint remoteEP = new IPEndPoint(ipAddress, proxy.Port);
             sender.Connect(remoteEP);
 	
