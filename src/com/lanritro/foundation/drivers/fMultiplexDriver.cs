@@ -20,6 +20,10 @@ namespace com.lanritro.foundation.drivers
 
             public override void Close()
             {
+                if (!myDriver.isClosed && myDriver.myManager.isConnected() && Length > 0)
+                {
+                    Flush();
+                }
                 base.Close();
                 try
                 {
