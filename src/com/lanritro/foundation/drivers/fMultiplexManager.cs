@@ -398,25 +398,31 @@ namespace com.lanritro.foundation.drivers
 		/// </summary>
         private fMultiplexDriver find(long id)
         {
-            fMultiplexIndex index = getIndex(id);
-            if (index != null)
+            lock (this)
             {
-                return index.myDriver;
+                fMultiplexIndex index = getIndex(id);
+                if (index != null)
+                {
+                    return index.myDriver;
+                }
+                return null;
             }
-            return null;
         }
 		/// <summary>
 		/// Remove an fsm instance
 		/// </summary>
         private fMultiplexDriver remove(long id)
         {
-            fMultiplexIndex index = getIndex(id);
-            if (index != null)
+            lock (this)
             {
-                myInstances.Remove(index);
-                return index.myDriver;
+                fMultiplexIndex index = getIndex(id);
+                if (index != null)
+                {
+                    myInstances.Remove(index);
+                    return index.myDriver;
+                }
+                return null;
             }
-            return null;
         }
         private fMultiplexIndex getIndex(long id)
         {
