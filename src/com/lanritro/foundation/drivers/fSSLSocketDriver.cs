@@ -56,7 +56,7 @@ namespace com.lanritro.foundation.drivers
             if (fLogger.isDebugEnabled())
                 startTime = DateTime.Now;
 
-            SslProtocols protocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default;
+            SslProtocols protocols = SslProtocols.Tls12 | SslProtocols.Tls13;
             //Authenticate server
             if (fConnectionSettings.Certificate == null)
                 sslStream.AuthenticateAsClient(hostName, ((fLoginContextSSLAttributes)myAuthHandler).getCerts(), protocols, true);
