@@ -163,7 +163,7 @@ namespace com.lanritro.foundation.drivers
 			{
                 try
                 {
-                    if (e.SocketError == SocketError.Success)
+                    if (e.SocketError == SocketError.Success && e.BytesTransferred > 0)
                     {
                         lock (_receiveBuffer)
                         {

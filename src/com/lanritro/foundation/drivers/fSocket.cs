@@ -48,8 +48,8 @@ namespace com.lanritro.foundation.drivers
         {
 
 
-            createSocket(host, port);
             socketSetup();
+            createSocket(host, port);
         }
         /// <summary>
         /// Connects to the first address DNS returns. If the connect completes asynchronously, the
@@ -91,13 +91,20 @@ namespace com.lanritro.foundation.drivers
                 if (!myActualSocket.ConnectAsync(completeArgs))
                 {
                     OnSocketConnectCompleted(this, completeArgs);
+                    if (socketFailed)
+                    {
+                        socketFailed = false;
+                        throw new SocketException();
+                    }
                 }
                 else
                 {
                     //client timeout
-                    Monitor.Wait(this, 60000);
-                    // If the wait ends by timeout with no failure reported, no exception is thrown
-                    // here.
+                    if (!Monitor.Wait(this, 60000))
+                    {
+                        socketFailed = true;
+                    }
+                    // A wait that ends by timeout is treated as a failure.
                     if (socketFailed)
                     {
                         socketFailed = false;
@@ -175,9 +182,9 @@ namespace com.lanritro.foundation.drivers
 
             lock (_receiveSocketArgs)
             {
-                // When a receive fails, receiving stays true and the loop stops, so any later
-                // ReceiveAsync call returns without doing anything.
-                if (e.SocketError != SocketError.Success)
+                // When a receive fails or the peer closes, receiving stays true and the loop stops,
+                // so any later ReceiveAsync call returns without doing anything.
+                if (e.SocketError != SocketError.Success || e.BytesTransferred == 0)
                 {
                     return;
                 }
@@ -224,6 +231,12 @@ namespace com.lanritro.foundation.drivers
                 _sendToken.SendComplete = false;
                 _sendToken.LastOperation = SendToken.Send;
                 willRaiseEvent = myActualSocket.SendAsync(_sendSocketArgs);
+                if (!willRaiseEvent)
+                {
+                    // A synchronous completion does not raise Completed, so the callback is run here.
+                    willRaiseEvent = true;
+                    SendCallback(myActualSocket, _sendSocketArgs);
+                }
                 while (!_sendToken.SendComplete)
                 {
                     Monitor.Wait(sendLock,10);
@@ -245,10 +258,10 @@ namespace com.lanritro.foundation.drivers
         {
 
             {
-                Boolean willRaiseEvent = myActualSocket.SendAsync(_sendSocketArgs);
                 SendToken _sendToken = (SendToken)_sendSocketArgs.UserToken;
                 _sendToken.SendComplete = false;
                 _sendToken.LastOperation = SendToken.Resend;
+                Boolean willRaiseEvent = myActualSocket.SendAsync(_sendSocketArgs);
                 if (!willRaiseEvent)
                 {
                     SendCallback(myActualSocket, _sendSocketArgs);
@@ -266,20 +279,21 @@ namespace com.lanritro.foundation.drivers
                 sending = false;
                 lock (sendLock)
                 {
+                    _sendToken.SendComplete = true;
                     Monitor.Pulse(sendLock);
                 }
                 return;
             }
             // On a short send, the buffer window is moved forward by the bytes transferred and the
-            // remainder is sent. For example, with a Count of 100 and 60 bytes sent, the next send
-            // covers offset 60 with a count of 40.
+            // remainder is sent. For example, with an Offset of 0, a Count of 100 and 60 bytes sent,
+            // the next send covers offset 60 with a count of 40.
             if (e.BytesTransferred != e.Count)
             {
                 if (e.BytesTransferred < e.Count)
                 {
                     lock (sendLock)
                     {
-                        e.SetBuffer(e.Buffer, e.BytesTransferred, e.Count - e.BytesTransferred);
+                        e.SetBuffer(e.Buffer, e.Offset + e.BytesTransferred, e.Count - e.BytesTransferred);
                         ResendAsync(e);
                     }
                     return;
