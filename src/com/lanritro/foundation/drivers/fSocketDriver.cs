@@ -181,8 +181,9 @@ namespace com.lanritro.foundation.drivers
 			e.SetBuffer(buffer,0,buffer.Length);
 			e.UserToken = mySocket;
 			e.RemoteEndPoint = remoteEP;
-			mySocket.SendAsync(e);
-			e.SetBuffer(null,0,0);
+			e.Completed += delegate(object sender, SocketAsyncEventArgs args) { args.SetBuffer(null,0,0); };
+			if(!mySocket.SendAsync(e))
+				e.SetBuffer(null,0,0);
 		}
 
 		#endregion
