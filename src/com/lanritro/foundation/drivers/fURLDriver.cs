@@ -224,7 +224,7 @@ namespace com.lanritro.foundation.drivers
 		public void setHTTPURLParameter(string param)
 		{
 			sMyServletParam = param;
-			sMyServlet = "/com.lanritro.foundation.drivers.servlets.fServletProxy" + sMyServletParam;
+			sMyServlet = "/com.lanritro.foundation.drivers.servlets.fServletProxy";
 		}
 
 		public override fConnectionDetails getConnectionDetails()
