@@ -101,6 +101,10 @@ namespace com.lanritro.foundation.drivers
 
         public override void Close()
         {
+			if (ms.CanWrite)
+			{
+				Flush();
+			}
 			ms.Close();
         }
 
