@@ -344,7 +344,13 @@ namespace com.lanritro.foundation.drivers.multicast.client
 					}
 					myBufferIdx = myExpectedId;
 					myBufSize = 0;
-					wp = 0;
+					wp = (int) (buf.getId() - myBufferIdx);
+					if (wp >= myArray.Length)
+					{
+						myStream.bufferOverRun();
+						reset();
+						return;
+					}
 				}
 				else
 				{
