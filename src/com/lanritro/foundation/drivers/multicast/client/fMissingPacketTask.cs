@@ -109,6 +109,10 @@ namespace com.lanritro.foundation.drivers.multicast.client
 
 						if(missingOffset < 0)
 						{
+							lock (this)
+							{
+								this.taskQueued = false;
+							}
 							return;
 						}
 						if (missingOffset >= 0 || myBuffers.getExpectedId() <= myBuffers.getLatestBufferId())
