@@ -91,11 +91,12 @@ namespace com.lanritro.foundation.drivers.multicast.crypto
 		
 		public override void update(byte[] data, int offset, int len)
 		{
-			myDigest.TransformFinalBlock(data, offset, len);
+			myDigest.TransformBlock(data, offset, len, null, 0);
 		}
 		
 		public override byte[] digest()
 		{
+			myDigest.TransformFinalBlock(new byte[0], 0, 0);
 			return myDigest.Hash;
 		}
 		
@@ -150,6 +151,7 @@ namespace com.lanritro.foundation.drivers.multicast.crypto
        public override byte[] digest()
        {
            byte[] backup = new byte[8];
+           myDigest.TransformFinalBlock(new byte[0], 0, 0);
            byte[] tmp = myDigest.Hash;
            Array.Copy(tmp, 0, backup, 4, 4);
            return backup;
