@@ -5,15 +5,31 @@ namespace com.lanritro.foundation
     public class fMutex
     {
         private ManualResetEvent mutex = new ManualResetEvent(false);
+        private bool signaled;
         public void Wait()
         {
-            mutex.WaitOne();
-            mutex.Reset();
+            while (true)
+            {
+                mutex.WaitOne();
+                lock (mutex)
+                {
+                    if (signaled)
+                    {
+                        signaled = false;
+                        mutex.Reset();
+                        return;
+                    }
+                }
+            }
         }
 
         public void Notify()
         {
-            mutex.Set();
+            lock (mutex)
+            {
+                signaled = true;
+                mutex.Set();
+            }
         }
     }
 }
