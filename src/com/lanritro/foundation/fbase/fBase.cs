@@ -44,9 +44,9 @@ namespace com.lanritro.foundation.fbase {
             /// '=' does not represent anything and should be excluded from the
             /// calculation for size of the byte array
             int padding = 0;
-            // Counts trailing '=' from the end; an empty string throws here because charAt(-1) is
-            // out of range.
-            for (int i = base64.Length - 1; charAt(base64, i) == '='; i--) {
+            // Counts trailing '=' from the end, stopping at the start of the string, so an empty
+            // string has no padding.
+            for (int i = base64.Length - 1; i >= 0 && charAt(base64, i) == '='; i--) {
                 padding++;
             }
 
