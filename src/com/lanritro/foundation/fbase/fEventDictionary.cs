@@ -47,6 +47,7 @@ namespace com.lanritro.foundation.fbase
 			}
 			else
 			{
+				myHash = new fSortedList<String, Object>();
 				isValidDictionary = false;
 			}
 		}
@@ -661,7 +662,7 @@ namespace com.lanritro.foundation.fbase
 			String result = "";
 			foreach (KeyValuePair<string, object> entry in myHash)
 			{
-				if ((myHash.ContainsKey(entry.Key) == false))
+				if ((myHash.ContainsKey(entry.Key) == true))
 				{
 					result = result + entry.Key + sMyDelimiter + entry.Value + ",";
 				}
