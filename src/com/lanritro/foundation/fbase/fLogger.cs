@@ -147,7 +147,7 @@ namespace com.lanritro.foundation.fbase {
                 String sdata = "[" + sDateStr + "]," + val;
                 // The size check runs only when the output is a StreamWriter, so console output
                 // never rolls. The closing marker goes into the old file before it is rolled.
-                if ((myPs.GetType() == typeof(StreamWriter)) && (myLogFile.BaseStream.Length > myMaxSize))
+                if ((myPs.GetType() == typeof(StreamWriter)) && (myLogFile != null) && (myLogFile.BaseStream.Length > myMaxSize))
                 {
                     myPs.WriteLine("<<<<<<<<<< Log has been closed and a new one created >>>>>>>>>>>>");
                     rollLogFile();
