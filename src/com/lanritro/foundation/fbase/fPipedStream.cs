@@ -221,7 +221,15 @@ namespace com.lanritro.foundation.fbase
 
         public override void WriteByte(byte value)
         {
-            myIn.WriteByte(value);
+            lock (myIn)
+            {
+                myIn.WriteByte(value);
+                myIn.Flush();
+            }
+            lock (myOut)
+            {
+                Flush();
+            }
         }
         #endregion
     }
