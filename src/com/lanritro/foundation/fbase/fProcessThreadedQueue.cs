@@ -269,7 +269,7 @@ namespace com.lanritro.foundation.fbase
         private void pop()
         {
             //Is this a new L/HWM change?
-            if (suspended && myQueue.size() <= myLowWaterMark && myLowWaterMark != -1 && suspended)
+            if (suspended && myQueue.size() - 1 <= myLowWaterMark && myLowWaterMark != -1 && suspended)
             {
                 //Remove suspension
                 suspended = false;
