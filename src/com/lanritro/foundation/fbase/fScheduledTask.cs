@@ -40,11 +40,11 @@ namespace com.lanritro.foundation.fbase
 
             execute();
             long time = reSchedule();
-            // A return of -1 leaves the timer as it is; any other value just resets the timer to
-            // the original period, so the returned delay itself is not used.
+            // A return of -1 leaves the timer as it is; any other value becomes the new delay
+            // and period of the timer.
             if (time != -1)
             {
-                timer.Change(myTime, myTime);
+                timer.Change(time, time);
             }
            
         }
