@@ -9,8 +9,8 @@ namespace com.lanritro.foundation.fbase
 		private static readonly DateTime Jan1st1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		private static readonly List<fMinuteListener> myMinuteListeners = new List<fMinuteListener>();
 		private static fTimer.fInternalTimer myActualTimer;
-		private static fTimer sMyTimer = new fTimer();
 		private static bool sIsRunning = false;
+		private static fTimer sMyTimer = new fTimer();
 		private static long tickSize = 50;
 		private long myAdjustment;
 		private long myCheckLong;
@@ -145,6 +145,7 @@ namespace com.lanritro.foundation.fbase
 							myTimer.myLastMilliseconds = (long)(DateTime.UtcNow - Jan1st1970).TotalMilliseconds;
 							if (cnt == 10)
 							{
+								cnt = 0;
 								if (lastMin < myTimer.myLastMilliseconds)
 								{
 									for (var i = 0; i < myMinuteListeners.Count; i++)
