@@ -13,10 +13,10 @@ namespace com.lanritro.foundation.io
     {
         private readonly fConnection myConnection;
         /// <summary>
-        /// Shared by every keep-alive instance, so changing it for one connection changes it for
-        /// all.
+        /// Default interval shared by every keep-alive instance created afterwards.
         /// </summary>
         public static long sKeepAliveTimer = 60000;
+        private long myKeepAliveTimer;
         private readonly Timer timer;
         private long myNextHeartBeat = 0;
         protected long lastEventCount = 0;
@@ -32,20 +32,20 @@ namespace com.lanritro.foundation.io
         {
             this.myConnection = connection;
 
-            // Any IPC connection drops the shared interval to 10 seconds for every connection
-            // created afterwards.
+            myKeepAliveTimer = sKeepAliveTimer;
+            // An IPC connection uses its own interval of 10 seconds.
             if (myConnection.getDriver().isIPC())
             {
                 /*
                  * Reduced timer for IPC connections as the connection.close() doesn't run unless a KeepAlive is triggered
                  * in the local case. Thus a connection can be left open for a minute or more if a client dies.
                  */
-                sKeepAliveTimer = 10000;
+                myKeepAliveTimer = 10000;
             }
 
             // Start the KeepAlive Task
-            timer = new Timer(CheckStatus, null, sKeepAliveTimer, sKeepAliveTimer);
-            fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Scheduling initial keep alive in " + sKeepAliveTimer + " ms");
+            timer = new Timer(CheckStatus, null, myKeepAliveTimer, myKeepAliveTimer);
+            fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Scheduling initial keep alive in " + myKeepAliveTimer + " ms");
         }
 
         public static void setupKeepAliveThreadPool()
@@ -81,12 +81,13 @@ namespace com.lanritro.foundation.io
         public void setKeepAliveTime(long newTime)
         {
             sKeepAliveTimer = newTime;
+            myKeepAliveTimer = newTime;
             if (myConnection.getDriver().isIPC())
             {
-                sKeepAliveTimer = 10000;
+                myKeepAliveTimer = 10000;
             }
             // Adds 2 seconds to the first due time only. Later ticks use the plain interval.
-            timer.Change(sKeepAliveTimer + 2000, sKeepAliveTimer);
+            timer.Change(myKeepAliveTimer + 2000, myKeepAliveTimer);
         }
 
         /// <summary>
@@ -95,7 +96,7 @@ namespace com.lanritro.foundation.io
         /// <returns>the Keep Alive Timer value in ms</returns>
         public long getKeepAliveTime()
         {
-            return sKeepAliveTimer;
+            return myKeepAliveTimer;
 
         }
 
@@ -143,21 +144,20 @@ namespace com.lanritro.foundation.io
         {
             if (myConnection.isAlive())
             {
-                // The timer is re-armed only on the first call. Later calls leave its period
-                // unchanged.
+                // The first call sets the initial heartbeat; every call re-arms the timer.
                 if (myNextHeartBeat == 0)
                 {
-                    if (sKeepAliveTimer != 0)
+                    if (myKeepAliveTimer != 0)
                     {
-                        myNextHeartBeat = sKeepAliveTimer;
+                        myNextHeartBeat = myKeepAliveTimer;
                     }
                     else
                     {
                         // A zero interval falls back to 60 seconds for the first heartbeat.
                         myNextHeartBeat = 60000;
                     }
-                    timer.Change(myNextHeartBeat, sKeepAliveTimer);
                 }
+                timer.Change(myNextHeartBeat, myKeepAliveTimer);
 
                 if (sentKA)
                 {
@@ -166,7 +166,7 @@ namespace com.lanritro.foundation.io
 
                 if (sentKA)
                 {
-                    fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Scheduling keep alive in " + sKeepAliveTimer + " ms");
+                    fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Scheduling keep alive in " + myKeepAliveTimer + " ms");
                 }
 
             }
@@ -198,7 +198,7 @@ namespace com.lanritro.foundation.io
             // We only care about allowing a bit of extra drift at the end of the KeepAlive
             long drift = (currentTicks - myConnection.myLastRxTime) + 1000;
 
-            long timeFrame = fConnectionSettings.sPermittedMissedKeepAlives * sKeepAliveTimer;
+            long timeFrame = fConnectionSettings.sPermittedMissedKeepAlives * myKeepAliveTimer;
 
             if (drift >= timeFrame)
             {
@@ -233,7 +233,7 @@ namespace com.lanritro.foundation.io
                 return;
             }
             if ((myConnection.getQueueSize() == 0 && !myConnection.inWrite)
-                || (myConnection.inWrite && myConnection.inWriteLastEventRXCount == myConnection.getEventRxCount() && myConnection.inWriteTime >= sKeepAliveTimer))
+                || (myConnection.inWrite && myConnection.inWriteLastEventRXCount == myConnection.getEventRxCount() && myConnection.inWriteTime >= myKeepAliveTimer))
             {
                 // If connection queue is empty (or the write is stuck) we will send a keep alive
 
@@ -246,9 +246,9 @@ namespace com.lanritro.foundation.io
 
                 // if its longer than out keep alive time then we should time out since its a good idea to send a
                 // keep alive else we just schedule it again for the remainder of the KeepAlive Interval
-                if (s >= sKeepAliveTimer)
+                if (s >= myKeepAliveTimer)
                 {
-                    myNextHeartBeat = sKeepAliveTimer;
+                    myNextHeartBeat = myKeepAliveTimer;
                     fLogger.println(0, "IO : [" + myConnection.id + "] KeepAlive> Sending keep alive packet");
                     fBaseEvent keepAlive = myConnection.myFactory.getKeepAlive(myConnection);
 
@@ -267,7 +267,7 @@ namespace com.lanritro.foundation.io
                 else
                 {
                     // Re-schedule the task to be run at KeepAlive timer value
-                    s = sKeepAliveTimer - s;
+                    s = myKeepAliveTimer - s;
                     if (s < 0)
                     {
                         myNextHeartBeat = 1000;
@@ -290,7 +290,7 @@ namespace com.lanritro.foundation.io
             }
             else
             {
-                myNextHeartBeat = sKeepAliveTimer;
+                myNextHeartBeat = myKeepAliveTimer;
                 fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Not required, setting next heart beat time to be " + myNextHeartBeat + " ms");
                 reSchedule(false);
             }
