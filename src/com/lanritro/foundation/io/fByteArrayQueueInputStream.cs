@@ -62,12 +62,18 @@ namespace com.lanritro.foundation.io
 
         /// <summary>
         /// Declared with new, so it runs only when called through this type. A call made through a
-        /// Stream reference leaves _isClosed false.
+        /// Stream reference reaches Dispose, which also sets _isClosed.
         /// </summary>
         public new void Close()
         {
             base.Close();
             _isClosed = true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            _isClosed = true;
+            base.Dispose(disposing);
         }
 
 		
@@ -152,9 +158,11 @@ namespace com.lanritro.foundation.io
 
                 if (pos + n > myWorkingBuffer.Length)
                 {
-                    n -= (myWorkingBuffer.Length - pos);
+                    int remaining = myWorkingBuffer.Length - pos;
+                    n -= remaining;
+                    myWorkingBuffer = null;
                     setupBuffer(true);
-                    return skip(n);
+                    return remaining + skip(n);
                 }
 
                 // This is reached only after setupBuffer has blocked for data, so a negative n
@@ -162,6 +170,11 @@ namespace com.lanritro.foundation.io
                 if (n < 0)
                     return 0;
                 pos += (int)n;
+                if (myWorkingBuffer.Length == pos)
+                {
+                    myWorkingBuffer = null;
+                    pos = 0;
+                }
                 return n;
             }
         }
@@ -280,7 +293,7 @@ namespace com.lanritro.foundation.io
 
         public override bool CanSeek
         {
-            get { return true; }
+            get { return false; }
         }
 
         public override bool CanRead
