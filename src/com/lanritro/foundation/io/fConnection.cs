@@ -172,8 +172,8 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         // Seeded at construction so getLastTxTime measures from creation rather than returning 0
         // before the first write.
         myLastTxTime = fTimer.getTicks();
-        // Any failure here is only logged, so the object can come back alive with null streams,
-        // queue or keep-alive. Later calls that touch them will then throw.
+        // Any failure here is logged and marks the connection as not alive; streams, queue or
+        // keep-alive may then be null. Later calls that touch them will then throw.
         try
         {
             eventOut =
@@ -194,6 +194,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         }
         catch (System.Exception exception)
         {
+            alive = false;
             fLogger.println(0, "IO Exception " + exception.Message);
         }
     }
@@ -275,9 +276,10 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
      */
     public long getLastOutputByteCount()
     {
-        // Returns the total recorded at the previous call, not a delta. The first call returns 0.
-        long lRet = myLastBytesOut;
-        myLastBytesOut = eventOut.getByteCount();
+        // Returns the bytes written since the total recorded at the previous call.
+        long current = eventOut.getByteCount();
+        long lRet = current - myLastBytesOut;
+        myLastBytesOut = current;
         return lRet;
     }
 
@@ -287,8 +289,9 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
      */
     public long getLastInputByteCount()
     {
-        long lRet = myLastBytesIn;
-        myLastBytesIn = eventIn.getByteCount();
+        long current = eventIn.getByteCount();
+        long lRet = current - myLastBytesIn;
+        myLastBytesIn = current;
         return lRet;
     }
 
@@ -926,6 +929,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
                     // measured time, for the weighting check.
                     while (queue.isSuspended() && alive)
                     {
+                        listenerCounter = myEventTxCount;
                         System.Threading.Monitor.Wait(queue, (int) waitTime);
                             hwmCounter += waitTime;
                         // The high water mark alert fires at most once per blocked write.
@@ -941,9 +945,8 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
                         }
                         blockedFor = fTimer.currentTimeMillis() - blockStart;
 
-                        // This is read just before the comparison below, so the equality holds
-                        // unless the transmit count changes between these two reads.
-                        listenerCounter = myEventTxCount;
+                        // This is read before each wait, so the equality below holds only if no
+                        // event was sent during the wait.
                         // The first time the limit is passed only an alert is raised. On later
                         // waits the write throws once the weighted wait has also passed. For
                         // example, with a limit of 1000 and a weighting of 3, it throws after
