@@ -26,10 +26,10 @@ namespace com.lanritro.foundation.security
 		public static fLoginContext getInstance(String protocolID, fAuthCredential creds)
 		{
 			fLoginContext loginContext = null;
-			String username = creds.getUserName();
+			String username = creds != null ? creds.getUserName() : null;
 			try 
 			{
-				if (creds.hasPassword()) 
+				if (creds != null && creds.hasPassword()) 
 				{
 					loginContext = new fSaslClientLoginContext(protocolID, creds);
 				}
