@@ -125,9 +125,12 @@ namespace com.lanritro.foundation.security
         /// <returns>fLoginResponse indicates whether the user is authenticated or not.</returns>
         public override fLoginResponse login(fDriver adriver, fEventInputStream istream, fEventOutputStream ostream)
         {
-            // The subject is rebuilt on every login, so a stored IP and virtual host take effect
-            // at that point.
-            createSubject(myIPAddress, myUsername);
+            // Unless a subject was supplied, the subject is rebuilt on every login, so a stored IP
+            // and virtual host take effect at that point.
+            if (myUsername != null)
+            {
+                createSubject(myIPAddress, myUsername);
+            }
 
             if (fLogger.canLog(0))
             {

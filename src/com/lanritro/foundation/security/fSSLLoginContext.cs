@@ -67,7 +67,8 @@ namespace com.lanritro.foundation.security
             if (fLogger.isDebugEnabled())
                 startTime = DateTime.Now;
 
-            createSubject(myIPAddress, myUsername);
+            if (myUsername != null)
+                createSubject(myIPAddress, myUsername);
 
             if (fLogger.canLog(0))
                 fLogger.log.report(0, "Security: Sending subject request to the server");
