@@ -39,7 +39,7 @@ namespace com.lanritro.foundation.security
 		/// <summary>
 		/// Field order must match readExternal: subject first, then the privilege long.
 		/// </summary>
-		public virtual void  writeExternal(fEventOutputStream oos)
+		public override void  writeExternal(fEventOutputStream oos)
 		{
 			mySubject.writeExternal(oos);
 			oos.writeLong(myPriv);
@@ -76,7 +76,7 @@ namespace com.lanritro.foundation.security
 			
 			if (test is fSubject)
 			{
-				subString = ((fSubject) test).getUser();
+				subString = ((fSubject) test).ToString();
 			}
 			else if (test is String)
 			{
@@ -87,11 +87,11 @@ namespace com.lanritro.foundation.security
 				/*
 				* Check for the other user & group objects...
 				*/
-				return (test.GetHashCode() > GetHashCode());
+				return false;
 			}
 			String mySubString = mySubject.ToString();
-			// Compares this subject's full key with the other side's user part (the text before
-			// '@'), so "a@h" never matches another subject "a@h".
+			// Compares this subject's full key with the other subject's full key, or with the
+			// given string.
 			return (((String) mySubString).CompareTo(subString) == 0);
 		}
 		
@@ -103,7 +103,7 @@ namespace com.lanritro.foundation.security
 			
 			if (test is fSubject)
 			{
-				subString = ((fSubject) test).getUser();
+				subString = ((fSubject) test).ToString();
 			}
 			else if (test is String)
 			{
@@ -117,8 +117,7 @@ namespace com.lanritro.foundation.security
 				return (test.GetHashCode() > GetHashCode());
 			}
 			String mySubString = mySubject.ToString();
-			// Ordering is by ordinal-free string CompareTo on the same key and user pair used by
-			// Equals.
+			// Ordering is by ordinal-free string CompareTo on the same full keys used by Equals.
 			return (((String) mySubString).CompareTo(subString) < 0);
 		}
 		
