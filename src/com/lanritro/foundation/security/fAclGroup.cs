@@ -439,7 +439,10 @@ namespace com.lanritro.foundation.security
             public virtual void remove(string key, fSubject value)
             {
                 key = key.ToLower();
-                myMapping.Remove(key);
+                if (myMapping.ContainsKey(key) && value.equals(myMapping[key]))
+                {
+                    myMapping.Remove(key);
+                }
             }
             public override string ToString()
             {
