@@ -63,6 +63,17 @@ namespace com.lanritro.foundation.security
                 }
             }
             myACL.Clear();
+            foreach (fAclGroup group in myGroups.Values)
+            {
+                try
+                {
+                    group.deleteObserver(this);
+                }
+                catch (System.Exception)
+                {
+                }
+            }
+            myGroups.Clear();
             myWildcardEntry = null;
         }
         static int exCount = 0;
