@@ -65,12 +65,11 @@ namespace com.lanritro.foundation.security
         }
 
 		/// <summary>
-		/// Disposes the SecureString in place, so any copy holding the same instance loses its
-		/// password too.
+		/// Drops the stored password; the NetworkCredential that the caller passed in keeps its own.
 		/// </summary>
 		public void dispose()
 		{
-			creds.SecurePassword.Dispose();
+			creds = new NetworkCredential(creds.UserName, (string)null);
 		}
 	}
 }
