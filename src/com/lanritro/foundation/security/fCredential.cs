@@ -40,7 +40,7 @@ namespace com.lanritro.foundation.security
 				name = ((fCredential)test).getName();
 			else if (test is string)
 				name = ((string)test);
-			else return (test.GetHashCode() > GetHashCode());
+			else return false;
 
 			string internalName = myName;
 			return (internalName.CompareTo(name) == 0);
