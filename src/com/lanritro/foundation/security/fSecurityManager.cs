@@ -20,9 +20,9 @@ namespace com.lanritro.foundation.security
 		private static readonly fSecurityManager myInstance;
 
 		/// <summary>
-		/// Never assigned in the code shown, so getAdmins returns null.
+		/// Starts empty; getAdmins returns this list.
 		/// </summary>
-		private readonly List<fSubject> msAdmins;
+		private readonly List<fSubject> msAdmins = new List<fSubject>();
 
 		private fSubject msEveryoneUser;
 
