@@ -175,7 +175,7 @@ namespace com.lanritro.foundation.security {
             if (myUserByte == null) {
                 UTF8Encoding uft8 = new UTF8Encoding();
                 try {
-                    myUserByte = uft8.GetBytes(getUser());
+                    myUserByte = uft8.GetBytes(getUser() ?? String.Empty);
                 } catch (Exception) {
                     myUserByte = uft8.GetBytes(this.getUser());
                 }
@@ -197,7 +197,7 @@ namespace com.lanritro.foundation.security {
                 string retVal = getKey();
                 int index = retVal.IndexOf("@");
                 // A key with no '@', or with '@' at position 0, leaves the user null, and
-                // getUserByte then throws.
+                // getUserByte then returns an empty array.
                 if (index > 0) {
                     myUser = (retVal.Substring(0, index));
                 }
