@@ -678,17 +678,14 @@ namespace com.lanritro.nirvana.client
                     throw new nIllegalArgumentException(
                           "Must supply a valid filter");
                 }
-                // Every failure of the resubscribe is swallowed, including a disconnected session,
-                // so this overload gives the caller no sign that it failed. The EID overloads
-                // throw nSessionNotConnectedException instead.
-                try
+                // A disconnected session throws at once, as in the EID overloads, and any failure
+                // of the resubscribe is passed on to the caller.
+                if (myChannel.mySession.isConnected() == false)
                 {
-                   // -1 keeps the current position and changes only the selector.
-                   this.myChannel.reSubscribe(selector, -1);
+                    throw new nSessionNotConnectedException();
                 }
-                catch (System.Exception nsx)
-                {
-                }
+                // -1 keeps the current position and changes only the selector.
+                this.myChannel.reSubscribe(selector, -1);
             }
         }
 

@@ -738,8 +738,7 @@ namespace com.lanritro.nirvana.client
                 nEventListener nel = myChannelList.getSubscriber();
 
                 // Removal is synchronous so the server has dropped the old subscription before the
-                // new one is sent; failures from either step are swallowed, so the caller cannot
-                // tell whether the resubscribe took effect.
+                // new one is sent; a failed removal is swallowed, a failed subscribe is passed on.
                 try
                 {
                     removeSubscriber(nel, true);
@@ -748,19 +747,13 @@ namespace com.lanritro.nirvana.client
                 {
                 }
 
-                try
+                if (selector == null)
                 {
-                    if (selector == null)
-                    {
-                        addSubscriber(nel, mySelector, eid);
-                    }
-                    else
-                    {
-                        addSubscriber(nel, selector, eid);
-                    }
+                    addSubscriber(nel, mySelector, eid);
                 }
-                catch (Exception)
+                else
                 {
+                    addSubscriber(nel, selector, eid);
                 }
             }
         }
@@ -790,13 +783,7 @@ namespace com.lanritro.nirvana.client
                 {
                 }
 
-                try
-                {
-                    addSubscriber(nel, name, selector, myAutoAck);
-                }
-                catch (Exception)
-                {
-                }
+                addSubscriber(nel, name, selector, myAutoAck);
             }
         }
 
