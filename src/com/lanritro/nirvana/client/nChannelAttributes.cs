@@ -278,8 +278,10 @@ namespace com.lanritro.nirvana.client
 		
 		public bool Equals(Object obj)
 		{
-			// Calls the inherited Equals, not the unique id based equals of the base class.
-			return myAttributes.Equals(obj);
+			// Uses the unique id based equals of the base class.
+			if (obj is nChannelAttributes)
+				obj = ((nChannelAttributes) obj).myAttributes;
+			return myAttributes.equals(obj);
 		}
 		
 		public bool lessThan(Object obj)
