@@ -771,9 +771,8 @@ namespace com.lanritro.nirvana.client
         /// <param name="queueCount">the number of queues in the bundle.</param>
         public static void setPriorityQueueCount(int queueCount)
         {
-            // The check accepts 0 to 9, although the message says 1 to 10; a value of 10 throws,
-            // and 0 is stored.
-            if ((queueCount < 0) || (queueCount > 9))
+            // The check accepts 1 to 10, as the message says.
+            if ((queueCount < 1) || (queueCount > 10))
             {
                 throw new ArgumentOutOfRangeException("The number of Priority Queues must not be less than 1 and must not exceed 10");
             }
