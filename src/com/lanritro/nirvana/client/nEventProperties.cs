@@ -453,10 +453,9 @@ namespace com.lanritro.nirvana.client
 		}
 		
 		/// <summary>
-		/// Not an override because it lacks the override keyword, so Object.ToString callers such
-		/// as string concatenation do not reach it.
+		/// Overrides Object.ToString, so callers such as string concatenation reach it.
 		/// </summary>
-		public String ToString()
+		public override String ToString()
 		{
 			var rValue = new StringBuilder();
 			IEnumerator<string> keys = getKeys();
