@@ -83,13 +83,13 @@ namespace com.lanritro.nirvana.client
 				}
 			}
 			// Exception ids 0 and 1 map to specific exceptions. Any other server exception is
-			// ignored, and next then returns null.
+			// reported as an illegal state.
 			if(response is nExceptionEvent)
 			{
 				nExceptionEvent exception = (nExceptionEvent)response;
 				if(exception.getExceptionId() == 0) throw new nChannelNotFoundException(exception.getMessage());
 				if(exception.getExceptionId() == 1) throw new nUnknownRemoteRealmException(exception.getMessage());
-				return;
+				throw new nIllegalStateException(exception.getMessage());
 			}
 			return;
 		}
