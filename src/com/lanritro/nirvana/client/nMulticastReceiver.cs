@@ -90,10 +90,8 @@ namespace com.lanritro.nirvana.client
 			}
 			// queued is cleared only after the drain ends, so a dataReady that fires during the
 			// drain does not start a second concurrent callback.
-			lock (this)
-			{
-				queued = false;
-			}
+			// Data that arrived after the drain loop ended keeps queued set and runs another drain.
+			bool drainAgain = reQueue();
 
 
 			// Once the transition manager is in sync and no TCP event has come in for over 10000
@@ -105,6 +103,10 @@ namespace com.lanritro.nirvana.client
 					mySession.myDataGroupTransistion.Remove(myTransitionManager);
 					myTransitionManager = null;
 				}
+			}
+			if (drainAgain)
+			{
+				System.Threading.ThreadPool.QueueUserWorkItem(ThreadPoolCallback);
 			}
 		}
 		
