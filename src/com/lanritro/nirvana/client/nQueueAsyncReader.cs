@@ -41,9 +41,10 @@ namespace com.lanritro.nirvana.client
                     aQueue.myChannel.removeSubscriber(aContext.getListener());
                     // We need to wait for the old subscriber to be closed properly.
                     System.Threading.Thread.Sleep(500);
-                    // This replacement wrapper is not assigned to conWrapper, so close later
-                    // removes the first wrapper and not this one.
-                    aQueue.myChannel.addSubscriber(new eventConsumerWrapper(this, aContext.getListener()), aContext.getSelector(), aContext.getWindow(), false);
+                    // This replacement wrapper is assigned to conWrapper, so close later
+                    // removes this one.
+                    conWrapper = new eventConsumerWrapper(this, aContext.getListener());
+                    aQueue.myChannel.addSubscriber(conWrapper, aContext.getSelector(), aContext.getWindow(), false);
                 }
                 catch (Exception)
                 {
