@@ -107,10 +107,10 @@ namespace com.lanritro.nirvana.client
 
 		internal void testClosed()
 		{
-			// A reader closed only locally never throws here, even if it was also closed fully.
+			// A reader closed locally throws here, as does one closed fully.
 			if (isClosedLocal)
 			{
-				return;
+				throw new nIllegalStateException();
 			}
 
 			if (MYisClosed)
