@@ -129,6 +129,8 @@ namespace com.lanritro.nirvana.client
             // Merge mode sends only the primary key and the changed paths; replace mode sends a
             // full copy of the main properties.
             nEventProperties props = new nEventProperties();
+            lock (this)
+            {
             if (!Replace)
             {
                 // The key goes first so the realm can match the merge against the existing
@@ -150,6 +152,7 @@ namespace com.lanritro.nirvana.client
             // changes are not kept for a retry.
             myChangedProps.Clear();
             myLastUpdate = -1;
+            }
             nConsumeEvent evt = null;
             evt = nConsumeEventFactory.create(myTag, props, myData, 0, true);
             // The factory can return an event without a header, and the merge and registered flags
@@ -184,6 +187,8 @@ namespace com.lanritro.nirvana.client
         internal nConsumeEvent getChangedEvent(bool Replace)
         {
             nEventProperties props = new nEventProperties();
+            lock (this)
+            {
             if (!Replace)
             {
                 foreach (String key in myChangedProps.Keys)
@@ -197,6 +202,7 @@ namespace com.lanritro.nirvana.client
             }
             myChangedProps.Clear();
             myLastUpdate = -1;
+            }
             nConsumeEvent evt = null;
             evt = nConsumeEventFactory.create(myTag, props, myData, 0, true);
             if (evt.getHeader() == null)
