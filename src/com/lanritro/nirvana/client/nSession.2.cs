@@ -19,13 +19,15 @@ namespace com.lanritro.nirvana.client {
         public virtual IEnumerable<nDataGroup> createDataGroups(String[] dataGroupNames, nConflationAttributes conflationAttributes, bool enableMulticast) {
             fSortedList<String, nDataGroup> stringMapping;
             List<nDataGroup> knownGroups = new List<nDataGroup>();
-            IList<nDataGroup> knownGroupValues = myKnownDataGroups.Values;
             stringMapping = new fSortedList<String, nDataGroup>();
-            // Builds a name index over the known groups. The known set is keyed by ID, so a lookup
-            // by name would otherwise scan every group for every requested name.
-            IEnumerator<nDataGroup> it1 = knownGroupValues.GetEnumerator();
-            while (it1.MoveNext()) {
-                stringMapping.Add(it1.Current.Name, it1.Current);
+            lock (myKnownDataGroups) {
+                IList<nDataGroup> knownGroupValues = myKnownDataGroups.Values;
+                // Builds a name index over the known groups. The known set is keyed by ID, so a lookup
+                // by name would otherwise scan every group for every requested name.
+                IEnumerator<nDataGroup> it1 = knownGroupValues.GetEnumerator();
+                while (it1.MoveNext()) {
+                    stringMapping.Add(it1.Current.Name, it1.Current);
+                }
             }
             nDataGroup mapping;
             // A null or empty name throws before anything is sent, even when earlier names were
@@ -109,10 +111,10 @@ namespace com.lanritro.nirvana.client {
         /// </summary>
         public void deleteDataGroup(String[] dataGroupNames) {
             bool go = false;
+            List<nDataGroup> groups = new List<nDataGroup>();
             try {
                 Monitor.Enter(myKnownDataGroups);
                 go = true;
-                List<nDataGroup> groups = new List<nDataGroup>();
                 foreach (nDataGroup group in myKnownDataGroups.Values) {
                     foreach (String name in dataGroupNames) {
                         // The name check sits inside the loop over known groups, so with no known
@@ -123,15 +125,13 @@ namespace com.lanritro.nirvana.client {
                             groups.Add(group);
                     }
                 }
-                if (groups.Count > 0) {
-                    // The batch delete runs while this thread still holds the known-group lock;
-                    // the monitor is re-entrant, so the nested lock in that method does not block.
-                    deleteDataGroup(groups.ToArray());
-                    return;
-                }
             } finally {
                 if (go)
                     Monitor.Exit(myKnownDataGroups);
+            }
+            if (groups.Count > 0) {
+                // The batch delete runs after the known-group lock is released.
+                deleteDataGroup(groups.ToArray());
             }
         }
 
@@ -143,6 +143,7 @@ namespace com.lanritro.nirvana.client {
                 throw new nIllegalArgumentException("Please supply a valid Data Group Name");
             bool go = false;
             IEnumerable<nDataGroup> existingGroups;
+            nDataGroup found = null;
             try {
                 Monitor.Enter(myKnownDataGroups);
                 go = true;
@@ -151,16 +152,18 @@ namespace com.lanritro.nirvana.client {
                 existingGroups = myKnownDataGroups.Values;
                 foreach (nDataGroup group in existingGroups) {
                     if (group.Name.Equals(dataGroupName)) {
-                        // Called while the known-group lock is held, so the server round trip in
-                        // the single-group delete happens under that lock.
-                        deleteDataGroup(group);
-                        return;
+                        // Only the match is taken here; the server round trip in the single-group
+                        // delete runs after the known-group lock is released.
+                        found = group;
+                        break;
                     }
                 }
             } finally {
                 if (go)
                     Monitor.Exit(myKnownDataGroups);
             }
+            if (found != null)
+                deleteDataGroup(found);
         }
 
         /// <summary>
