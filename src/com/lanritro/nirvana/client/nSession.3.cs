@@ -863,7 +863,10 @@ namespace com.lanritro.nirvana.client
                     }
                     catch (nSessionNotConnectedException)
                     {
-                        altSession.close();
+                        if (needsClosing)
+                        {
+                            altSession.close();
+                        }
                         throw;
                     }
                     nRealm rRealm = getRealm(realmName);
