@@ -981,7 +981,10 @@ namespace com.lanritro.nirvana.client
 
 		internal void removeChannelFromCache(nChannelAttributes attr)
 		{
-			channelList.Remove(attr.getUniqueId());
+			lock (channelList)
+			{
+				channelList.Remove(attr.getUniqueId());
+			}
 		}
 
 		/// <summary>

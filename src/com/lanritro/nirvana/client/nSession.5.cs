@@ -301,15 +301,18 @@ namespace com.lanritro.nirvana.client
                     {
                         nDeleteChannel channel = (nDeleteChannel)evt;
                         nClientChannelList list = null;
-                        list = (nClientChannelList)channelList.find(channel.getChannelAttributes().getUniqueId());
-                        if (list == null)
+                        lock (channelList)
                         {
-                            return true;
+                            list = (nClientChannelList)channelList.find(channel.getChannelAttributes().getUniqueId());
+                            if (list == null)
+                            {
+                                return true;
+                            }
+                            // Subscribers of a deleted channel get a final event with id -2 and the
+                            // text "The channel has been deleted", so consumers can tell deletion
+                            // apart from a normal event.
+                            channelList.Remove(list.getAttributes().getUniqueId());
                         }
-                        // Subscribers of a deleted channel get a final event with id -2 and the
-                        // text "The channel has been deleted", so consumers can tell deletion
-                        // apart from a normal event.
-                        channelList.Remove(list.getAttributes().getUniqueId());
                         nConsumeEvent nevt = null;
                         string s = "The channel has been deleted";
                         nevt = new nConsumeEvent("CHANNEL DELETED", encoding.GetBytes(s));

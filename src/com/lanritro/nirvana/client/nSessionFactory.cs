@@ -260,7 +260,10 @@ namespace com.lanritro.nirvana.client
 
         protected internal nClientChannelList findChannel(long id)
         {
-            return (nClientChannelList)channelList.find(id);
+            lock (channelList)
+            {
+                return (nClientChannelList)channelList.find(id);
+            }
         }
 
         /// <summary>
