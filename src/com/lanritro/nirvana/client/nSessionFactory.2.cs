@@ -352,11 +352,16 @@ namespace com.lanritro.nirvana.client
             else
             {
                 // Looks for a tracked session with the same set of connection strings in any
-                // order, matched by count and containment. sessionList is read here without its
+                // order, matched by count and containment, in a copy taken under the sessionList
                 // lock.
-                for (int jj = 0; jj < sessionList.Count; jj++)
+                List<nSession> sessions;
+                lock (sessionList)
                 {
-                    nSession session = sessionList[jj];
+                    sessions = new List<nSession>(sessionList);
+                }
+                for (int jj = 0; jj < sessions.Count; jj++)
+                {
+                    nSession session = sessions[jj];
                     if (sessionAttributes.getNumberOfConnections() == session.getAttributes().getNumberOfConnections())
                     {
                         bool allEntriesFound = true;
@@ -450,11 +455,17 @@ namespace com.lanritro.nirvana.client
         public static void shutdown()
         {
             // Each session is removed from the list before it is closed, so a close that throws
-            // can't stall the loop. This loop does not lock sessionList.
-            while (sessionList.Count != 0)
+            // can't stall the loop. Each removal is made under the sessionList lock.
+            while (true)
             {
-                nSession session = (nSession)sessionList[0];
-                sessionList.RemoveAt(0);
+                nSession session;
+                lock (sessionList)
+                {
+                    if (sessionList.Count == 0)
+                        break;
+                    session = (nSession)sessionList[0];
+                    sessionList.RemoveAt(0);
+                }
                 try
                 {
                     session.close();
