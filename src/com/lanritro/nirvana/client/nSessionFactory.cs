@@ -1105,8 +1105,8 @@ namespace com.lanritro.nirvana.client
                                     }
                                     garnoNia[x] = new nChannel(data);
 
-                                    // An attribute can fail for one channel; that failure is only
-                                    // printed, and the other channels still go ahead.
+                                    // An attribute can fail for one channel; that failure is
+                                    // recorded on the attribute, and the other channels still go ahead.
                                     garnoNia[x].setupSubscription(attribs[x].Listener);
 
                                     attribs[x].setChannel(garnoNia[x]);
@@ -1115,6 +1115,7 @@ namespace com.lanritro.nirvana.client
                                 catch (Exception e)
                                 {
                                     System.Console.WriteLine(e.Message);
+                                    attribs[x].setException(e is nBaseClientException ? (nBaseClientException)e : new nBaseClientException(e.Message, e));
                                 }
                             }
                         }
