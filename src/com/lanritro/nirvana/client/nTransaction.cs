@@ -538,9 +538,9 @@ namespace com.lanritro.nirvana.client
                     // count goes up here and again at the end of the loop, so a retry is always
                     // seen as a retry.
                     count++;
-                    // Compares the timeout length with the clock; unless the timeout is at least
-                    // the current time, execution goes on to the wait.
-                    if (timeout > nConstants.currentTimeMillis())
+                    // Once the deadline has passed the failure is raised; otherwise execution
+                    // goes on to the wait.
+                    if (endTime <= nConstants.currentTimeMillis())
                     {
                         throw ex1;
                     }
