@@ -21,10 +21,11 @@ namespace com.lanritro.nirvana.nbase.events
         }
         public nAddJoin(nChannelAttributes source, nChannelAttributes destination, int hopCount, bool routable, string selector, bool purge, bool archival) : base(25, source.getUniqueId())
         {
-            // A null destination is only logged here, yet performWrite calls writeExternal on it,
-            // so a null destination must be set before the event is written.
+            // A null destination is logged and replaced with empty attributes here, since
+            // performWrite calls writeExternal on it.
             if (destination == null)
             {
+                destination = new nChannelAttributes();
                 try
                 {
                     fLogger.log.report(3, "Null destination for join on " + source.getFullName());
@@ -58,6 +59,10 @@ namespace com.lanritro.nirvana.nbase.events
         /// </summary>
         public nAddJoin(int id, nChannelAttributes source, nChannelAttributes destination, int hopCount, bool routable, string selector, bool purge, bool archival) : base(id, source.getUniqueId())
         {
+            if (destination == null)
+            {
+                destination = new nChannelAttributes();
+            }
             try
             {
                 myDestination = destination;
