@@ -222,9 +222,9 @@ namespace com.lanritro.nirvana.nbase.events
             isRegisteredEvent = ((flag & (1 << 2)) != 0);
             IsPubToAllGroups = ((flag & (1 << 3)) != 0);
             int count = ois.readInt();
-            // A count of 0 or 1 is read into the single-event field, so getEvents is null after a
+            // A count of 1 is read into the single-event field, so getEvents is null after a
             // one-event read.
-            if(count > 1)
+            if(count != 1)
             {
                 List<nPublished> events = new List<nPublished>();
                 for (int i = 0; i < count; i++)
