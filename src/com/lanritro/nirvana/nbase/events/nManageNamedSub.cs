@@ -98,6 +98,7 @@ namespace com.lanritro.nirvana.nbase.events
             MYisClusterWide = copy.MYisClusterWide;
             isPersistent = copy.isPersistent;
             myStartEID = copy.myStartEID;
+            myUniqueId = copy.myUniqueId;
             isPriorityEnabled = copy.isPriorityEnabled;
             mySelector = copy.mySelector;
             isShared = copy.isShared;
