@@ -27,6 +27,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nMulticastDetails(short streamId, fMulticastConfig cfg,String localIPAddress)
+            : this()
         {
             this.myStreamId = streamId;
             this.myConfig = cfg;
@@ -35,6 +36,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nMulticastDetails(short streamId, byte command)
+            : this()
         {
             this.myStreamId = streamId;           
             this.myCommand = command;
