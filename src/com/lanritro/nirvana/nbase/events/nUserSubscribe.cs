@@ -21,8 +21,8 @@ namespace com.lanritro.nirvana.nbase.events
     protected Boolean maintainPriority = false;
     protected bool isSubPaused = false;
     /// <summary>
-    /// This flag feeds isSynchronous, while the copy constructor sets the base isSync field
-    /// instead.
+    /// This flag feeds isSynchronous; the copy constructor sets it together with the base isSync
+    /// field.
     /// </summary>
     protected bool sync = true;
 
@@ -50,6 +50,7 @@ namespace com.lanritro.nirvana.nbase.events
 			mySessionId = copy.mySessionId;
 			sendPurgeRequests = copy.sendPurgeRequests;
 			isSync = copy.isSynchronous();
+			sync = copy.isSynchronous();
 			myUniqueRequestId = copy.myUniqueRequestId;
       isSubPaused = copy.isSubPaused;
     }
