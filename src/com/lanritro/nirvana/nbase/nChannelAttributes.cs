@@ -631,12 +631,12 @@ namespace com.lanritro.nirvana.nbase
 		/// <summary> Compare this object to the specified Object </summary>
 		private long compare(object obj)
 		{
-			// A long argument is returned as is, not compared with uniqueId; any other type counts
+			// A long argument is compared with uniqueId; any other type counts
 			// as greater.
 			if (obj is long)
 			{
 				var l = (long) obj;
-				return l;
+				return this.uniqueId - l;
 			}
 			else if (obj is nChannelAttributes)
 			{
