@@ -200,7 +200,8 @@ namespace com.lanritro.nirvana.nbase
                     {
                         // A security reply starts a single retry after no delay; the timer is
                         // disposed after the first run, so the period never repeats.
-                        timer = new Timer(CheckStatus, null, 0, 20000);
+                        timer = new Timer(CheckStatus, null, Timeout.Infinite, 20000);
+                        timer.Change(0, 20000);
                     }
 				}
 				else
