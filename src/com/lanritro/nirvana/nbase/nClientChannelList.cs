@@ -262,7 +262,8 @@ namespace com.lanritro.nirvana.nbase
 				{
 					addToQueue(pr);
 					// Returns once every item queued ahead of the Notifier with equal or higher
-					// priority has been handled, or when reconnect drops the queue.
+					// priority has been handled, or when reconnect, deleteSub or startSubscribers
+					// drops the queue.
 					System.Threading.Monitor.Wait(pr);
 				}
 			}
@@ -587,7 +588,14 @@ namespace com.lanritro.nirvana.nbase
 				{
 					while (myEventQueue.size() != 0)
 					{
-						myEventQueue.pop();
+						fPrioritized pr = myEventQueue.pop();
+						if (pr is Notifier)
+						{
+							lock (pr)
+							{
+								System.Threading.Monitor.Pulse(pr);
+							}
+						}
 					}
 				}
 				channelSub = null;
@@ -641,7 +649,14 @@ namespace com.lanritro.nirvana.nbase
 			{
 				while (myEventQueue.size() != 0)
 				{
-					myEventQueue.pop();
+					fPrioritized pr = myEventQueue.pop();
+					if (pr is Notifier)
+					{
+						lock (pr)
+						{
+							System.Threading.Monitor.Pulse(pr);
+						}
+					}
 				}
 			}
 			isSubscribed = true;
@@ -703,7 +718,14 @@ namespace com.lanritro.nirvana.nbase
 					// listener runs.
 					if (pr != null)
 					{
-						handleEvent(pr);
+						try
+						{
+							handleEvent(pr);
+						}
+						catch (Exception e)
+						{
+							fLogger.log.report(7, e);
+						}
 						pr = null;
 					}
 					else
@@ -746,8 +768,8 @@ namespace com.lanritro.nirvana.nbase
 				}
 				else if (evt is nPurge)
 				{
-					// Exceptions from the purge callback go up to ThreadPoolCallback uncaught and
-					// end that pass.
+					// Exceptions from the purge callback go up to ThreadPoolCallback, which logs
+					// them.
 					myChannel.pushPurgeCallback((nPurge) evt);
 				}
 				else if (evt is Notifier)
