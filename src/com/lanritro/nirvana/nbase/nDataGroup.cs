@@ -161,7 +161,7 @@ namespace com.lanritro.nirvana.nbase
 		/// </param>
 		public void  addSnapshotEvent(Object key, nPublished pub)
 		{
-			// Only add and replace lock the group; get and delete do not, so they can run
+			// Only add, replace and delete lock the group; get does not, so it can run
 			// alongside a change.
 			lock (this)
 			{
@@ -180,11 +180,14 @@ namespace com.lanritro.nirvana.nbase
 		/// </returns>
 		public nPublished delSnapshotEvent(Object key)
 		{
-			if (mySnapshotEvents != null)
+			lock (this)
 			{
-				nPublished ret = mySnapshotEvents[key];
-				mySnapshotEvents.Remove(key);
-				return ret;
+				if (mySnapshotEvents != null)
+				{
+					nPublished ret = mySnapshotEvents[key];
+					mySnapshotEvents.Remove(key);
+					return ret;
+				}
 			}
 			return null;
 		}
@@ -354,10 +357,10 @@ namespace com.lanritro.nirvana.nbase
 				myMap.Remove(name);
 				del.decrementUsage();
 			}
-			// hasChanged may already be true from an earlier change, so deleting a missing name
-			// from a one-child map can still lower the usage count.
+			// hasChanged may already be true from an earlier change, so the usage count is
+			// lowered only when a child was actually removed.
 			hasChanged = hasChanged || (del != null);
-			if (hasChanged && iPreviousCount == 1)
+			if (del != null && iPreviousCount == 1)
 			{
 				decrementUsage();
 			}
@@ -379,7 +382,7 @@ namespace com.lanritro.nirvana.nbase
 				del.decrementUsage();
 			}
 			hasSnoopChanged = hasSnoopChanged || (del != null);
-			if (hasSnoopChanged && iPreviousCount == 1)
+			if (del != null && iPreviousCount == 1)
 			{
 				decrementUsage();
 			}
@@ -417,11 +420,11 @@ namespace com.lanritro.nirvana.nbase
 		}
 		public void  resetStreams()
 		{
-            foreach (var sub in myMap.Values)
+            foreach (var sub in new List<nDataStream>(myMap.Values))
 			{
 				if (!(sub is nDataGroup))
 				{
-					// Removes entries from myMap while enumerating its values.
+					// Removes entries from myMap while enumerating a copy of its values.
 					myMap.Remove(sub.Name);
 				}
 			}
@@ -494,10 +497,10 @@ namespace com.lanritro.nirvana.nbase
 		}
 		public virtual nDataStream[] getAllStreams()
 		{
-			// Rebuilds only the all-nodes list, which clears hasChanged as well, so a later
-			// getStreams skips createEndNodes and returns the older myEndNodes.
+			// Rebuilds both lists, since rebuilding the all-nodes list clears hasChanged as well.
 			if (hasChanged || hasSnoopChanged)
 			{
+				createEndNodes();
 				createAllEndNodes();
 			}
 			return myAllEndNodes;
