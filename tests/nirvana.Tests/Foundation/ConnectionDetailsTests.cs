@@ -14,6 +14,13 @@ namespace nirvana.Tests.Foundation
             Assert.True(details.getAllowForInterRealm());
         }
 
+        [Fact]
+        public void ProtocolNameAndShmPathAreReadWhole()
+        {
+            Assert.Equal(fConnectionDetails.s_commet, new fConnectionDetails("commet://host:80").getType());
+            Assert.Equal("/a/b", new fConnectionDetails("shm://host/a/b").getFile());
+        }
+
         [Theory]
         [InlineData("host:9000", "No protocol supplied")]
         [InlineData("xyz://host", "Unknown protocol")]

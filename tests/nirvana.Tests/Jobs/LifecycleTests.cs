@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Text;
+using com.lanritro.foundation.fbase;
 using com.lanritro.nirvana.client;
 using GarnoNia.Nirvana;
 using RealmServerStandIn;
@@ -70,6 +71,16 @@ namespace nirvana.Tests.Jobs
         }
 
         [Fact]
+        public void TheTicksThatTimeReconnectsAndKeepAlivesKeepPaceWithTheClock()
+        {
+            long start = fTimer.getTicks();
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            System.Threading.Thread.Sleep(1000);
+            long ticks = fTimer.getTicks() - start;
+            Assert.InRange(ticks, clock.ElapsedMilliseconds / 2, clock.ElapsedMilliseconds * 3 / 2);
+        }
+
+        [Fact]
         public void APublishToADeletedChannelRaisesAnAsynchronousException()
         {
             string topic = RealmFixture.Unique("topic");
@@ -135,6 +146,10 @@ namespace nirvana.Tests.Jobs
                 Assert.Null(client.getRealms());
                 Assert.Null(otherClient.getRealms());
                 Assert.Throws<nRealmNotFoundException>(() => client.getRealm("other"));
+
+                client.close();
+                Assert.Throws<nSessionNotConnectedException>(() => client.addRealm(new nRealm("other", new[] { "nsp://localhost:" + other.Port }), otherClient));
+                Assert.True(otherClient.isConnected());
             }
             finally
             {

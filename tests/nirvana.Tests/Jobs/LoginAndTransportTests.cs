@@ -21,12 +21,14 @@ namespace nirvana.Tests.Jobs
             Server.Start(0);
             ShmPath = Path.Combine(Path.GetTempPath(), "nirvana-shm-" + Guid.NewGuid().ToString("N"));
             Server.StartShm(ShmPath);
+            int https = Server.StartHttps(0);
             Urls = new[]
             {
                 "nsps://localhost:" + Server.StartTls(0),
                 "nhp://localhost:" + Server.StartHttp(0),
-                "nhps://localhost:" + Server.StartHttps(0),
+                "nhps://localhost:" + https,
                 "shm://" + ShmPath,
+                "nhpsc://localhost:" + https,
             };
             string thumbprint = Server.Certificate.Thumbprint;
             nConstants.RemoteCertificateValidation = (sender, cert, chain, errors) => cert != null && cert.GetCertHashString() == thumbprint;
@@ -47,7 +49,7 @@ namespace nirvana.Tests.Jobs
 
     /// <summary>
     /// Jobs 2 and 3: logins with a password (SASL PLAIN, CRAM-MD5, DIGEST-MD5) and sessions over
-    /// nsps, nhp, nhps and shm.
+    /// nsps, nhp, nhps (also through the CONNECT option) and shm.
     /// </summary>
     public class LoginAndTransportTests : IClassFixture<TransportFixture>
     {
@@ -72,6 +74,31 @@ namespace nirvana.Tests.Jobs
                 session.Settings.Password = secure("secret");
                 session.Initialize();
                 Assert.StartsWith("alice@", session.Subject);
+            }
+        }
+
+        [Fact]
+        public void InitializeCanBeRetriedWithTheSameCredentialsOnceTheRealmIsUp()
+        {
+            RealmServer server = new RealmServer();
+            server.Users["alice"] = "secret";
+            server.Start(0);
+            int port = server.Port;
+            server.Stop();
+            using (Session session = new Session("nsp://localhost:" + port))
+            {
+                session.Settings.Credentials = new NetworkCredential("alice", "secret");
+                Assert.Throws<nRealmUnreachableException>(() => session.Initialize());
+                server.Start(port);
+                try
+                {
+                    session.Initialize();
+                    Assert.StartsWith("alice@", session.Subject);
+                }
+                finally
+                {
+                    server.Stop();
+                }
             }
         }
 
@@ -107,6 +134,7 @@ namespace nirvana.Tests.Jobs
         [InlineData(1)]
         [InlineData(2)]
         [InlineData(3)]
+        [InlineData(4)]
         public void SessionPublishesAndReceivesOverTransport(int transport)
         {
             string url = realm.Urls[transport];

@@ -270,9 +270,14 @@ namespace nirvana.Tests.Jobs
                 this.seen = seen;
             }
 
+            /// <summary>
+            /// Throws after it notes the subscribe: a listener that fails must not stop the notices
+            /// after it.
+            /// </summary>
             public void newConnection(string connectionId, string[] subject, string filter, string protocol, string subscriberName)
             {
                 seen.Add("new " + connectionId + " " + filter);
+                throw new InvalidOperationException("the listener fails");
             }
 
             public void delConnection(string connectionId)

@@ -119,6 +119,8 @@ namespace nirvana.Tests.Jobs
         {
             nChannel channel = client.findChannel(new nChannelAttributes(createTopic()));
             Assert.Throws<nSelectorParserException>(() => channel.addSubscriber(new Listener(), "count = = 2", -1));
+            channel.addSubscriber(new Listener(), "count = 1", -1);
+            Assert.Throws<nSelectorParserException>(() => channel.reSubscribe("count = = 2"));
         }
 
         [Fact]

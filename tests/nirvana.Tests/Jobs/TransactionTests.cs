@@ -2,8 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using com.lanritro.nirvana.client;
 using GarnoNia.Nirvana;
+using RealmServerStandIn;
 using Xunit;
 
 namespace nirvana.Tests.Jobs
@@ -134,6 +137,34 @@ namespace nirvana.Tests.Jobs
             nTransaction again = nTransactionFactory.create(new nTransactionAttributes(channel), tx.getTXID());
             Assert.Throws<nTransactionNoSuchTXIDException>(() => again.commit());
             Assert.Throws<nTransactionNoSuchTXIDException>(() => again.abort());
+        }
+
+        [Fact]
+        public void ACommitWithNoDeadlineWaitsForTheRealmToComeBack()
+        {
+            RealmServer server = new RealmServer();
+            server.Start(0);
+            nSession own = nSessionFactory.create(new nSessionAttributes("nsp://localhost:" + server.Port));
+            own.init();
+            try
+            {
+                nChannel channel = own.createChannel(new nChannelAttributes(RealmFixture.Unique("tx")));
+                nTransaction tx = nTransactionFactory.create(new nTransactionAttributes(channel, -2, -1));
+                tx.publish(events("a"));
+                server.Stop();
+                Assert.True(RealmFixture.Eventually(() => !own.isConnected()));
+
+                Task commit = Task.Run(() => tx.commit());
+                Thread.Sleep(500);
+                server.Start(server.Port);
+                Assert.True(commit.Wait(20000));
+                Assert.True(tx.isCommitted(true));
+            }
+            finally
+            {
+                own.close();
+                server.Stop();
+            }
         }
 
         [Fact]
