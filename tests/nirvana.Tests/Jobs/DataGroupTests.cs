@@ -9,7 +9,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 18 to 21: data groups, publishing to them and receiving on data streams, group and
+    /// Data groups, publishing to them and receiving on data streams, group and
     /// stream notifications, registered events.
     /// </summary>
     [Collection("realm")]

@@ -10,7 +10,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 13 and 14: durable and transactional topic consumers commit and roll back what they
+    /// Durable and transactional topic consumers commit and roll back what they
     /// read; the durable manager adds, gets, unbinds and deletes; indexed durables show and drop
     /// the events they hold.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 4 and 5: a session reconnects after the realm drops it and its consumers go on;
+    /// A session reconnects after the realm drops it and its consumers go on;
     /// asynchronous errors reach the session; server time and the realm list.
     /// </summary>
     [Collection("realm")]

@@ -48,7 +48,7 @@ namespace nirvana.Tests.Jobs
     }
 
     /// <summary>
-    /// Jobs 2 and 3: logins with a password (SASL PLAIN, CRAM-MD5, DIGEST-MD5) and sessions over
+    /// Logins with a password (SASL PLAIN, CRAM-MD5, DIGEST-MD5) and sessions over
     /// nsps, nhp, nhps (also through the CONNECT option) and shm.
     /// </summary>
     public class LoginAndTransportTests : IClassFixture<TransportFixture>

@@ -28,7 +28,7 @@ namespace nirvana.Tests.Jobs
     }
 
     /// <summary>
-    /// Job 22: a data group made with multicast enabled delivers its events to the member
+    /// A data group made with multicast enabled delivers its events to the member
     /// sessions by multicast.
     /// </summary>
     public class MulticastTests

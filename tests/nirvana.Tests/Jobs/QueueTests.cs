@@ -10,7 +10,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 15 and 16: queues are made and found; pushed events are popped or delivered once
+    /// Queues are made and found; pushed events are popped or delivered once
     /// each, in order; transactional readers commit and roll back; peek, details, size and purge.
     /// </summary>
     [Collection("realm")]
@@ -159,7 +159,7 @@ namespace nirvana.Tests.Jobs
             Assert.Equal("tag0", reader.pop(1000).getEventTag());
         }
 
-#pragma warning disable CS0618 // the fragment writer and readers are deprecated, yet job 16 has them
+#pragma warning disable CS0618 // the fragment writer and readers are deprecated, yet still part of the queue API
         [Fact]
         public void AFragmentReaderGivesAFragmentedEventBackWhole()
         {

@@ -6,7 +6,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Job 1: a session is created from a URL, a URL list or attributes, initialised, gives its
+    /// A session is created from a URL, a URL list or attributes, initialised, gives its
     /// subject and closes.
     /// </summary>
     [Collection("realm")]

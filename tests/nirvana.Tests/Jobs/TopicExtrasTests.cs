@@ -10,7 +10,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 10 to 12: purges and event ids, batches, fragmented and protobuf events, channel
+    /// Purges and event ids, batches, fragmented and protobuf events, channel
     /// joins and channel connection listeners.
     /// </summary>
     [Collection("realm")]

@@ -10,7 +10,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Jobs 6 to 9: channels are made, found, listed and deleted; messages published to a topic
+    /// Channels are made, found, listed and deleted; messages published to a topic
     /// reach its asynchronous consumers and its synchronous readers.
     /// </summary>
     [Collection("realm")]

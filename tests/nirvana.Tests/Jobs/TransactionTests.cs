@@ -12,7 +12,7 @@ using Xunit;
 namespace nirvana.Tests.Jobs
 {
     /// <summary>
-    /// Job 17: a producer transaction's events reach consumers only when it commits, all of them
+    /// A producer transaction's events reach consumers only when it commits, all of them
     /// and in order; an aborted transaction's never do.
     /// </summary>
     [Collection("realm")]
