@@ -1041,7 +1041,7 @@ namespace com.lanritro.nirvana.client
         internal class FindAndSubscribeCallback : nRequestCallback{
 
             #region Members
-            internal nChannel[] garnoNia;
+            internal nChannel[] channels;
             internal nSubscriptionAttributes[] attribs;
             internal nSession mySession;
             internal fSortedList<long, nClientChannelList> myChannelList;
@@ -1067,7 +1067,7 @@ namespace com.lanritro.nirvana.client
 
                     // The result arrays are indexed the same as attribs; a null attribute entry
                     // means the matching exception slot applies to that request.
-                    garnoNia = new nChannel[res.Length];
+                    channels = new nChannel[res.Length];
 
                     for (int x = 0; x < res.Length; x++)
                     {
@@ -1103,13 +1103,13 @@ namespace com.lanritro.nirvana.client
                                     catch (Exception)
                                     {
                                     }
-                                    garnoNia[x] = new nChannel(data);
+                                    channels[x] = new nChannel(data);
 
                                     // An attribute can fail for one channel; that failure is
                                     // recorded on the attribute, and the other channels still go ahead.
-                                    garnoNia[x].setupSubscription(attribs[x].Listener);
+                                    channels[x].setupSubscription(attribs[x].Listener);
 
-                                    attribs[x].setChannel(garnoNia[x]);
+                                    attribs[x].setChannel(channels[x]);
                                     clc.startSubscribers();
                                 }
                                 catch (Exception e)

@@ -50,7 +50,7 @@ namespace com.lanritro.nirvana.nbase
         /// Holds nChannelStatus entries only. writeExternal casts each entry to that type, and
         /// getChannelStatus returns this list.
         /// </summary>
-        private ArrayList garnoNiatatus;
+        private ArrayList myChannelStatus;
         private ArrayList myConnectionStatus;
         private ArrayList myInterfaceStatus;
 
@@ -241,7 +241,7 @@ namespace com.lanritro.nirvana.nbase
         /// </summary>
         public virtual ArrayList getChannelStatus()
         {
-            return garnoNiatatus;
+            return myChannelStatus;
         }
 
 
@@ -272,13 +272,13 @@ namespace com.lanritro.nirvana.nbase
             // interfaces, and must match writeExternal exactly. A count of 0 yields an empty list,
             // never null.
             int sz = ois.readInt();
-            garnoNiatatus = new ArrayList();
+            myChannelStatus = new ArrayList();
 
             for (int i = 0; i < sz; i++)
             {
                 nChannelStatus channelStatus = new nChannelStatus();
                 channelStatus.readExternal(ois);
-                garnoNiatatus.Add(channelStatus);
+                myChannelStatus.Add(channelStatus);
             }
 
             sz = ois.readInt();
@@ -314,10 +314,10 @@ namespace com.lanritro.nirvana.nbase
             // lists, each with its count first.
             myData.writeExternal(oos);
 
-            oos.writeInt(garnoNiatatus.Count);
-            for (int i = 0; i < garnoNiatatus.Count; i++)
+            oos.writeInt(myChannelStatus.Count);
+            for (int i = 0; i < myChannelStatus.Count; i++)
             {
-                nChannelStatus channelStatus = (nChannelStatus) garnoNiatatus[i];
+                nChannelStatus channelStatus = (nChannelStatus) myChannelStatus[i];
                 channelStatus.writeExternal(oos);
             }
 

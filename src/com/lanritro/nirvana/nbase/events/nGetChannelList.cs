@@ -6,12 +6,12 @@ using com.lanritro.foundation.io;
 namespace com.lanritro.nirvana.nbase.events
 {
     /// <summary>
-    /// Lists channels, optionally limited to one folder; the reply fills garnoNia.
+    /// Lists channels, optionally limited to one folder; the reply fills channelList.
     /// </summary>
     public class nGetChannelList : nSynchronous
     {
         private string folder;
-        protected List<nChannelAttributes> garnoNia = new List<nChannelAttributes>();
+        protected List<nChannelAttributes> channelList = new List<nChannelAttributes>();
         public nGetChannelList() : 
             base(23)
         {
@@ -31,12 +31,12 @@ namespace com.lanritro.nirvana.nbase.events
 
         public void setChannelList(List<nChannelAttributes> list)
         {
-            this.garnoNia = list;
+            this.channelList = list;
         }
 
         public List<nChannelAttributes> getChannelList()
         {
-            return garnoNia;
+            return channelList;
         }
 
         public string getFolder()
@@ -61,7 +61,7 @@ namespace com.lanritro.nirvana.nbase.events
             {
                 nChannelAttributes attrib = new nChannelAttributes();
                 attrib.readExternal(ois);
-                garnoNia.Add(attrib);
+                channelList.Add(attrib);
             }
         }
 
@@ -73,10 +73,10 @@ namespace com.lanritro.nirvana.nbase.events
             {
                 oos.writeString(folder);
             }
-            oos.writeInt(garnoNia.Count);
-            for (int i = 0; i < garnoNia.Count; i++)
+            oos.writeInt(channelList.Count);
+            for (int i = 0; i < channelList.Count; i++)
             {
-                nChannelAttributes attrib = garnoNia[i];
+                nChannelAttributes attrib = channelList[i];
                 attrib.writeExternal(oos);
             }
         }
