@@ -100,7 +100,7 @@ namespace RealmServerStandIn
             mySocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             mySocket.Bind(new IPEndPoint(IPAddress.Parse(Config.getBindingAdapter()), Config.getActivePort()));
             mySocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
-            mySocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, (int)Config.getTTL());
+            mySocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, Config.getTTL());
             myKeepAlive = new Timer(_ => keepAlive(), null, Config.getKeepAliveTime(), Config.getKeepAliveTime());
         }
 

@@ -238,7 +238,7 @@ namespace GarnoNia.Nirvana
                 CheckNotInitialized();
 
                 var sessionAttr = new nSessionAttributes(this.urls.ToArray(), initialConnectionRetry);
-                var session = nSessionFactory.create(sessionAttr, (nReconnectHandler)this, this.creds);
+                var session = nSessionFactory.create(sessionAttr, this, this.creds);
                 try
                 {
                     session.addAsyncExceptionListener(this);
@@ -250,7 +250,7 @@ namespace GarnoNia.Nirvana
                     // before Initialize.
                     if (dataStreamAdminEnabled)
                     {
-                        session.getDataGroups((nDataGroupListener)this);
+                        session.getDataGroups(this);
                     }
                 }
                 catch

@@ -89,7 +89,7 @@ namespace com.lanritro.foundation.drivers {
 			fDriver d = null;
 			
 			for (int i = 0; i < connectionList.Count; i ++) {
-				fConnectionDetails details = (fConnectionDetails) connectionList[i];
+				fConnectionDetails details = connectionList[i];
 				
 				// Only type 3 entries that ask for CONNECT try the system proxy first; every
 				// entry, including these on failure, then gets a plain attempt.
@@ -148,7 +148,7 @@ namespace com.lanritro.foundation.drivers {
 		public bool incrementConnectionList() {
 			lock (myConnectionList) {
 				if (myConnectionList.Count > 1) {
-					fConnectionDetails cd = (fConnectionDetails) myConnectionList[0];
+					fConnectionDetails cd = myConnectionList[0];
 					myConnectionList.RemoveAt(0);
 					myConnectionList.Add (cd);
 					if (fLogger.canLog(1))

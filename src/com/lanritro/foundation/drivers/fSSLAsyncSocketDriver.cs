@@ -39,7 +39,7 @@ namespace com.lanritro.foundation.drivers
 
             hostName = host;
             // The cast assumes fSSLSocket derives from fSocket, so remoteEP can be taken from it.
-            remoteEP = ((fSocket)mySocket).remoteEP;
+            remoteEP = mySocket.remoteEP;
         }
         
         [MethodImpl(MethodImplOptions.Synchronized)]

@@ -405,7 +405,7 @@ namespace com.lanritro.foundation.drivers
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void setInStreamPosition(int pos)
         {
-            istream.Position = (long)pos;
+            istream.Position = pos;
         }
 
         public void pulseInStream()

@@ -241,7 +241,7 @@ namespace com.lanritro.foundation.io
         {
             byte[] bytes = BitConverter.GetBytes(aFloat);
             // Sends the float's IEEE bit pattern as an int, so readFloat rebuilds it exactly.
-            int raw = (int)BitConverter.ToInt32(bytes, 0);
+            int raw = BitConverter.ToInt32(bytes, 0);
             writeInt(raw);
         }
         /// <summary>
@@ -438,7 +438,7 @@ namespace com.lanritro.foundation.io
             
             if (val == 0)
             {
-                myTempBuf[myBufPos] = (byte)0;
+                myTempBuf[myBufPos] = 0;
                 myByteCount++;
                 myBufPos++;
                 return;

@@ -90,7 +90,7 @@ namespace com.lanritro.foundation.security
 
                 for (int i = 0; i < principalList.Count; i++) 
                 {
-                    fPrincipal p = (fPrincipal) principalList[i];
+                    fPrincipal p = principalList[i];
                     //get username; this will change the host part to the given IP address
                     String pname = p.getName();
                     int pIndx = pname.IndexOf("@");

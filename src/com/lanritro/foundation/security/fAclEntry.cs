@@ -92,7 +92,7 @@ namespace com.lanritro.foundation.security
 			String mySubString = mySubject.ToString();
 			// Compares this subject's full key with the other subject's full key, or with the
 			// given string.
-			return (((String) mySubString).CompareTo(subString) == 0);
+			return (mySubString.CompareTo(subString) == 0);
 		}
 		
 		public virtual bool lessThan(Object test)
@@ -118,7 +118,7 @@ namespace com.lanritro.foundation.security
 			}
 			String mySubString = mySubject.ToString();
 			// Ordering is by ordinal-free string CompareTo on the same full keys used by Equals.
-			return (((String) mySubString).CompareTo(subString) < 0);
+			return (mySubString.CompareTo(subString) < 0);
 		}
 		
 		public new bool Equals(long aLong)

@@ -150,8 +150,8 @@ namespace com.lanritro.foundation.security  {
 			if (Entries != null){
 				for (int x=0; x<Entries.Count;x++){
 					// Matches on the exact privilege value, not on overlapping bits.
-					if ( ((fAclEntry)Entries[x]).getPriv() == priv)
-						return (fAclEntry) Entries[x];					
+					if (Entries[x].getPriv() == priv)
+						return Entries[x];					
 				}
 			}
 			return null;
@@ -168,10 +168,10 @@ namespace com.lanritro.foundation.security  {
 		public virtual fAclEntry delEntry(fSubject sub, long priv)
 		{
 			// Returns the matching entry but leaves it in the list, just like findEntry.
-			List<fAclEntry> Entries = (List<fAclEntry>) myEntries[sub];
+			List<fAclEntry> Entries = myEntries[sub];
 			if (Entries != null){
 				for (int x=0; x<Entries.Count;x++){
-					fAclEntry eNtry = ((fAclEntry)Entries[x]);
+					fAclEntry eNtry = Entries[x];
 					if ( eNtry.getPriv() == priv)
 						return eNtry;					
 				}
@@ -194,7 +194,7 @@ namespace com.lanritro.foundation.security  {
 				// The list is created lazily per subject; the catch path also handles a missing
 				// key reported by exception.
 				if(myEntries.ContainsKey(sub)) {
-					Entries = (List<fAclEntry>)myEntries[sub];
+					Entries = myEntries[sub];
 				} else {
 					Entries = new List<fAclEntry>();
 					myEntries.Add(sub,Entries);
@@ -223,8 +223,8 @@ namespace com.lanritro.foundation.security  {
 			IEnumerator<fSubject> keys = myEntries.Keys.GetEnumerator();
 			while (keys.MoveNext())
 			{
-				fSubject sub = (fSubject)keys.Current;
-				List<fAclEntry> Entries = (List<fAclEntry>) myEntries[sub];
+				fSubject sub = keys.Current;
+				List<fAclEntry> Entries = myEntries[sub];
 				retVal += " Subject : " + sub.ToString() + " has " + Entries.Count + "\n";
 				foreach(fAclEntry entry in Entries) {
 					retVal += ("\t\t"+entry.ToString()+"\n");

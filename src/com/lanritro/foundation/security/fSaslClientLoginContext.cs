@@ -159,7 +159,7 @@ namespace com.lanritro.foundation.security
                 byte[] challenge = (client.hasInitialResponse()) ? Message.NULLMSG : null;
 
                 // A single 254 byte tells the server that a SASL exchange follows.
-                loginProtocol.sendContextSelector( new byte[] { (byte)254 }); //SASL - (254)
+                loginProtocol.sendContextSelector( new byte[] { 254 }); //SASL - (254)
 
                 String first = client.getMechanismName();
                 while (!client.isComplete())

@@ -30,7 +30,7 @@ namespace com.lanritro.nirvana.client
 
 		public new nEventProperties getProperties()
 		{
-			return (nEventProperties) base.getProperties();
+			return base.getProperties();
 		}
 
 		public new void setProperties(nEventProperties newProperties)

@@ -351,7 +351,7 @@ namespace com.lanritro.nirvana.client
 	        nDataStream s;
 	        lock (this.myGroups)
 	        {
-	            s = (nDataStream)this.myGroups.find(groupName);
+	            s = this.myGroups.find(groupName);
 	            if (s != null)
 	            {
 	                return (nDataGroup)s;
@@ -418,7 +418,7 @@ namespace com.lanritro.nirvana.client
 	            throw new nDataGroupDeletedException(this.myName);
 	        }
 	        // Lookup without a lock, unlike _contains. It returns null if the id is missing.
-	        nDataStream s = (nDataStream)this.myStreams.find(streamId);
+	        nDataStream s = this.myStreams.find(streamId);
 	        return s;
         }
 
@@ -428,7 +428,7 @@ namespace com.lanritro.nirvana.client
             {
                 throw new nDataGroupDeletedException(this.myName);
             }
-            nDataStream s = (nDataStream)this.mySnoopStreams.find(streamId);
+            nDataStream s = this.mySnoopStreams.find(streamId);
             return s;
         }
 
@@ -614,7 +614,7 @@ namespace com.lanritro.nirvana.client
                     // Nested groups come from the session cache by id, so one shared instance
                     // represents each server group. A new instance is created and cached only on a
                     // miss.
-                    nDataGroup g = (nDataGroup)session.myKnownDataGroups.find(((com.lanritro.nirvana.nbase.nDataGroup)snm).getID());
+                    nDataGroup g = session.myKnownDataGroups.find(((com.lanritro.nirvana.nbase.nDataGroup)snm).getID());
                     if (g == null)
                     {
                         // Children built here inherit the parent's conflation, multicast and
@@ -802,7 +802,7 @@ namespace com.lanritro.nirvana.client
 		            {
 		                // Same shared-instance lookup through the session cache as in the other
 		                // initStreams.
-		                nDataGroup g = (nDataGroup)session.myKnownDataGroups.find(((com.lanritro.nirvana.nbase.nDataGroup)val).getID());
+		                nDataGroup g = session.myKnownDataGroups.find(((com.lanritro.nirvana.nbase.nDataGroup)val).getID());
 		                if (g == null)
 		                {
 		                    g = new nDataGroup((com.lanritro.nirvana.nbase.nDataGroup)val, session, ((com.lanritro.nirvana.nbase.nDataGroup)val).isEnableMulticast(), priority);

@@ -231,7 +231,7 @@ namespace com.lanritro.nirvana.client
 		public void put(String key, short s)
 		{
 			if (myListener != null)
-				myListener.added(key, (object)s, myDictionary.get(key));
+				myListener.added(key, s, myDictionary.get(key));
 			myDictionary.put(key, s);
 		}
 		
@@ -245,7 +245,7 @@ namespace com.lanritro.nirvana.client
 		public void put(String key, byte b)
 		{
 			if (myListener != null)
-				myListener.added(key, (object)b, myDictionary.get(key));
+				myListener.added(key, b, myDictionary.get(key));
 			myDictionary.put(key, b);
 		}
 		
@@ -279,7 +279,7 @@ namespace com.lanritro.nirvana.client
 		public void put(String key, char c)
 		{
 			if (myListener != null)
-				myListener.added(key, (object)c, myDictionary.get(key));
+				myListener.added(key, c, myDictionary.get(key));
 			myDictionary.put(key, c);
 		}
 		
@@ -303,7 +303,7 @@ namespace com.lanritro.nirvana.client
 		public void put(String key, bool value)
 		{
 			if (myListener != null)
-				myListener.added(key, (object)value, myDictionary.get(key));
+				myListener.added(key, value, myDictionary.get(key));
 			myDictionary.put(key, value);
 		}
 
@@ -317,7 +317,7 @@ namespace com.lanritro.nirvana.client
 		public void put(String key, int value)
 		{
 			if (myListener != null)
-				myListener.added(key, (object)value, myDictionary.get(key));
+				myListener.added(key, value, myDictionary.get(key));
 			myDictionary.put(key, value);
 		}
 		
@@ -343,7 +343,7 @@ namespace com.lanritro.nirvana.client
 		{
 			if (myListener != null)
 			{
-				myListener.added(key, (object)value, myDictionary.get(key));
+				myListener.added(key, value, myDictionary.get(key));
 			}
 			myDictionary.put(key, value);
 		}

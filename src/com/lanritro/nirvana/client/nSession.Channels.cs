@@ -375,7 +375,7 @@ namespace com.lanritro.nirvana.client
 				{
 					// A cached redirect returns a new wrapper around the same nChannelImpl. No
 					// server round trip is made to the redirected realm.
-					return new nChannel((nChannelImpl)redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
+					return new nChannel(redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
 				}
 				nSession redirectedSession = handleRedirect(redirectTo.getRealm());
 				
@@ -487,7 +487,7 @@ namespace com.lanritro.nirvana.client
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
 				if (redirList.ContainsKey(redirKey))
 				{
-					return new nChannel((nChannelImpl)redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
+					return new nChannel(redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
 				}
 				nSession redirectedSession = handleRedirect(redirectTo.getRealm());
 				
@@ -581,7 +581,7 @@ namespace com.lanritro.nirvana.client
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
 				if (redirList.ContainsKey(redirKey))
 				{
-					return new nQueue((nChannelImpl)redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
+					return new nQueue(redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
 				}
 				nSession redirectedSession = handleRedirect(redirectTo.getRealm());
 				
@@ -687,7 +687,7 @@ namespace com.lanritro.nirvana.client
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
 				if (redirList.ContainsKey(redirKey))
 				{
-					return new nQueue((nChannelImpl)redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
+					return new nQueue(redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
 				}
 				nSession redirectedSession = handleRedirect(redirectTo.getRealm());
 				
@@ -867,7 +867,7 @@ namespace com.lanritro.nirvana.client
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
 				if (redirList.ContainsKey(redirKey))
 				{
-					return new nChannel((nChannelImpl) redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
+					return new nChannel(redirList.ElementAt(redirList.IndexOfKey(redirKey)).Value);
 				}
 				nSession redirectedSession = handleRedirect(redirectTo.getRealm());
 				

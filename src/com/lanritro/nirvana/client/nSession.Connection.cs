@@ -262,7 +262,7 @@ namespace com.lanritro.nirvana.client
         {
             lock (channelList)
             {
-                return (nClientChannelList)channelList.find(id);
+                return channelList.find(id);
             }
         }
 
@@ -283,7 +283,7 @@ namespace com.lanritro.nirvana.client
             nRequestResponseContainer req = null;
             lock (myEventVector)
             {
-                req = (nRequestResponseContainer)myEventVector.find(evt.getRequestId());
+                req = myEventVector.find(evt.getRequestId());
             }
 
             // Before the handshake reply has set handshakeRecd, a reply whose request id has no
@@ -295,7 +295,7 @@ namespace com.lanritro.nirvana.client
                 {
                     if (t.getRequest().getId() == 66)
                     {
-                        req = (nRequestResponseContainer)myEventVector.find(t.getId());
+                        req = myEventVector.find(t.getId());
                         break;
                     }
                 }
@@ -311,7 +311,7 @@ namespace com.lanritro.nirvana.client
                     if (evt is nUserSubscribe)
                     {
                         nUserSubscribe sub = (nUserSubscribe)evt;
-                        nClientChannelList c = (nClientChannelList)channelList.find(sub.getChannelAttributesId());
+                        nClientChannelList c = channelList.find(sub.getChannelAttributesId());
                         // A subscribe reply is only accepted when its channel is already in
                         // channelList; otherwise false sends it to the asynchronous handler and
                         // the waiter stays pending.
@@ -334,7 +334,7 @@ namespace com.lanritro.nirvana.client
                         nManageNamedSub manageNamedSub = (nManageNamedSub)evt;
                         if (manageNamedSub.getCommand() == nManageNamedSub.Command.Start)
                         {
-                            nClientChannelList c = (nClientChannelList)channelList.find(manageNamedSub.getChannelAttributesId());
+                            nClientChannelList c = channelList.find(manageNamedSub.getChannelAttributesId());
                             if (c != null)
                             {
                                 c.startSubscribers();
@@ -1073,7 +1073,7 @@ namespace com.lanritro.nirvana.client
                     {
                         if (res[x] != null)
                         {
-                            nbase.nChannelAttributes ca = (nbase.nChannelAttributes)res[x];
+                            nbase.nChannelAttributes ca = res[x];
 
                             if (ca != null)
                             {
@@ -1282,7 +1282,7 @@ namespace com.lanritro.nirvana.client
             // A channel attribute id of 1 keeps the default name; any other id looks up its
             // data-group name, which may be null when no mapping exists.
             if (pevent.getChannelAttributesId() != 1)
-                evt.setDataGroupName((String)mySession.myGroupMapping.find(pevent.getChannelAttributesId()));
+                evt.setDataGroupName(mySession.myGroupMapping.find(pevent.getChannelAttributesId()));
             mySession.myStreamListener.onMessage(evt);
         }
     }

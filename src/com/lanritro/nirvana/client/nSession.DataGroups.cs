@@ -36,7 +36,7 @@ namespace com.lanritro.nirvana.client {
                 if (string.IsNullOrEmpty(s)) {
                     throw new nIllegalArgumentException("Please supply a valid Data Group Name");
                 }
-                mapping = (nDataGroup)stringMapping.find(s);
+                mapping = stringMapping.find(s);
                 if (mapping == null) {
                     // Stops at the first requested name not already known; any such miss (or a
                     // name list with a duplicate) leaves the count short, so the whole list goes
@@ -79,7 +79,7 @@ namespace com.lanritro.nirvana.client {
                     foreach (com.lanritro.nirvana.nbase.nDataGroup myGroup in groups) {
                         // Another thread, or a group-created notice, may have added this ID while
                         // the request was in flight. Reusing that entry keeps one object per ID.
-                        nDataGroup g = (nDataGroup) myKnownDataGroups.find(myGroup.getID());
+                        nDataGroup g = myKnownDataGroups.find(myGroup.getID());
                         if (g == null) {
                             g = new nDataGroup(myGroup, this, myGroup.isEnableMulticast(), myGroup.getPriority());
                             myKnownDataGroups.Add(g.getID(), g);
@@ -278,7 +278,7 @@ namespace com.lanritro.nirvana.client {
         }
 
         public virtual nDataGroup getDefaultDataGroup() {
-            return getDefaultDataGroup((nDataGroupListener) null);
+            return getDefaultDataGroup(null);
         }
 
         /// <summary>
@@ -353,15 +353,15 @@ namespace com.lanritro.nirvana.client {
         }
 
         public virtual IEnumerable<nDataGroup> getDataGroups() {
-            return getDataGroups((String) null, (nDataGroupListener) null);
+            return getDataGroups(null, null);
         }
 
         public virtual IEnumerable<nDataGroup> getDataGroups(String prefix) {
-            return getDataGroups(prefix, (nDataGroupListener) null);
+            return getDataGroups(prefix, null);
         }
 
         public virtual IEnumerable<nDataGroup> getDataGroups(nDataGroupListener listener) {
-            return getDataGroups((String) null, listener);
+            return getDataGroups(null, listener);
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace com.lanritro.nirvana.client {
                         try {
                             Monitor.Enter(myKnownDataGroups);
                             go = true;
-                            myGroup = (nDataGroup) myKnownDataGroups.find(tmp.getID());
+                            myGroup = myKnownDataGroups.find(tmp.getID());
                             // Unknown groups are added to the known set. A known group without a
                             // listener has its streams refreshed from the reply. A known group
                             // with a listener keeps its current streams, since notices already
@@ -510,7 +510,7 @@ namespace com.lanritro.nirvana.client {
                             try {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
-                                group = (nDataGroup) myKnownDataGroups.find(upd.getGroupID());
+                                group = myKnownDataGroups.find(upd.getGroupID());
                                 if (group != null) {
                                     // The member is looked up inside the affected group by the
                                     // stream ID carried in the notice.
@@ -543,7 +543,7 @@ namespace com.lanritro.nirvana.client {
                             try {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
-                                group = (nDataGroup) myKnownDataGroups.find(upd.getGroupID());
+                                group = myKnownDataGroups.find(upd.getGroupID());
                                 // The added member is found by comparing each known group's name
                                 // with the stream ID in the notice. The first match wins.
                                 foreach (nDataGroup g in myKnownDataGroups.Values) {
@@ -585,7 +585,7 @@ namespace com.lanritro.nirvana.client {
                             try {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
-                                empty = (nDataGroup) myKnownDataGroups.find(upd.getGroup().getID());
+                                empty = myKnownDataGroups.find(upd.getGroup().getID());
                                 if (empty == null) {
                                     empty = new nDataGroup(upd.getGroup(), this, created.isEnableMulticast(), created.getPriority());
                                     myKnownDataGroups.Add(empty.getID(), empty);
@@ -621,14 +621,14 @@ namespace com.lanritro.nirvana.client {
                             try {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
-                                group = (nDataGroup) myKnownDataGroups.find(upd.getGroup().getID());
+                                group = myKnownDataGroups.find(upd.getGroup().getID());
                                 // If the group is not known, it may have been deleted by this
                                 // session and parked in the deleted set. It is taken from there so
                                 // that its listeners still fire once and its parents are cleaned,
                                 // and that entry is then dropped.
                                 if (group == null) {
                                     lock (myKnownDeletedDataGroups) {
-                                        group = (nDataGroup) myKnownDeletedDataGroups.find(upd.getGroup().getID());
+                                        group = myKnownDeletedDataGroups.find(upd.getGroup().getID());
                                         if (group != null)
                                             myKnownDeletedDataGroups.Remove(group.getID());
                                     }
@@ -689,7 +689,7 @@ namespace com.lanritro.nirvana.client {
                             try {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
-                                group = (nDataGroup) myKnownDataGroups.find(upd.getGroupID());
+                                group = myKnownDataGroups.find(upd.getGroupID());
                             } finally {
                                 if (go)
                                     Monitor.Exit(myKnownDataGroups);
@@ -758,7 +758,7 @@ namespace com.lanritro.nirvana.client {
                             try {
                                 Monitor.Enter(myKnownDataGroups);
                                 go = true;
-                                group = (nDataGroup) myKnownDataGroups.find(upd.getGroupID());
+                                group = myKnownDataGroups.find(upd.getGroupID());
                             } finally {
                                 if (go)
                                     Monitor.Exit(myKnownDataGroups);

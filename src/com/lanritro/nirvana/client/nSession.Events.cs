@@ -30,7 +30,7 @@ namespace com.lanritro.nirvana.client
                 nRequestResponseContainer container = null;
                 lock (myEventVector)
                 {
-                    container = (nRequestResponseContainer)myEventVector.find(((nSynchronous)evt).getRequestId());
+                    container = myEventVector.find(((nSynchronous)evt).getRequestId());
                     if (container != null)
                     {
                         myEventVector.Remove(((nSynchronous)evt).getRequestId());
@@ -72,7 +72,7 @@ namespace com.lanritro.nirvana.client
                         nClientChannelList list8 = null;
                         lock (channelList)
                         {
-                            list8 = (nClientChannelList)channelList.find(purge.getChannelAttributesId());
+                            list8 = channelList.find(purge.getChannelAttributesId());
                         }
                         if (list8 != null)
                         {
@@ -90,7 +90,7 @@ namespace com.lanritro.nirvana.client
                             string name = null;
                             lock (myGroupMapping)
                             {
-                                name = (string)myGroupMapping.find(published.getChannelAttributesId());
+                                name = myGroupMapping.find(published.getChannelAttributesId());
                             }
                             // Published events for a data group, or for channel attributes id 1,
                             // go to the data group pump instead of to a channel.
@@ -164,7 +164,7 @@ namespace com.lanritro.nirvana.client
                             // by stream id and resource id.
                             if (matcher.getCommand() == nMulticastDetails.sAdd)
                             {
-                                string rName = (string)myGroupMapping.find(matcher.getResourceId());
+                                string rName = myGroupMapping.find(matcher.getResourceId());
                                 nDataGroupStreamTransitionManager item = new nDataGroupStreamTransitionManager(matcher.getResourceId(), rName);
                                 lock (myDataGroupTransistion)
                                 {
@@ -303,7 +303,7 @@ namespace com.lanritro.nirvana.client
                         nClientChannelList list = null;
                         lock (channelList)
                         {
-                            list = (nClientChannelList)channelList.find(channel.getChannelAttributes().getUniqueId());
+                            list = channelList.find(channel.getChannelAttributes().getUniqueId());
                             if (list == null)
                             {
                                 return true;
@@ -332,7 +332,7 @@ namespace com.lanritro.nirvana.client
                     {
                         nConnectionUpdate channelUpdate = (nConnectionUpdate)evt;
                         nClientChannelList list3 = null;
-                        list3 = (nClientChannelList)channelList.find(channelUpdate.getChannelAttributesId());
+                        list3 = channelList.find(channelUpdate.getChannelAttributesId());
                         if (list3 == null)
                         {
                             return true;
@@ -875,7 +875,7 @@ namespace com.lanritro.nirvana.client
                                 // Randomised wait of the base value plus a jitter, so many clients
                                 // do not retry in step. The base doubles after each failure (1000,
                                 // 2000, 4000 ms ...) and is capped at 60000 ms.
-                                num4 = num + ((long)(rdm.NextDouble() % ((double)num3)));
+                                num4 = num + ((long)(rdm.NextDouble() % num3));
                                 if (num4 < 0L)
                                 {
                                     num4 *= -1L;

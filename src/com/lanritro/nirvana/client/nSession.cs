@@ -534,22 +534,22 @@ namespace com.lanritro.nirvana.client
 
         public virtual nDataGroup createDataGroup(string dataGroupName)
         {
-            return createDataGroup(dataGroupName, (nDataGroupListener)null);
+            return createDataGroup(dataGroupName, null);
         }
 
         public virtual nDataGroup createDataGroup(string dataGroupName, bool enableMulticast)
         {
-            return createDataGroup(dataGroupName, (nDataGroupListener)null, (nConflationAttributes)null, enableMulticast);
+            return createDataGroup(dataGroupName, null, null, enableMulticast);
         }
 
         public virtual nDataGroup createDataGroup(string dataGroupName, nDataGroupListener listener)
         {
-            return createDataGroup(dataGroupName, listener, (nConflationAttributes)null);
+            return createDataGroup(dataGroupName, listener, null);
         }
 
         public virtual nDataGroup createDataGroup(string dataGroupName, nDataGroupListener listener, bool enableMulticast)
         {
-            return createDataGroup(dataGroupName, listener, (nConflationAttributes)null, enableMulticast);
+            return createDataGroup(dataGroupName, listener, null, enableMulticast);
         }
 
         public virtual nDataGroup createDataGroup(string dataGroupName, nDataGroupListener listener, nConflationAttributes conflationAttributes)
@@ -704,7 +704,7 @@ namespace com.lanritro.nirvana.client
                     com.lanritro.nirvana.nbase.nDataGroup group = reply.getGroup();
                     // Looking up the id first means a group the server reports as existing keeps
                     // its cached instance, so there is never more than one nDataGroup per id.
-                    newGrp = (nDataGroup)myKnownDataGroups.find(group.getID());
+                    newGrp = myKnownDataGroups.find(group.getID());
                     if (newGrp == null)
                     {
                         // The multicast and priority stored come from the server's reply, not from
@@ -788,12 +788,12 @@ namespace com.lanritro.nirvana.client
         /// </summary>
         public virtual IEnumerable<nDataGroup> createDataGroups(string[] dataGroupNames)
         {
-            return createDataGroups(dataGroupNames, (nConflationAttributes)null);
+            return createDataGroups(dataGroupNames, null);
         }
 
         public virtual IEnumerable<nDataGroup> createDataGroups(string[] dataGroupNames, bool enableMulticast)
         {
-            return createDataGroups(dataGroupNames, (nConflationAttributes)null, enableMulticast);
+            return createDataGroups(dataGroupNames, null, enableMulticast);
         }
         
         public virtual IEnumerable<nDataGroup> createDataGroups(string[] dataGroupNames, nConflationAttributes conflationAttributes)

@@ -76,7 +76,7 @@ namespace com.lanritro.nirvana.client
         */
         public static nSession create(nSessionAttributes attr, String username = null)
         {
-            return (create(attr, (nReconnectHandler)null , username != null ? new NetworkCredential(username, default(string)) : null));
+            return (create(attr, null, username != null ? new NetworkCredential(username, default(string)) : null));
         }
         
         /**
@@ -119,7 +119,7 @@ namespace com.lanritro.nirvana.client
         */
         public static nSession create(nSessionAttributes attr, String username, SecureString password)
         {
-            return (create(attr, (nReconnectHandler)null, username != null ? new NetworkCredential(username, password) : null));
+            return (create(attr, null, username != null ? new NetworkCredential(username, password) : null));
         }
 
         /**
@@ -138,7 +138,7 @@ namespace com.lanritro.nirvana.client
         * @see nSession
         */
         public static nSession create(nSessionAttributes attr, NetworkCredential creds) {
-            return (create(attr, (nReconnectHandler)null, creds));
+            return (create(attr, null, creds));
         }
 
         /**
@@ -463,7 +463,7 @@ namespace com.lanritro.nirvana.client
                 {
                     if (sessionList.Count == 0)
                         break;
-                    session = (nSession)sessionList[0];
+                    session = sessionList[0];
                     sessionList.RemoveAt(0);
                 }
                 try

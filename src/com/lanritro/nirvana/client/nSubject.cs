@@ -89,7 +89,7 @@ namespace com.lanritro.nirvana.client
         {
             // Subjects are equal when their names match exactly, ignoring host and credentials. A
             // null argument throws rather than returning false.
-            nSubject subObj = (nSubject) obj;
+            nSubject subObj = obj;
             if (getName().Equals(subObj.getName()))
                 return true;
             return false;

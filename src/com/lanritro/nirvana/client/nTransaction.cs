@@ -396,7 +396,7 @@ namespace com.lanritro.nirvana.client
                 object o = events[i];
                 if (o is nConsumeEvent)
                 {
-                    nConsumeEvent ce = (nConsumeEvent)events[i];
+                    nConsumeEvent ce = events[i];
                     l2.Add(nConsumeEventConverter.nConsumeEventToPublishRequest(ce, chanId, false));
                 }
             }

@@ -468,7 +468,7 @@ namespace com.lanritro.nirvana.nbase
 			}
 			
 			// Now the flags, in the order they are written
-			var mbflags = (byte) ois.readByte();
+			var mbflags = ois.readByte();
 			// Flag bits match writeExternal: 1 cluster wide, 2 JMS engine, 4 metadata follows, 8
 			// event update engine.
 			MYisClusterWide = (mbflags & 1) != 0; // Bit [0]

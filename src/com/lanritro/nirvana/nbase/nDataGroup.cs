@@ -234,7 +234,7 @@ namespace com.lanritro.nirvana.nbase
 			int k = 0;
             foreach (var e in mySnapshotEvents.Values)
 			{
-				events[k] = ((nPublished) e);
+				events[k] = e;
 				k++;
 			}
 			return events;
@@ -298,7 +298,7 @@ namespace com.lanritro.nirvana.nbase
 		{
 			// Only direct self-insertion is refused; a longer cycle through other groups is not
 			// checked here.
-			if((nDataStream)sub == this)
+			if(sub == this)
 			{
                 throw new Exception("Can not add data group to itself");
             }
@@ -321,7 +321,7 @@ namespace com.lanritro.nirvana.nbase
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void  addSnoopStream(nDataStream sub)
 		{
-			if((nDataStream)sub == this)
+			if(sub == this)
 			{
 				throw new nException("Can not add data group to itself");
 			}
@@ -464,12 +464,12 @@ namespace com.lanritro.nirvana.nbase
 		/// </returns>
 		public virtual nDataStream get(string name)
 		{
-			return (nDataStream) myMap.find(name);
+			return myMap.find(name);
 		}
 		
 		public nDataStream getSnoop(string name)
 		{
-			return (nDataStream) mySnoopMap.find(name);
+			return mySnoopMap.find(name);
 		}
 		
 		/// <summary> Get a list of all the child names</summary>
@@ -542,7 +542,7 @@ namespace com.lanritro.nirvana.nbase
 			int iChildren = System.Linq.Enumerable.Count(myMap.Values);
 			foreach(string sKey in myMap.Keys)
 			{
-				nDataStream oStream = (nDataStream) get(sKey);
+				nDataStream oStream = get(sKey);
 				if (oStream is nDataGroup)
 				{
 					iChildren += ((nDataGroup)oStream).totalChildren();
@@ -711,10 +711,10 @@ namespace com.lanritro.nirvana.nbase
 			
 			// Flag byte layout: bit 0 merge events, bit 1 multicast, bits 4 to 7 priority; for
 			// example merge on, multicast off, priority 4 gives 1 + 64 = 65.
-			byte bFlag = (byte) 0;
+			byte bFlag = 0;
 			if (mergeEvents)
 			{
-				bFlag = (byte) 1;
+				bFlag = 1;
 			}
 			if (enableMulticast)
 			{

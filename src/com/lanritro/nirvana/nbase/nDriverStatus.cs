@@ -82,7 +82,7 @@ namespace com.lanritro.nirvana.nbase
 			{
 				return myConfig.lessThan(item);
 			}
-			return (item is nDriverStatus) && myConfig.lessThan((Object) ((nDriverStatus) item).getConfig());
+			return (item is nDriverStatus) && myConfig.lessThan(((nDriverStatus)item).getConfig());
 		}
 
         public override bool Equals(Object item)
@@ -92,7 +92,7 @@ namespace com.lanritro.nirvana.nbase
 				return myConfig.Equals(item);
 			}
 			// Equals is overridden but GetHashCode is not, so equal statuses need not hash alike.
-			return (item is nDriverStatus) && myConfig.Equals((Object) ((nDriverStatus) item).getConfig());
+			return (item is nDriverStatus) && myConfig.Equals(((nDriverStatus)item).getConfig());
 		}
 
         public virtual void writeExternal(com.lanritro.foundation.io.fEventOutputStream eos)

@@ -93,7 +93,7 @@ namespace com.lanritro.nirvana.nbase
             oos.writeInt(myConnections.Count);
             for (int cnt = 0; cnt < myConnections.Count; cnt++)
             {
-                myConnectionDetails = (fConnectionDetails)myConnections[cnt];
+                myConnectionDetails = myConnections[cnt];
                 myConnectionDetails.writeExternal(oos);
             }
             if (myPublicKey != null)

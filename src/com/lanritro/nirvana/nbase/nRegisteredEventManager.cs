@@ -34,7 +34,7 @@ namespace com.lanritro.nirvana.nbase
             {
                 if (evt.getHeader().isAllowedMerge())
                 {
-                    nConsumeEvent oldEvent = (nConsumeEvent)myEvents.find(key);
+                    nConsumeEvent oldEvent = myEvents.find(key);
                     if (oldEvent != null)
                     {
                         // New properties are merged over a copy of the stored ones, so keys absent

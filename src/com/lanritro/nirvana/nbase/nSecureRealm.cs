@@ -104,14 +104,14 @@ namespace com.lanritro.nirvana.nbase
         /// </summary>
         public virtual String getHostVal()
         {
-            fConnectionDetails myDetails = (fConnectionDetails)myConnections[0];
+            fConnectionDetails myDetails = myConnections[0];
             return myDetails.getHost();
         }
         public virtual int getHTTPPortVal()
         {
             for (int i = 0; i < myConnections.Count; i++)
             {
-                fConnectionDetails myDetails = (fConnectionDetails)myConnections[i];
+                fConnectionDetails myDetails = myConnections[i];
                 // Types 1 and 3 are treated as the HTTP connection types; returns 0 if none
                 // exists.
                 if (myDetails.getType() == 1 || myDetails.getType() == 3)
@@ -127,7 +127,7 @@ namespace com.lanritro.nirvana.nbase
         { 
             for (int i = 0; i < myConnections.Count; i++)
             {
-                fConnectionDetails myDetails = (fConnectionDetails)myConnections[i];
+                fConnectionDetails myDetails = myConnections[i];
                 // Types 0 and 2 are treated as the socket connection types; returns 0 if none
                 // exists.
                 if (myDetails.getType() == 0 || myDetails.getType() == 2)
@@ -233,7 +233,7 @@ namespace com.lanritro.nirvana.nbase
 
             for (int i = 0; i < this.myConnections.Count; i++)
             {
-                fConnectionDetails item = (fConnectionDetails)this.myConnections[i];
+                fConnectionDetails item = this.myConnections[i];
                 item.writeExternal(oos);
             }
             if (this.myClusterName != null)

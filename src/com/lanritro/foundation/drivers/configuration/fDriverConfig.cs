@@ -268,7 +268,7 @@ namespace com.lanritro.foundation.drivers.configuration
             // A set bit means a flag that defaults to false is on, or a flag that defaults to true
             // is off; for example, NIO on and client connections refused gives 1 + 8 + 128 = 137.
             // Bit 2 is never written.
-            byte booleanBits = (byte)0;
+            byte booleanBits = 0;
             if(allowNIO) booleanBits += 1;
             if (enablePolicyServer) booleanBits += 4;  // allowFlashPolicyServer
             if (!allowClientConnections) booleanBits += 8;

@@ -69,13 +69,13 @@ namespace com.lanritro.foundation.drivers.configuration
 		/// <summary> Default encyption padding type</summary>
 		public static string sEncryptionAESEncryptionPadding = "AES/ECB/PKCS5Padding";
 		/// <summary>Use cluster binding</summary>
-		public static byte sClusterUse = (byte) 0x1;
+		public static byte sClusterUse = 0x1;
 		/// <summary>Use data group binding</summary>
-		public static byte sDataGroupUse = (byte) 0x2;
+		public static byte sDataGroupUse = 0x2;
 		/// <summary>Use channel binding</summary>
-		public static byte sChannelUse = (byte) 0x4;
+		public static byte sChannelUse = 0x4;
 		/// <summary>Use statusupdate binding</summary>
-		public static byte sStatusUpdateUse = (byte) 0x8;
+		public static byte sStatusUpdateUse = 0x8;
 
 		
 		/// <summary>
@@ -689,7 +689,7 @@ namespace com.lanritro.foundation.drivers.configuration
 			myServerUnAckedWindowSize = 9000;
 			myRotateEncryptionKeyCount = 5000;
 			myRotateEncryptionKeyTime = 600000; 
-			myCRCType = (byte) sNoSignature;
+			myCRCType = sNoSignature;
 			myFlusherInterval = 10;
 			myKeepAliveInterval = 10000;
 			myPeakTime = 100;
@@ -700,7 +700,7 @@ namespace com.lanritro.foundation.drivers.configuration
 			myOutstandingPacketsQueueSize = 10000;
 			maxOutstandingPackets = 20000;
 			myAckWindowSize = 500;
-			myMulticastUse = (byte)0x00;
+			myMulticastUse = 0x00;
 			myLocalBindingAdapter = "";
 		}
 		public override void  readExternal(fEventInputStream eis)

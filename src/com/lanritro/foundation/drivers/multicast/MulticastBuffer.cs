@@ -223,7 +223,7 @@ namespace com.lanritro.foundation.drivers.multicast
 		// @parm int offset		- offset in buffer
 		public static long unpackLong(byte[] buf, int offset)
 		{
-			return (long) readNative(8, buf, offset);
+			return readNative(8, buf, offset);
 		}
 		
 		

@@ -112,7 +112,7 @@ namespace com.lanritro.nirvana.nbase.events
             oos.writeLong(myAckedEID);
             oos.writeLong(myUniqueId);
             oos.writeByte(0);
-            sbyte iFlag = (sbyte)0;
+            sbyte iFlag = 0;
             if (myName != null)
             {
                 iFlag++;

@@ -281,7 +281,7 @@ namespace com.lanritro.nirvana.nbase.events
             {
                 aByte += 64;
             }
-            aByte += (byte)(1 << 7);
+            aByte += 1 << 7;
             oos.writeByte(aByte);
             oos.writeLong(myChannelAttribId);
             oos.writeLong(myTTL);

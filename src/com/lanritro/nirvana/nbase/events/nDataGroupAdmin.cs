@@ -329,7 +329,7 @@ namespace com.lanritro.nirvana.nbase.events
                 oos.writeInt(myGroups.Count);
                 while (it.MoveNext())
                 {
-                    ((nDataGroup)it.Current).writeExternal(oos);
+                    it.Current.writeExternal(oos);
                 }
             }
             if (myGroup != null)

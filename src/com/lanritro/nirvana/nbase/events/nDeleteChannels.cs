@@ -26,7 +26,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// </summary>
         public override fExternalable[] getRequestAttributes(int size)
         {
-            return (fExternalable[])new nDeleteChannel[size];
+            return new nDeleteChannel[size];
         }
 
         public override fExternalable getRequestAttribute()

@@ -640,7 +640,7 @@ namespace com.lanritro.nirvana.nbase.events
 		public override fBaseEvent getKeepAlive(fConnection con)
 		{
 			// Response times are truncated to int for the heartbeat payload.
-			nHeartBeat hb = new nHeartBeat((int) con.getCurrentResponseTime(), (int) con.getMinResponseTime(), (int) con.getMaxResponseTime());
+			nHeartBeat hb = new nHeartBeat(con.getCurrentResponseTime(), con.getMinResponseTime(), con.getMaxResponseTime());
 			return hb;
 		}
 		

@@ -28,7 +28,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         public override fExternalable[] getRequestAttributes(int size)
         {
-            return (fExternalable[])new nSubscriptionAttributes[size];
+            return new nSubscriptionAttributes[size];
         }
 
         public override fExternalable getRequestAttribute()

@@ -26,7 +26,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// </summary>
         public override fExternalable[] getRequestAttributes(int size)
         {
-            return (fExternalable[])new nMakeChannel[size];
+            return new nMakeChannel[size];
         }
 
         public override fExternalable getRequestAttribute()

@@ -182,7 +182,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// </summary>
         public nNamedObject getObject()
         {
-            return (nNamedObject)myList[0];
+            return myList[0];
         }
 
         public long getEID()
@@ -202,7 +202,7 @@ namespace com.lanritro.nirvana.nbase.events
                 nNamedObject[] temp = new nNamedObject[myList.Count];
                 for (int x = 0; x < myList.Count; x++)
                 {
-                    temp[x] = (nNamedObject)myList[x];
+                    temp[x] = myList[x];
                 }
                 return temp;
             }

@@ -135,7 +135,7 @@ namespace com.lanritro.foundation.drivers.multicast.client {
             mySource = new IPEndPoint(IPAddress.Parse(myConfig.getBindingAdapter()), myConfig.getActivePort());
             // The encryption level indexes the type table, so it has to lie within
             // sEncryptionType.
-            fBufferDecoder decoder = fCryptoHelper.getDecoder(fMulticastConfig.sEncryptionType[(int)myConfig.getEncryptionLevel()], initialKey,cookie);
+            fBufferDecoder decoder = fCryptoHelper.getDecoder(fMulticastConfig.sEncryptionType[myConfig.getEncryptionLevel()], initialKey,cookie);
             myIn = new fMulticastInputStream(manager, decoder, listener);
             myBuffers = new fBufferManager(myIn, bufferSyncListener, myConfig.getOutstandingPacketsQueueSize());
             myMissingPacketTask = new fMissingPacketTask(myManager,myBuffers);
