@@ -53,8 +53,7 @@ namespace com.lanritro.foundation.configuration
         /// </returns>
         public static System.Collections.IEnumerator getGroups()
         {
-            System.Collections.IEnumerator en = groups.Keys.GetEnumerator();
-            return en;
+            return groups.Keys.GetEnumerator();
         }
 		
 		/// <summary> Creates a new group

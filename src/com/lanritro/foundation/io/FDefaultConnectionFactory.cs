@@ -47,8 +47,7 @@ namespace com.lanritro.foundation.io
 			// Flushing here sends the version byte immediately instead of leaving it in the buffer
 			// until the first event.
 			ostream.flush();
-			fConnection con = new fConnection(driver, ostream, istream, eventFactory, enableCompression);
-			return con;
+			return new fConnection(driver, ostream, istream, eventFactory, enableCompression);
 		}
 	}
 }

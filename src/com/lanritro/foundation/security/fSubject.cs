@@ -254,8 +254,7 @@ namespace com.lanritro.foundation.security {
                 string thisPrin = string.Join(",", m_Principals);
                 string otherPrin = string.Join(",", otherSub.m_Principals);
                 // Equality is by the principals joined with commas, in order.
-                bool retVal = (String.Compare(thisPrin, otherPrin) == 0);
-                return retVal;
+                return (String.Compare(thisPrin, otherPrin) == 0);
             }
             return base.Equals(other);
         }

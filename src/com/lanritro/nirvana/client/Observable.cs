@@ -88,8 +88,7 @@ namespace com.lanritro.nirvana.client
         {
             lock (this)
             {
-                bool bool1 = changed;
-                return bool1;
+                return changed;
             }
         }
 
@@ -97,8 +96,7 @@ namespace com.lanritro.nirvana.client
         {
             lock (this)
             {
-                int i = obs.Count;
-                return i;
+                return obs.Count;
             }
         }
     }

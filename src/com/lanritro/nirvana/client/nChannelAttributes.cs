@@ -221,8 +221,7 @@ namespace com.lanritro.nirvana.client
 		public nRealm getRealm()
 		{
 			// A new wrapper is built on each call even when no realm is set.
-			var r = new nRealm(myAttributes.getRealm());
-			return r;
+			return new nRealm(myAttributes.getRealm());
 		}
 		
 		/// <summary> A unique name for the channel, with realm rooted namespacing 

@@ -358,8 +358,7 @@ namespace com.lanritro.nirvana.client
             nEvent rsp = writeEvent(evt);
             if (rsp is nPeekQueue)
             {
-                nPeekQueue peekEvent = (nPeekQueue)rsp;
-                return peekEvent;
+                return (nPeekQueue)rsp;
             }
             else if (rsp is nSecurity)
             {
@@ -386,8 +385,7 @@ namespace com.lanritro.nirvana.client
             if (rsp is nGetDetails)
             {
                 nGetDetails details = (nGetDetails)rsp;
-                nQueueDetails qd = new nQueueDetails(details);
-                return qd;
+                return new nQueueDetails(details);
             }
             else if (rsp is nSecurity)
             {

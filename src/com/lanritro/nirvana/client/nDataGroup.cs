@@ -418,8 +418,7 @@ namespace com.lanritro.nirvana.client
 	            throw new nDataGroupDeletedException(this.myName);
 	        }
 	        // Lookup without a lock, unlike _contains. It returns null if the id is missing.
-	        nDataStream s = this.myStreams.find(streamId);
-	        return s;
+	        return this.myStreams.find(streamId);
         }
 
         public virtual nDataStream getSnoopStream(string streamId)
@@ -428,8 +427,7 @@ namespace com.lanritro.nirvana.client
             {
                 throw new nDataGroupDeletedException(this.myName);
             }
-            nDataStream s = this.mySnoopStreams.find(streamId);
-            return s;
+            return this.mySnoopStreams.find(streamId);
         }
 
         public virtual bool contains(nDataStream stream)

@@ -673,8 +673,7 @@ namespace com.lanritro.nirvana.client
                 com.lanritro.nirvana.nbase.nRealm realm = realmsList.Values[index];
                 // Callers get a new nRealm built from the cached realm, not the cached object
                 // itself; returns null for an unknown name.
-                nRealm realm2 = new nRealm(realm);
-                return realm2;
+                return new nRealm(realm);
             }
             return null;
         }

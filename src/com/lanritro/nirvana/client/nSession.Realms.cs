@@ -281,8 +281,7 @@ namespace com.lanritro.nirvana.client
 
             // The results come out in the order of the sorted name keys, not in the order of the
             // supplied attributes.
-            IEnumerable<nFindResult> arr = resultHash.Values.AsEnumerable();
-            return arr;
+            return resultHash.Values.AsEnumerable();
         }
 		
 		/// <summary>

@@ -129,8 +129,7 @@ namespace com.lanritro.foundation.collections.multiq
                 double prioMulti = (tmp) / 10;
                 // A priority of 0 or below gives a negative index, and one above 10 gives an index
                 // past the last queue; either makes the put on the next line throw.
-                int prioQ = (int) System.Math.Ceiling(prioMulti) - 1;
-                return prioQ;
+                return (int) System.Math.Ceiling(prioMulti) - 1;
             }
         }
 

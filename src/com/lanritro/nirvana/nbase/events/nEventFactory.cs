@@ -228,8 +228,7 @@ namespace com.lanritro.nirvana.nbase.events
 		
 		public override int getEventId(fBaseEvent evt)
 		{
-			int id = evt.getId();
-			return id;
+			return evt.getId();
 		}
 		
 		public override fBaseEvent getEvent(int id)
@@ -639,9 +638,7 @@ namespace com.lanritro.nirvana.nbase.events
 		
 		public override fBaseEvent getKeepAlive(fConnection con)
 		{
-			// Response times are truncated to int for the heartbeat payload.
-			nHeartBeat hb = new nHeartBeat(con.getCurrentResponseTime(), con.getMinResponseTime(), con.getMaxResponseTime());
-			return hb;
+			return new nHeartBeat(con.getCurrentResponseTime(), con.getMinResponseTime(), con.getMaxResponseTime());
 		}
 		
 		public override fBaseEvent read(fConnection con, fOutOfBandEventHandler[] myOOBHandlers)
