@@ -91,9 +91,9 @@ namespace com.lanritro.foundation.drivers {
 			for (int i = 0; i < connectionList.Count; i ++) {
 				fConnectionDetails details = connectionList[i];
 				
-				// Only type 3 entries that ask for CONNECT try the system proxy first; every
+				// Only nhps entries that ask for CONNECT try the system proxy first; every
 				// entry, including these on failure, then gets a plain attempt.
-				if (details.getType() == 3 && details.useConnect()) {
+				if (details.getType() == fConnectionDetails.s_nhps && details.useConnect()) {
 					// We should be able to connect to do it directly via a get URL or if a proxy is present construct a tunnel
 					Uri proxyURI = null;
 					try {
@@ -118,9 +118,9 @@ namespace com.lanritro.foundation.drivers {
 						} catch (Exception e) {
 							fLogger.log.report(4, e);
 						}
-						// Inside the proxy tunnel the server is reached as type 2 (the SSL socket
+						// Inside the proxy tunnel the server is reached as nsps (the SSL socket
 						// driver) on the same host and port, rather than as a URL driver.
-						fConnectionDetails directURL = new fConnectionDetails( 2, details.getHost(), details.getPort(), "" );
+						fConnectionDetails directURL = new fConnectionDetails( fConnectionDetails.s_nsps, details.getHost(), details.getPort(), "" );
 						d = (ssl == null) ? null : attemptConnection( directURL, creds, ssl );
 						if (d != null) {
 							fLogger.println(6, "Connection: Direct connect to server via proxy successful");
@@ -179,12 +179,12 @@ namespace com.lanritro.foundation.drivers {
 				// Unknown types leave the driver null, so the method returns null and the entry
 				// counts as failed.
 				switch (cd.getType()) {
-					case 0:
+					case fConnectionDetails.s_nsp:
 						
 						d = new fSocketDriver (cd.getHost(), cd.getPort(), myContext);
 						break;
 
-					case 2:
+					case fConnectionDetails.s_nsps:
 						
 						if (proxy == null) {
 							d = new fSSLSocketDriver (cd.getHost(), cd.getPort(), myContext);
@@ -193,15 +193,15 @@ namespace com.lanritro.foundation.drivers {
 						}
 						break;
 
-					case 1:
+					case fConnectionDetails.s_nhp:
 						d = new fURLDriver (cd.getHost(), cd.getPort(), cd.getFile(), myContext, false );
 						break;
 
-					case 3:
+					case fConnectionDetails.s_nhps:
 						d = new fURLDriver (cd.getHost(), cd.getPort(), cd.getFile(), myContext, true );
 						break;
 
-					case 12:
+					case fConnectionDetails.s_shm:
 						d = new fSHMDriver( cd.getFile(), myContext );
 						break;
 				}

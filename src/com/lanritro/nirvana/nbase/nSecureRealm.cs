@@ -112,9 +112,9 @@ namespace com.lanritro.nirvana.nbase
             for (int i = 0; i < myConnections.Count; i++)
             {
                 fConnectionDetails myDetails = myConnections[i];
-                // Types 1 and 3 are treated as the HTTP connection types; returns 0 if none
+                // nhp and nhps are treated as the HTTP connection types; returns 0 if none
                 // exists.
-                if (myDetails.getType() == 1 || myDetails.getType() == 3)
+                if (myDetails.getType() == fConnectionDetails.s_nhp || myDetails.getType() == fConnectionDetails.s_nhps)
                 {
                     return myDetails.getPort();
                 }
@@ -128,9 +128,9 @@ namespace com.lanritro.nirvana.nbase
             for (int i = 0; i < myConnections.Count; i++)
             {
                 fConnectionDetails myDetails = myConnections[i];
-                // Types 0 and 2 are treated as the socket connection types; returns 0 if none
+                // nsp and nsps are treated as the socket connection types; returns 0 if none
                 // exists.
-                if (myDetails.getType() == 0 || myDetails.getType() == 2)
+                if (myDetails.getType() == fConnectionDetails.s_nsp || myDetails.getType() == fConnectionDetails.s_nsps)
                 {
                     return myDetails.getPort();
                 }
