@@ -37,7 +37,7 @@ namespace com.lanritro.foundation.configuration
                 object value = groups.ElementAt(groups.IndexOfKey(group)).Value;
                 // A stored null is logged and returned as null rather than thrown.
                 if (value == null)
-                    com.lanritro.foundation.fbase.fLogger.log.report(1, "fConfigManager: Returned null fConfigObject for " + group);
+                    com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sInformative, "fConfigManager: Returned null fConfigObject for " + group);
                 return((fConfigObject) value);
             }
 			catch (System.Exception e)
@@ -387,7 +387,7 @@ namespace com.lanritro.foundation.configuration
 				{
 					groups.Add(group, fco);
                     // Logged only after the group is stored.
-                    com.lanritro.foundation.fbase.fLogger.log.report(1, "fConfigManager: Config group " + group + " registered itself with config manager.");
+                    com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sInformative, "fConfigManager: Config group " + group + " registered itself with config manager.");
 				}
 				catch (System.Exception e)
 				{

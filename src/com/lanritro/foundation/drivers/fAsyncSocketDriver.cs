@@ -163,8 +163,8 @@ namespace com.lanritro.foundation.drivers
 		public override void  open()
 		{
 			base.open();
-			if (fLogger.log.getLogLevel() <= 0)
-				fLogger.log.report(0, "Protocol: NSP: " + getId() + " connected.");
+			if (fLogger.log.getLogLevel() <= fLogger.sSuccess)
+				fLogger.log.report(fLogger.sSuccess, "Protocol: NSP: " + getId() + " connected.");
 		}
 		
 		public override System.IO.Stream getInputStream()
@@ -185,8 +185,8 @@ namespace com.lanritro.foundation.drivers
 		{
 			base.close();
 			mySocket.myActualSocket.Close();
-			if (fLogger.log.getLogLevel() <= 0)
-				fLogger.log.report(0, "Protocol: NSP: " + getId() + " disconnected.");
+			if (fLogger.log.getLogLevel() <= fLogger.sSuccess)
+				fLogger.log.report(fLogger.sSuccess, "Protocol: NSP: " + getId() + " disconnected.");
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace com.lanritro.foundation.drivers
         {
             if (fConnectionDetails.sEnableConnectionDebug)
             {
-                fLogger.println(1, "Relaybox:Driver Debug> " + msg);
+                fLogger.println(fLogger.sInformative, "Relaybox:Driver Debug> " + msg);
             }
         }
         /// <summary>

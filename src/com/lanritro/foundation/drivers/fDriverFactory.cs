@@ -99,7 +99,7 @@ namespace com.lanritro.foundation.drivers {
 					try {
 						proxyURI = WebProxy.GetDefaultProxy().Address;
 					} catch (Exception e) {
-						fLogger.log.report(4, e);
+						fLogger.log.report(fLogger.sFatal, e);
 					}
 					if (proxyURI != null) {
                         Uri sslUri = null;
@@ -116,14 +116,14 @@ namespace com.lanritro.foundation.drivers {
 						try {
 							ssl = getProxySocket( proxyURI, sslUri );
 						} catch (Exception e) {
-							fLogger.log.report(4, e);
+							fLogger.log.report(fLogger.sFatal, e);
 						}
 						// Inside the proxy tunnel the server is reached as nsps (the SSL socket
 						// driver) on the same host and port, rather than as a URL driver.
 						fConnectionDetails directURL = new fConnectionDetails( fConnectionDetails.s_nsps, details.getHost(), details.getPort(), "" );
 						d = (ssl == null) ? null : attemptConnection( directURL, creds, ssl );
 						if (d != null) {
-							fLogger.println(6, "Connection: Direct connect to server via proxy successful");
+							fLogger.println(fLogger.sAudit, "Connection: Direct connect to server via proxy successful");
 							return d;
                         }
                         else if (ssl != null) {
@@ -151,8 +151,8 @@ namespace com.lanritro.foundation.drivers {
 					fConnectionDetails cd = myConnectionList[0];
 					myConnectionList.RemoveAt(0);
 					myConnectionList.Add (cd);
-					if (fLogger.canLog(1))
-						fLogger.log.report(1, "Incrementing driver connections: " + string.Join(",", myConnectionList));
+					if (fLogger.canLog(fLogger.sInformative))
+						fLogger.log.report(fLogger.sInformative, "Incrementing driver connections: " + string.Join(",", myConnectionList));
 					return true;
 				}
 			}
@@ -215,7 +215,7 @@ namespace com.lanritro.foundation.drivers {
 					return d;
 				}
 			} catch (Exception e) {
-				fLogger.log.report(4,e);
+				fLogger.log.report(fLogger.sFatal,e);
 				// A partly opened driver is closed before returning null so the next entry starts
 				// without it.
 				if (d != null) {

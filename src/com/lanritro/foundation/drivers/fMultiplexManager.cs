@@ -629,7 +629,7 @@ namespace com.lanritro.foundation.drivers
             if (sDebug)
             {
                 Console.Error.WriteLine(log);
-                fLogger.println(3, "MultiplexManager: " + log);
+                fLogger.println(fLogger.sFailure, "MultiplexManager: " + log);
             }
         }
 	}

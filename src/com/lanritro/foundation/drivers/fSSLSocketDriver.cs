@@ -109,8 +109,8 @@ namespace com.lanritro.foundation.drivers
                 throw new Exception("An error occured while authenticating driver " + getId() + " with Subject " + getSubject());
             }
 
-            if (fLogger.canLog(0))
-                fLogger.log.report(0, "Protocol: NSPS: " + getId() + " connected.");
+            if (fLogger.canLog(fLogger.sSuccess))
+                fLogger.log.report(fLogger.sSuccess, "Protocol: NSPS: " + getId() + " connected.");
         }
 
         public override void updateResource(String resourceID, Object[] prms)

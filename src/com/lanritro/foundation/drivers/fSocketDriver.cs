@@ -274,7 +274,7 @@ namespace com.lanritro.foundation.drivers
 			}
 			catch(System.Exception fe) 
 			{
-				com.lanritro.foundation.fbase.fLogger.log.report(3, "Unable to set time out on socket : Exception > "+fe.Message);
+				com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sFailure, "Unable to set time out on socket : Exception > "+fe.Message);
 			}		
 		}
 
@@ -301,8 +301,8 @@ namespace com.lanritro.foundation.drivers
 		public override void open()
 		{
 			base.open();
-			if(com.lanritro.foundation.fbase.fLogger.log.getLogLevel() <= 0)
-				com.lanritro.foundation.fbase.fLogger.log.report(0,"Protocol: NSP: " + getId() + " connected.");
+			if(com.lanritro.foundation.fbase.fLogger.log.getLogLevel() <= com.lanritro.foundation.fbase.fLogger.sSuccess)
+				com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sSuccess,"Protocol: NSP: " + getId() + " connected.");
 		}
 
 		public override Stream getInputStream()
@@ -327,8 +327,8 @@ namespace com.lanritro.foundation.drivers
 			{
 			}
 			mySocket.Close();
-			if(com.lanritro.foundation.fbase.fLogger.log.getLogLevel() <= 0)
-				com.lanritro.foundation.fbase.fLogger.log.report(0,"Protocol: NSP: " + getId() + " disconnected.");
+			if(com.lanritro.foundation.fbase.fLogger.log.getLogLevel() <= com.lanritro.foundation.fbase.fLogger.sSuccess)
+				com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sSuccess,"Protocol: NSP: " + getId() + " disconnected.");
 		}
 		#endregion
 

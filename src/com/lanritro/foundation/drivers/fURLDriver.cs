@@ -66,7 +66,7 @@ namespace com.lanritro.foundation.drivers
 				protocol = "https";
 				myType = "nhps";
 			}
-			if (fLogger.canLog(1))
+			if (fLogger.canLog(fLogger.sInformative))
 			{
 				debugLog("URL Driver initialisation started: Protocol : " + myType + " Server : " + host + " Port : " +
 				         port);
@@ -91,7 +91,7 @@ namespace com.lanritro.foundation.drivers
 				{
 					request = new Uri(protocol + "://" + host + ":" + port + "/" + file);
 				}
-				if (fLogger.canLog(1))
+				if (fLogger.canLog(fLogger.sInformative))
 				{
 					debugLog("URL Driver configuring remote connection object");
 				}
@@ -126,7 +126,7 @@ namespace com.lanritro.foundation.drivers
 			}
 			catch (Exception t)
 			{
-				fLogger.log.report(3, t);
+				fLogger.log.report(fLogger.sFailure, t);
 				if (con != null)
 				{
 					con.Abort();
@@ -173,7 +173,7 @@ namespace com.lanritro.foundation.drivers
 			}
 			catch (Exception t)
 			{
-				fLogger.log.report(3, t);
+				fLogger.log.report(fLogger.sFailure, t);
 				if (con != null)
 				{
 					con.Abort();
@@ -288,7 +288,7 @@ namespace com.lanritro.foundation.drivers
 		{
 			base.open();
 			var type = isSSL ? "NHPS" : "NHP";
-			fLogger.log.report(1,
+			fLogger.log.report(fLogger.sInformative,
 				type + " User " + (getSubject() != null ? getSubject().getKey() : "") + " logging in.");
 		}
 
@@ -336,14 +336,14 @@ namespace com.lanritro.foundation.drivers
 
 		public override void close()
 		{
-			if (fLogger.canLog(1))
+			if (fLogger.canLog(fLogger.sInformative))
 			{
 				debugLog("URL Driver close() requested");
 			}
 			if (con != null)
 			{
 				con.Abort();
-				fLogger.log.report(0,
+				fLogger.log.report(fLogger.sSuccess,
 					"fURLDriver : closed httpURLConnection, client will now reconnect");
 			}
 
@@ -352,7 +352,7 @@ namespace com.lanritro.foundation.drivers
 			myIn.Close();
 			con.GetResponse().Close();
 			var type = isSSL ? "NHPS" : "NHP";
-			fLogger.log.report(1,
+			fLogger.log.report(fLogger.sInformative,
 				type + " User " + (getSubject() != null ? getSubject().getKey() : "") + " logged out.");
 		}
 
@@ -396,15 +396,15 @@ namespace com.lanritro.foundation.drivers
 				}
 				catch (Exception)
 				{
-					fLogger.log.report(6, ".getHeaderField caused an exception");
+					fLogger.log.report(fLogger.sAudit, ".getHeaderField caused an exception");
 					x = "[unknown - null returned]";
 				}
 				if (x == null)
 				{
-					fLogger.log.report(6, "fURLDriver: response is null");
+					fLogger.log.report(fLogger.sAudit, "fURLDriver: response is null");
 					x = "[unknown - null returned]";
 				}
-				fLogger.log.report(0, "fURLDriver: Could not establish session cookie:" + x);
+				fLogger.log.report(fLogger.sSuccess, "fURLDriver: Could not establish session cookie:" + x);
 				throw new Exception("Could not establish session cookie");
 			}
 			myCookie = myCookie.Trim();
@@ -412,7 +412,7 @@ namespace com.lanritro.foundation.drivers
 				// handle length sessions
 				if (myCookie.IndexOf(";") != -1)
 				{
-					fLogger.log.report(6, "HTTPD: Parsing Cookie string for Nirvana Cookie");
+					fLogger.log.report(fLogger.sAudit, "HTTPD: Parsing Cookie string for Nirvana Cookie");
 					var pairs = myCookie.Split(';');
 					var found = false;
 
@@ -433,19 +433,19 @@ namespace com.lanritro.foundation.drivers
 						}
 						catch (Exception)
 						{
-							fLogger.log.report(6, ".getHeaderField caused an exception");
+							fLogger.log.report(fLogger.sAudit, ".getHeaderField caused an exception");
 							x = "[unknown - null returned]";
 						}
 						if (x == null)
 						{
-							fLogger.log.report(6, "fURLDriver: response is null");
+							fLogger.log.report(fLogger.sAudit, "fURLDriver: response is null");
 							x = "[unknown - null returned]";
 						}
-						fLogger.log.report(6, "fURLDriver: Could not establish session cookie:" + x);
+						fLogger.log.report(fLogger.sAudit, "fURLDriver: Could not establish session cookie:" + x);
 						throw new Exception("Could not establish session cookie");
 					}
 				}
-				fLogger.log.report(0, "fURLDriver: Established connection with server");
+				fLogger.log.report(fLogger.sSuccess, "fURLDriver: Established connection with server");
 				myIn = wresp.GetResponseStream();
 				{
 					var a = new byte[1];
@@ -483,12 +483,12 @@ namespace com.lanritro.foundation.drivers
 						action = true;
 						retries = 3; // Don't retry
 					}
-					fLogger.log.report(1, "fURLDriver: Request caused an exception" + e.Message);
+					fLogger.log.report(fLogger.sInformative, "fURLDriver: Request caused an exception" + e.Message);
 					retries++;
 				}
 			}
 
-			if (fLogger.canLog(1))
+			if (fLogger.canLog(fLogger.sInformative))
 			{
 				debugLog("doFlush() : URL Driver completed request in " + myTimer.ElapsedMillis + " milliseconds");
 			}
@@ -527,14 +527,14 @@ namespace com.lanritro.foundation.drivers
 						count++;
 						if (count > sMyRetryCount)
 						{
-							if (fLogger.canLog(1))
+							if (fLogger.canLog(fLogger.sInformative))
 							{
 								debugLog("URL Driver unable to establish link with server " + count +
 								         " times, aborting request, will result in loss of connection");
 							}
 							throw e;
 						}
-						if (fLogger.canLog(1))
+						if (fLogger.canLog(fLogger.sInformative))
 						{
 							debugLog("URL Driver unable to establish link with server " + count + " times, retrying");
 						}
@@ -547,7 +547,7 @@ namespace com.lanritro.foundation.drivers
 					outputStream.Flush();
 					// Close the outputStream to indicate EOF.
 					outputStream.Close();
-					if (fLogger.canLog(1))
+					if (fLogger.canLog(fLogger.sInformative))
 					{
 						debugLog("actualFlush() : URL Driver written " + buffer.Length + " bytes to stream in " +
 						         myTimer.ElapsedMillis +
@@ -556,7 +556,7 @@ namespace com.lanritro.foundation.drivers
 				}
 				catch (Exception e)
 				{
-					if (fLogger.canLog(1))
+					if (fLogger.canLog(fLogger.sInformative))
 					{
 						debugLog("URL Driver failed to connect due to " + e.Message + " Exception thrown with message : " +
 						         e.Message);
@@ -565,7 +565,7 @@ namespace com.lanritro.foundation.drivers
 					throw e;
 				}
 				var result = getResponse(lcon);
-				if (fLogger.canLog(1))
+				if (fLogger.canLog(fLogger.sInformative))
 				{
 					debugLog("actualFlush().getResponse() : URL Driver received " + result.StatusCode +
 					         " code from server after " + myTimer.ElapsedMillis + " milliseconds");
@@ -584,8 +584,8 @@ namespace com.lanritro.foundation.drivers
 			}
 			catch (Exception e)
 			{
-				fLogger.log.report(1, "fURLDriver:ActualFlush got a error: " + e.Message);
-				fLogger.log.report(1, e);
+				fLogger.log.report(fLogger.sInformative, "fURLDriver:ActualFlush got a error: " + e.Message);
+				fLogger.log.report(fLogger.sInformative, e);
 				return false;
 			}
 		}

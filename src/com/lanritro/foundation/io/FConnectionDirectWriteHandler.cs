@@ -55,8 +55,8 @@ namespace com.lanritro.foundation.io
 			}
 			catch (Exception anEx)
 			{
-				fLogger.println(0, "IO exception : " + anEx.Message);
-                fLogger.println(0, anEx);
+				fLogger.println(fLogger.sSuccess, "IO exception : " + anEx.Message);
+                fLogger.println(fLogger.sSuccess, anEx);
 				if (allowClose)
 					myConnection.close();
 				else

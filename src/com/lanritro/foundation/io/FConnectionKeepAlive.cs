@@ -45,7 +45,7 @@ namespace com.lanritro.foundation.io
 
             // Start the KeepAlive Task
             timer = new Timer(CheckStatus, null, myKeepAliveTimer, myKeepAliveTimer);
-            fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Scheduling initial keep alive in " + myKeepAliveTimer + " ms");
+            fLogger.println(fLogger.sInformative, "IO : [" + myConnection.id + "] KeepAlive> Scheduling initial keep alive in " + myKeepAliveTimer + " ms");
         }
 
         public static void setupKeepAliveThreadPool()
@@ -161,18 +161,18 @@ namespace com.lanritro.foundation.io
 
                 if (sentKA)
                 {
-                    fLogger.println(0, "IO : [" + myConnection.id + "] KeepAlive> Scheduling keep alive in " + myNextHeartBeat + " ms");
+                    fLogger.println(fLogger.sSuccess, "IO : [" + myConnection.id + "] KeepAlive> Scheduling keep alive in " + myNextHeartBeat + " ms");
                 }
 
                 if (sentKA)
                 {
-                    fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Scheduling keep alive in " + myKeepAliveTimer + " ms");
+                    fLogger.println(fLogger.sInformative, "IO : [" + myConnection.id + "] KeepAlive> Scheduling keep alive in " + myKeepAliveTimer + " ms");
                 }
 
             }
             else
             {
-                fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Terminating KeepAlive task connection has been closed");
+                fLogger.println(fLogger.sInformative, "IO : [" + myConnection.id + "] KeepAlive> Terminating KeepAlive task connection has been closed");
                 // Connection has been closed - stop task running
                 close();
             }
@@ -205,7 +205,7 @@ namespace com.lanritro.foundation.io
                 if (drift >= (timeFrame + 5000))
                 {
                     // We been turned off at source - terminate connection
-                    fLogger.println(2, "IO : [" + myConnection.id + "] KeepAlive> Still not received any events from the server after allowing time for drift. Closing connection.");
+                    fLogger.println(fLogger.sWarning, "IO : [" + myConnection.id + "] KeepAlive> Still not received any events from the server after allowing time for drift. Closing connection.");
                     myConnection.close();
                     return false;
                 }
@@ -213,7 +213,7 @@ namespace com.lanritro.foundation.io
                 {
                     // Server has stopped sending events - but we are still being
                     // actively being told that the server is alive
-                    fLogger.println(2, "IO : [" + myConnection.id + "] KeepAlive> No longer receiving any events from the server checking again in 5000ms");
+                    fLogger.println(fLogger.sWarning, "IO : [" + myConnection.id + "] KeepAlive> No longer receiving any events from the server checking again in 5000ms");
                     myNextHeartBeat = 5000;
                 }
             }
@@ -249,7 +249,7 @@ namespace com.lanritro.foundation.io
                 if (s >= myKeepAliveTimer)
                 {
                     myNextHeartBeat = myKeepAliveTimer;
-                    fLogger.println(0, "IO : [" + myConnection.id + "] KeepAlive> Sending keep alive packet");
+                    fLogger.println(fLogger.sSuccess, "IO : [" + myConnection.id + "] KeepAlive> Sending keep alive packet");
                     fBaseEvent keepAlive = myConnection.myFactory.getKeepAlive(myConnection);
 
                     try
@@ -291,7 +291,7 @@ namespace com.lanritro.foundation.io
             else
             {
                 myNextHeartBeat = myKeepAliveTimer;
-                fLogger.println(1, "IO : [" + myConnection.id + "] KeepAlive> Not required, setting next heart beat time to be " + myNextHeartBeat + " ms");
+                fLogger.println(fLogger.sInformative, "IO : [" + myConnection.id + "] KeepAlive> Not required, setting next heart beat time to be " + myNextHeartBeat + " ms");
                 reSchedule(false);
             }
 

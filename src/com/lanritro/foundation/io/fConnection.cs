@@ -195,7 +195,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         catch (System.Exception exception)
         {
             alive = false;
-            fLogger.println(0, "IO Exception " + exception.Message);
+            fLogger.println(fLogger.sSuccess, "IO Exception " + exception.Message);
         }
     }
 
@@ -250,7 +250,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         }
         catch (System.Exception exception)
         {
-            fLogger.println(0, "IO Exception " + exception.Message);
+            fLogger.println(fLogger.sSuccess, "IO Exception " + exception.Message);
         }
     }
 
@@ -811,7 +811,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         try
         {
             int count = 0;
-            fLogger.log.report(0, "IO : [" + id + "] Closing connection with queue size = " + queue.size());
+            fLogger.log.report(fLogger.sSuccess, "IO : [" + id + "] Closing connection with queue size = " + queue.size());
             if (wait) {
 
                 // This drains for at most 20 waits of 10 ms, about 200 ms, before closing. It
@@ -852,7 +852,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         }
         catch (System.Exception exception)
         {
-            fLogger.println(0, "IO Exception " + exception.Message);
+            fLogger.println(fLogger.sSuccess, "IO Exception " + exception.Message);
         }
 
         // The queue is closed and listeners are notified even if the driver or keep-alive close
@@ -1125,7 +1125,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
     {
         if (e.isMarked())
         {
-            fLogger.println(7,"Trace> Writing event " + e.GetType());
+            fLogger.println(fLogger.sLog,"Trace> Writing event " + e.GetType());
         }
 
         // The factory returns the id of the event it wrote. The transmit time and count are
@@ -1135,7 +1135,7 @@ public class fConnection : fBaseConnection, fExternalable, fQueueHandler {
         myEventTxCount++;
         if (e.isMarked())
         {
-            fLogger.println(7,"Trace> Wrote event " + e.GetType());
+            fLogger.println(fLogger.sLog,"Trace> Wrote event " + e.GetType());
         }
     }
 

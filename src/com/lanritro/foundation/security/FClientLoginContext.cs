@@ -56,7 +56,7 @@ namespace com.lanritro.foundation.security
 			} 
 			catch (Exception e) 
 			{
-				fLogger.log.report(3, e.Message);
+				fLogger.log.report(fLogger.sFailure, e.Message);
 			}
 			return loginContext;
 		}

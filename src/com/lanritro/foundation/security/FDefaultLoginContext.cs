@@ -132,9 +132,9 @@ namespace com.lanritro.foundation.security
                 createSubject(myIPAddress, myUsername);
             }
 
-            if (fLogger.canLog(0))
+            if (fLogger.canLog(fLogger.sSuccess))
             {
-                fLogger.log.report(0, "Security: Sending subject request to the server");
+                fLogger.log.report(fLogger.sSuccess, "Security: Sending subject request to the server");
             }
             // send the subject containing the identity of the user of this default login context
             getSubject().writeExternal(ostream);
@@ -146,9 +146,9 @@ namespace com.lanritro.foundation.security
             // Blocks until the server's single boolean reply arrives.
             response.readExternal(istream);
 
-            if (fLogger.canLog(0))
+            if (fLogger.canLog(fLogger.sSuccess))
             {
-                fLogger.log.report(0, "Security: Server response : Authenticated = " + response.authenticated());
+                fLogger.log.report(fLogger.sSuccess, "Security: Server response : Authenticated = " + response.authenticated());
             }
             return response;
         }

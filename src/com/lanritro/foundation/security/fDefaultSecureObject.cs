@@ -110,7 +110,7 @@ namespace com.lanritro.foundation.security
             }
             catch(global::System.Exception sme)
             {
-                fLogger.log.report(3, sme);
+                fLogger.log.report(fLogger.sFailure, sme);
             }
             
             init();
@@ -268,7 +268,7 @@ namespace com.lanritro.foundation.security
 							}
                             catch (global::System.Exception e) 
                             {
-								fLogger.log.report(3, e);
+								fLogger.log.report(fLogger.sFailure, e);
 							}
                         }
 						return true;
@@ -285,7 +285,7 @@ namespace com.lanritro.foundation.security
                 }
                 catch (global::System.Exception e)
                 {
-					fLogger.log.report(3, e);
+					fLogger.log.report(fLogger.sFailure, e);
                 }
                 // Returns true even when the add threw, because the exception is only logged.
                 return true;                
@@ -400,11 +400,11 @@ namespace com.lanritro.foundation.security
 			{
 				flag = doCheck(getEveryone(), Permission);
 			}
-			if (warn && !flag && fLogger.canLog(0))
+			if (warn && !flag && fLogger.canLog(fLogger.sSuccess))
 			{
-				fLogger.log.report(0,"Subject : " + asubject.ToString() + " failed " + getACLName(Permission) + " Perm : " + Permission);
+				fLogger.log.report(fLogger.sSuccess,"Subject : " + asubject.ToString() + " failed " + getACLName(Permission) + " Perm : " + Permission);
 				String aclList = "Beginning dump for ACL \n\n"+ myACL.ToString();
-				fLogger.log.report(0, aclList);
+				fLogger.log.report(fLogger.sSuccess, aclList);
 			}
 			return flag;
 		}

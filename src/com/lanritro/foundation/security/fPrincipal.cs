@@ -39,7 +39,7 @@ namespace com.lanritro.foundation.security
             }
             catch (Exception e)
             {
-                fLogger.println(3, e.Message);
+                fLogger.println(fLogger.sFailure, e.Message);
             }
 		}
 

@@ -70,8 +70,8 @@ namespace com.lanritro.foundation.security
             if (myUsername != null)
                 createSubject(myIPAddress, myUsername);
 
-            if (fLogger.canLog(0))
-                fLogger.log.report(0, "Security: Sending subject request to the server");
+            if (fLogger.canLog(fLogger.sSuccess))
+                fLogger.log.report(fLogger.sSuccess, "Security: Sending subject request to the server");
 
             fSubject aSubject = getSubject();
             aSubject.writeExternal(eos);

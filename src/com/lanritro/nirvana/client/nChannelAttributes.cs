@@ -385,7 +385,7 @@ namespace com.lanritro.nirvana.client
 			}
 			catch (Exception e)
 			{
-				fLogger.println(2, e);
+				fLogger.println(fLogger.sWarning, e);
 			}
 		}
 		

@@ -51,7 +51,7 @@ namespace com.lanritro.nirvana.client
             }
             catch (Exception e)
             {
-                fLogger.println(2, e);
+                fLogger.println(fLogger.sWarning, e);
             }
         }
 
@@ -238,7 +238,7 @@ namespace com.lanritro.nirvana.client
             }
             catch (Exception e)
             {
-                fLogger.println(2, e);
+                fLogger.println(fLogger.sWarning, e);
             }
         }
 
@@ -262,7 +262,7 @@ namespace com.lanritro.nirvana.client
 
             if (unackedEventsManager == null)
             {
-                fLogger.log.report(7, "Unacknowledged events manager is not present, rollback will not be performed.");
+                fLogger.log.report(fLogger.sLog, "Unacknowledged events manager is not present, rollback will not be performed.");
                 return;
             }
 

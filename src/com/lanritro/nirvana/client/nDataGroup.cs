@@ -300,7 +300,7 @@ namespace com.lanritro.nirvana.client
 	                {
 	                    // Failures are logged and swallowed, so the local listener is still set
 	                    // even when the server never registered it.
-	                    com.lanritro.foundation.fbase.fLogger.log.report(3, "Failed to add listener on the server to group " + myName);
+	                    com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sFailure, "Failed to add listener on the server to group " + myName);
 	                }
 	            }
 	        }

@@ -213,7 +213,7 @@ namespace com.lanritro.nirvana.client
 	        {
 		        nExceptionEvent errMsg = (nExceptionEvent)response;
 		        nBaseClientException exception = nExceptionFactory.getException(errMsg.getExceptionId(), errMsg.getMessage());
-		        fLogger.log.report(2, errorMessage);
+		        fLogger.log.report(fLogger.sWarning, errorMessage);
                 throw exception;
 	        }
         }

@@ -34,7 +34,7 @@ namespace com.lanritro.nirvana.client
             {
                 // If a subscriber is already registered, the old one is removed and a new wrapper
                 // is added in its place.
-                com.lanritro.foundation.fbase.fLogger.log.report(2, "Removing and adding subscriber for queue reader");
+                com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sWarning, "Removing and adding subscriber for queue reader");
                 // Remove the previous subscriber and readd it again..
                 try
                 {
@@ -48,14 +48,14 @@ namespace com.lanritro.nirvana.client
                 }
                 catch (Exception)
                 {
-                    com.lanritro.foundation.fbase.fLogger.log.report(2, e);
+                    com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sWarning, e);
                     // If we cannot remove the previous subscriber then still continue.
-                    com.lanritro.foundation.fbase.fLogger.log.report(2, "Removing removing old subscriber and adding new for queue reader");
+                    com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sWarning, "Removing removing old subscriber and adding new for queue reader");
                 }
             }
             catch (Exception e)
             {
-                com.lanritro.foundation.fbase.fLogger.log.report(2, e);
+                com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sWarning, e);
                 // Security errors are rethrown as they are; every other failure is wrapped as an
                 // argument exception.
                 if (e is nSecurityException)

@@ -178,14 +178,14 @@ namespace com.lanritro.nirvana.client
                     if(response is nSecurity)
                     {
                         fLogger.println(
-                            2,
+                            fLogger.sWarning,
                             "Close on reader failed due to: "
                             + ((nSecurity)response).getMessage());
                     }
                     if(response is nChannelNotFoundExceptionEvent)
                     {
                         fLogger.println(
-                            2,
+                            fLogger.sWarning,
                             "Close on reader failed due to: "
                             + ((nChannelNotFoundExceptionEvent)response).getMessage());
                     }
@@ -194,7 +194,7 @@ namespace com.lanritro.nirvana.client
                     if(response is nExceptionEvent)
                     {
                         fLogger.println(
-                            2,
+                            fLogger.sWarning,
                             "Close on reader failed due to: "
                             + ((nExceptionEvent)response).getMessage());
                     }
@@ -203,7 +203,7 @@ namespace com.lanritro.nirvana.client
             catch (System.Exception e)
             {
                 fLogger.println(
-                    2,
+                    fLogger.sWarning,
                     "Failed sending reader close due to: "
                     + e.Message);
             }

@@ -363,7 +363,7 @@ namespace com.lanritro.nirvana.client
 			}
 			else if (answ is nRedirection)
 			{
-				fLogger.log.report(1, "Being redirected");
+				fLogger.log.report(fLogger.sInformative, "Being redirected");
 				nRedirection redirectTo = (nRedirection) answ;
 				
 				
@@ -480,7 +480,7 @@ namespace com.lanritro.nirvana.client
 			}
 			else if (answ is nRedirection)
 			{
-				fLogger.log.report(1, "Being redirected");
+				fLogger.log.report(fLogger.sInformative, "Being redirected");
 				nRedirection redirectTo = (nRedirection) answ;
 				
 				
@@ -575,7 +575,7 @@ namespace com.lanritro.nirvana.client
 			}
 			else if (answ is nRedirection)
 			{
-				fLogger.log.report(1, "Being redirected");
+				fLogger.log.report(fLogger.sInformative, "Being redirected");
 				nRedirection redirectTo = (nRedirection) answ;
 				
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
@@ -681,7 +681,7 @@ namespace com.lanritro.nirvana.client
 			}
 			else if (answ is nRedirection)
 			{
-				fLogger.log.report(1, "Being redirected");
+				fLogger.log.report(fLogger.sInformative, "Being redirected");
 				nRedirection redirectTo = (nRedirection) answ;
 				
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();
@@ -861,7 +861,7 @@ namespace com.lanritro.nirvana.client
 			}
 			else if (answ is nRedirection)
 			{
-				fLogger.log.report(1, "Being redirected");
+				fLogger.log.report(fLogger.sInformative, "Being redirected");
 				nRedirection redirectTo = (nRedirection) answ;
 				
 				string redirKey = attr.getName() + "@" + redirectTo.getRealm().getName();

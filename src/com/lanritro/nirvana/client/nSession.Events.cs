@@ -20,7 +20,7 @@ namespace com.lanritro.nirvana.client
         {
             if (evt.isMarked())
             {
-                fLogger.println(7, "Trace> Received an asynchronous event from the server " + evt.GetType().ToString());
+                fLogger.println(fLogger.sLog, "Trace> Received an asynchronous event from the server " + evt.GetType().ToString());
             }
             // A synchronous reply is matched by request id to its pending request. If that request
             // has a callback, the reply goes only to the callback and is removed from the table.
@@ -215,7 +215,7 @@ namespace com.lanritro.nirvana.client
                         {
                             // Multicast errors are logged and not rethrown, so one bad multicast
                             // event does not stop event handling.
-                            fLogger.log.report(4, exception);
+                            fLogger.log.report(fLogger.sFatal, exception);
                         }
                         return true;
                     }
@@ -342,9 +342,9 @@ namespace com.lanritro.nirvana.client
                     }
                 case 0x41L:
                     {
-                        if (fLogger.canLog(0))
+                        if (fLogger.canLog(fLogger.sSuccess))
                         {
-                            fLogger.log.report(0, "Received Keep Alive from the server");
+                            fLogger.log.report(fLogger.sSuccess, "Received Keep Alive from the server");
                         }
                         return true;
                     }
@@ -377,7 +377,7 @@ namespace com.lanritro.nirvana.client
                         }
                         catch (Exception exc)
                         {
-                            fLogger.log.report(4, exc);
+                            fLogger.log.report(fLogger.sFatal, exc);
                         }
                         // isInitialised is set before the reconnect handlers run, so the handlers
                         // see a usable session.
@@ -395,7 +395,7 @@ namespace com.lanritro.nirvana.client
                             }
                             catch (Exception ex)
                             {
-                                fLogger.log.report(3, ex);
+                                fLogger.log.report(fLogger.sFailure, ex);
                                 nIllegalStateException listener = new nIllegalStateException("Got exception from reconnect callback : " + ex.GetType() + " Ex Message : " + ex.Message);
                                 if ((myAsyncListeners != null) && (myAsyncListeners.Count > 0))
                                 {
@@ -445,7 +445,7 @@ namespace com.lanritro.nirvana.client
             // loop follows the redirect with no delay.
             if (exception is nMasterRedirectException)
             {
-                fLogger.log.report(1, "Master Redirect received from " + this.connection.getID());
+                fLogger.log.report(fLogger.sInformative, "Master Redirect received from " + this.connection.getID());
                 if (initConnection)
                 {
                     // During the initial connection the run loop is stopped and detached, so it
@@ -470,7 +470,7 @@ namespace com.lanritro.nirvana.client
             // factory only moves on to its next connection entry.
             if (exEvent.getExceptionId() == 0x11)
             {
-                fLogger.log.report(1, "Cluster Not Ready received from " + this.connection.getID());
+                fLogger.log.report(fLogger.sInformative, "Cluster Not Ready received from " + this.connection.getID());
                 if (initConnection)
                 {
                     this.handleMasterRedirectException(new nExceptionEvent(40, exEvent.getMessage(), 0), initConnection);
@@ -742,7 +742,7 @@ namespace com.lanritro.nirvana.client
                     }
                     catch (Exception ex)
                     {
-                        fLogger.log.report(3, ex);
+                        fLogger.log.report(fLogger.sFailure, ex);
                         nIllegalStateException listener = new nIllegalStateException("Got exception from disconnect callback : " + ex.GetType() + " Ex Message : " + ex.Message);
                         if ((myAsyncListeners != null) && (myAsyncListeners.Count > 0))
                         {
@@ -855,7 +855,7 @@ namespace com.lanritro.nirvana.client
                             }
                             catch (Exception exception2)
                             {
-                                fLogger.log.report(3, exception2.Message);
+                                fLogger.log.report(fLogger.sFailure, exception2.Message);
                                 nIllegalStateException exception3 = new nIllegalStateException("Got exception from tryAgain callback : " + exception2.GetType() + " Ex Message : " + exception2.Message);
                                 if ((myAsyncListeners != null) && (myAsyncListeners.Count > 0))
                                 {

@@ -124,7 +124,7 @@ namespace com.lanritro.nirvana.client
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void resume()
         {
-            fLogger.log.report(2, "Resuming nSession");
+            fLogger.log.report(fLogger.sWarning, "Resuming nSession");
             MYisPaused = false;
         }
 
@@ -840,7 +840,7 @@ namespace com.lanritro.nirvana.client
                     }
                     catch (nSessionAlreadyInitialisedException e)
                     {
-                        fLogger.log.report(4, e);
+                        fLogger.log.report(fLogger.sFatal, e);
                     }
                 }
 
@@ -932,7 +932,7 @@ namespace com.lanritro.nirvana.client
             else if (res is nRedirection)
             {
                 fLogger.log
-                        .report(1, "Being redirected");
+                        .report(fLogger.sInformative, "Being redirected");
                 nRedirection red = (nRedirection)res;
 
                 // On redirection the add is repeated on a session to the realm the server named,
@@ -994,7 +994,7 @@ namespace com.lanritro.nirvana.client
                     }
                     catch (nSessionAlreadyInitialisedException e)
                     {
-                        fLogger.log.report(4, e);
+                        fLogger.log.report(fLogger.sFatal, e);
                     }
 
                     altSession.deleteRealm(getServerRealmName(), false);

@@ -24,7 +24,7 @@ namespace com.lanritro.nirvana.client
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void pause(bool release)
         {
-            fLogger.log.report(2, "Pausing nSession");
+            fLogger.log.report(fLogger.sWarning, "Pausing nSession");
             // Set before the cancel is written, so the paused flag is already visible to any code
             // that checks it while the cancel and release run.
             MYisPaused = true;

@@ -79,9 +79,9 @@ namespace com.lanritro.nirvana.client
             // A negative old ID cannot identify a server transaction, so a fresh ID is allocated.
             if (oldId <= -1)
             {
-                if (com.lanritro.foundation.fbase.fLogger.canLog(1))
+                if (com.lanritro.foundation.fbase.fLogger.canLog(com.lanritro.foundation.fbase.fLogger.sInformative))
                 {
-                    com.lanritro.foundation.fbase.fLogger.log.report(1, "Allocating new transaction id for channel " + attr.getChannel().myChannel.getName() + " because of negative TX id supplied.");
+                    com.lanritro.foundation.fbase.fLogger.log.report(com.lanritro.foundation.fbase.fLogger.sInformative, "Allocating new transaction id for channel " + attr.getChannel().myChannel.getName() + " because of negative TX id supplied.");
                 }
                 myTXId = mySession.getNextTXId();
             }

@@ -66,7 +66,7 @@ namespace com.lanritro.nirvana.nbase
 			}
 			catch (Exception e)
 			{
-				fLogger.log.report(3, "nChannelQueue error :" + e);
+				fLogger.log.report(fLogger.sFailure, "nChannelQueue error :" + e);
 			}
 		}
 		/// <summary> Tells the Queue to send a flow control to RESUME the dispatch of events</summary>
@@ -91,7 +91,7 @@ namespace com.lanritro.nirvana.nbase
 			}
 			catch (Exception e)
 			{
-				fLogger.log.report(3, "nChannelQueue error :" + e);
+				fLogger.log.report(fLogger.sFailure, "nChannelQueue error :" + e);
 			}
 		}
 

@@ -185,7 +185,7 @@ namespace com.lanritro.nirvana.nbase
 				}
 				catch (Exception e)
 				{
-					fLogger.log.report(3, e);
+					fLogger.log.report(fLogger.sFailure, e);
 				}                
 			}
 		}
@@ -454,7 +454,7 @@ namespace com.lanritro.nirvana.nbase
 			}
 			catch (Exception e)
 			{
-				fLogger.println(4, e);
+				fLogger.println(fLogger.sFatal, e);
 				nIllegalStateException ise = new nIllegalStateException("Got exception from nChannelWatcher purge callback on " + myName + " " + e.GetType() + " Ex Message : " + e.Message);
 				List<com.lanritro.nirvana.client.nAsyncExceptionListener> errs = ((nChannelImpl) mySubChannelImpl).mySession.myAsyncListeners;
 				if (errs != null && errs.Count > 0)
@@ -536,14 +536,14 @@ namespace com.lanritro.nirvana.nbase
 					{
 						// Listener exceptions are only logged here, so one failing callback does
 						// not stop the delivery of later events.
-						fLogger.log.report(7, e);
+						fLogger.log.report(fLogger.sLog, e);
 					}
 				}
 			}
 			catch (Exception e)
 			{
 				nIllegalStateException ise = new nIllegalStateException("Got exception from event listener callback on " + myName + " " + e.GetType() + " Ex Message : " + e.Message, e);
-				fLogger.log.report(4, e);
+				fLogger.log.report(fLogger.sFatal, e);
 				List<com.lanritro.nirvana.client.nAsyncExceptionListener> errs = ((nChannelImpl) mySubChannelImpl).mySession.myAsyncListeners;
 				if (errs != null && errs.Count > 0)
 				{
@@ -724,7 +724,7 @@ namespace com.lanritro.nirvana.nbase
 						}
 						catch (Exception e)
 						{
-							fLogger.log.report(7, e);
+							fLogger.log.report(fLogger.sLog, e);
 						}
 						pr = null;
 					}
@@ -787,7 +787,7 @@ namespace com.lanritro.nirvana.nbase
 					}
 					catch (Exception e)
 					{
-						fLogger.log.report(7, e);
+						fLogger.log.report(fLogger.sLog, e);
 					}
 
 					long EID = customEvt.getEventID();

@@ -181,7 +181,7 @@ namespace com.lanritro.nirvana.nbase
             }
             catch (Exception e)
             {
-                fLogger.log.report(3, e);
+                fLogger.log.report(fLogger.sFailure, e);
             }
             return null;
         }

@@ -242,7 +242,7 @@ namespace com.lanritro.foundation.drivers.multicast {
                     }
                 }
             } catch (Exception e) {
-                fLogger.println(4, e);
+                fLogger.println(fLogger.sFatal, e);
                 connection.close();
             }
         }

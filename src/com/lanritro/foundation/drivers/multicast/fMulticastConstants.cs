@@ -181,7 +181,7 @@ namespace com.lanritro.foundation.drivers.multicast {
         /// </summary>
         /// <param name="msg">The message to log</param>
         public static void log(String msg) {
-            fLogger.println(1, "Multicast>> " + msg);
+            fLogger.println(fLogger.sInformative, "Multicast>> " + msg);
         }
         /// <summary>
         /// When set, enables verbose tracing through log.

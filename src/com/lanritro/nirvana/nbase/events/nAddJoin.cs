@@ -28,7 +28,7 @@ namespace com.lanritro.nirvana.nbase.events
                 destination = new nChannelAttributes();
                 try
                 {
-                    fLogger.log.report(3, "Null destination for join on " + source.getFullName());
+                    fLogger.log.report(fLogger.sFailure, "Null destination for join on " + source.getFullName());
                 }
                 catch (Exception)
                 {
@@ -42,7 +42,7 @@ namespace com.lanritro.nirvana.nbase.events
             {
                 try
                 {
-                    fLogger.log.report(3, "Error occured while adding join on :" + source.getFullName() + " : " + e.Message);
+                    fLogger.log.report(fLogger.sFailure, "Error occured while adding join on :" + source.getFullName() + " : " + e.Message);
                 }
                 catch (Exception)
                 {
@@ -69,7 +69,7 @@ namespace com.lanritro.nirvana.nbase.events
             }
             catch (Exception e)
             {
-                fLogger.log.report(3, "nAddJoin error :" + e.Message);
+                fLogger.log.report(fLogger.sFailure, "nAddJoin error :" + e.Message);
             }
             mySelector = selector;
             myHopCount = hopCount;

@@ -22,7 +22,7 @@ namespace com.lanritro.nirvana.nbase.events
             }
             catch (Exception e)
             {
-                fLogger.log.report(3, "nBaseUser error :" + e.Message);
+                fLogger.log.report(fLogger.sFailure, "nBaseUser error :" + e.Message);
             }
         }
         public void setChannelAttributes(nChannelAttributes attrib)
@@ -33,7 +33,7 @@ namespace com.lanritro.nirvana.nbase.events
             }
             catch (Exception e)
             {
-                fLogger.log.report(3, "nBaseUser error :" + e.Message);
+                fLogger.log.report(fLogger.sFailure, "nBaseUser error :" + e.Message);
             }
         }
         public nChannelAttributes getChannelAttributes()
@@ -44,7 +44,7 @@ namespace com.lanritro.nirvana.nbase.events
             }
             catch (Exception e)
             {
-                fLogger.log.report(3, "nBaseUser error :" + e.Message);
+                fLogger.log.report(fLogger.sFailure, "nBaseUser error :" + e.Message);
             }
             return null;
         }

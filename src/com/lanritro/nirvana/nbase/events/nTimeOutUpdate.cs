@@ -144,7 +144,7 @@ namespace com.lanritro.nirvana.nbase.events
 			}
 			catch(Exception e1)
 			{
-				fLogger.log.report(3,"nTimeoutUpdate error :" +e1.Message);
+				fLogger.log.report(fLogger.sFailure,"nTimeoutUpdate error :" +e1.Message);
 			}
 		}
 		
@@ -164,7 +164,7 @@ namespace com.lanritro.nirvana.nbase.events
 			}
 			catch(Exception e1)
 			{
-				fLogger.log.report(3, "nTimeoutUpdate error :" +e1.Message);
+				fLogger.log.report(fLogger.sFailure, "nTimeoutUpdate error :" +e1.Message);
 			}
 			return null;
 		}

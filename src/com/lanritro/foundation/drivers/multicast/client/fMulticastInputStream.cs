@@ -81,7 +81,7 @@ namespace com.lanritro.foundation.drivers.multicast.client {
                 } catch (Exception e) {
                     // A packet that fails to decode is logged and dropped, without causing a
                     // reset.
-                    fLogger.println(3, e);
+                    fLogger.println(fLogger.sFailure, e);
                     return;
                 }
             }

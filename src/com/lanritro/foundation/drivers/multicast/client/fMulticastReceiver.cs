@@ -289,7 +289,7 @@ namespace com.lanritro.foundation.drivers.multicast.client {
                         OnReceive(s, e);
                     }
                 } catch (Exception ex) {
-                    fLogger.log.report(1, ex.ToString());
+                    fLogger.log.report(fLogger.sInformative, ex.ToString());
                     // Any failure while processing stops this receiver completely.
                     close();
                 }
