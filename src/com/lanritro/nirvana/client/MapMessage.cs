@@ -15,9 +15,9 @@ namespace com.lanritro.nirvana.client
         /// <exception cref="nIllegalArgumentException">If the event is not a JMS MapMessage</exception>
         public static nEventProperties getPayloadAsDictionary(this nConsumeEvent evt)
         {
-            // Only events whose header message type is 1 are read as a map payload; any other type
-            // is rejected before the payload is touched.
-            if (evt.getHeader().getMessageType() != 1)
+            // Only events whose header message type is the map message type are read as a map
+            // payload; any other type is rejected before the payload is touched.
+            if (evt.getHeader().getMessageType() != nEventAttributes.MapMessageType)
             {
                 throw new nIllegalArgumentException("Not a JMS Map Message");
             }

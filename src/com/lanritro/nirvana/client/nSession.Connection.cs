@@ -287,13 +287,13 @@ namespace com.lanritro.nirvana.client
             }
 
             // Before the handshake reply has set handshakeRecd, a reply whose request id has no
-            // match falls back to the first pending request whose own id is 66, so the handshake
-            // waiter is still released.
+            // match falls back to the first pending request with the handshake's own id, so the
+            // handshake waiter is still released.
             if (req == null && !handshakeRecd)
             {
                 foreach (nRequestResponseContainer t in myEventVector.Values)
                 {
-                    if (t.getRequest().getId() == 66)
+                    if (t.getRequest().getId() == nEventFactory.SERVER_HANDSHAKE)
                     {
                         req = myEventVector.find(t.getId());
                         break;

@@ -58,9 +58,9 @@ namespace com.lanritro.nirvana.client {
             admin.setRegisterListener(myGroupListener != null);
             if (conflationAttributes != null) {
                 admin.setConflationInterval(conflationAttributes.getInterval());
-                // Action 1 selects merge conflation; any other action leaves merge off and sends
-                // only the interval.
-                if (conflationAttributes.getAction() == 1) {
+                // The merge action selects merge conflation; any other action leaves merge off
+                // and sends only the interval.
+                if (conflationAttributes.getAction() == nConflationAttributes.sMergeEvents) {
                     admin.setConflationMerge(true);
                 }
             }

@@ -47,11 +47,11 @@ namespace com.lanritro.nirvana.client
             long id = evt.getId();
             switch (id)
             {
-                case 0x2fL:
+                case nEventFactory.SERVER_REDIRECT:
                     handleServerRedirection(((nServerRedirect)evt).getRNAME());
                     return true;
 
-                case 0x58L:
+                case nEventFactory.SERVER_EXTENSION:
                     {
                         if (myExtensionCallback == null)
                         {
@@ -66,7 +66,7 @@ namespace com.lanritro.nirvana.client
                         myExtensionCallback.handleEvent(event2.getUniqueId(), event2.getData(), props);
                         return true;
                     }
-                case 4L:
+                case nEventFactory.PURGE:
                     {
                         nPurge purge = (nPurge)evt;
                         nClientChannelList list8 = null;
@@ -81,8 +81,8 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 10L:
-                case 11L:
+                case nEventFactory.PUBLISHED:
+                case nEventFactory.PUBLISHED_JOIN:
                     {
                         nPublished published = (nPublished)evt;
                         if (myGroupMapping != null)
@@ -146,7 +146,7 @@ namespace com.lanritro.nirvana.client
                         handleTimeOutUpdate(timeOutUpdate);
                         return true;
                     }
-                case 0x62L:
+                case nEventFactory.MULTICAST_CONNECTION_DETAILS:
                     {
                         if (!enableMulticast)
                         {
@@ -219,7 +219,7 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 0x72L:
+                case nEventFactory.CHANNEL_NOT_FOUND_EXCEPTION:
                     {
                         nChannelNotFoundExceptionEvent event6 = (nChannelNotFoundExceptionEvent)evt;
                         nBaseClientException ex = nExceptionFactory.getException(event6.getExceptionId(), event6.getMessage());
@@ -230,22 +230,22 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 0x5cL:
+                case nEventFactory.DATA_GROUP_ADMIN:
                     {
                         nDataGroupAdmin admin = (nDataGroupAdmin)evt;
-                        if (admin.getCommand() == 7)
+                        if (admin.getCommand() == nDataGroupAdmin.sRecoverClient)
                         {
                             handleServerReconnectDataGroup(admin);
                         }
                         return true;
                     }
-                case 0x5dL:
+                case nEventFactory.DATA_GROUP_UPDATE:
                     {
                         nStreamStatusUpdate update = (nStreamStatusUpdate)evt;
-                        // Action 0x1e is a data group update; every other stream status update
-                        // goes to the data group pump, which is created the first time it is
-                        // needed.
-                        if (update.getAction() == 0x1e)
+                        // A data group mapping is a data group update; every other stream status
+                        // update goes to the data group pump, which is created the first time it
+                        // is needed.
+                        if (update.getAction() == nStreamStatusUpdate.sDataGroupMapping)
                         {
                             dataGroupUpdate(update);
                             return true;
@@ -257,7 +257,7 @@ namespace com.lanritro.nirvana.client
                         myDataGroupPump.pushEvent(evt);
                         return true;
                     }
-                case 0x28L:
+                case nEventFactory.SECURITY_EXCEPTION:
                     {
                         nSecurity security = (nSecurity)evt;
                         for (int j = 0; j < myAsyncListeners.Count; j++)
@@ -267,7 +267,7 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 0x4bL:
+                case nEventFactory.EXCEPTION:
                     {
                         nExceptionEvent event5 = (nExceptionEvent)evt;
                         nBaseClientException ex2 = nExceptionFactory.getException(event5.getExceptionId(), event5.getMessage());
@@ -282,13 +282,13 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 30L:
+                case nEventFactory.ADD_REALM:
                     {
                         nAddRealm realm = (nAddRealm)evt;
                         realmsList.Add(realm.getRealm().getName(), realm.getRealm());
                         return true;
                     }
-                case 0x1fL:
+                case nEventFactory.DEL_REALM:
                     {
                         nDelRealm realm2 = (nDelRealm)evt;
                         if (realmsList.ContainsKey(realm2.getName()))
@@ -297,7 +297,7 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 2L:
+                case nEventFactory.DEL_CHANNEL:
                     {
                         nDeleteChannel channel = (nDeleteChannel)evt;
                         nClientChannelList list = null;
@@ -320,15 +320,15 @@ namespace com.lanritro.nirvana.client
                         list.push(nevt);
                         return true;
                     }
-                case 9L:
-                case 17L:
+                case nEventFactory.PUBLISH_REQUEST:
+                case nEventFactory.USER_UNSUBSCRIBE:
                     return true;
 
-                case 0x29L:
+                case nEventFactory.SERVER_DISCONNECT:
                     connection.close();
                     return true;
 
-                case 0x4cL:
+                case nEventFactory.CHANNEL_CONNECTION_UPDATE:
                     {
                         nConnectionUpdate channelUpdate = (nConnectionUpdate)evt;
                         nClientChannelList list3 = null;
@@ -340,7 +340,7 @@ namespace com.lanritro.nirvana.client
                         list3.push(channelUpdate);
                         return true;
                     }
-                case 0x41L:
+                case nEventFactory.HEARTBEAT:
                     {
                         if (fLogger.canLog(fLogger.sSuccess))
                         {
@@ -348,7 +348,7 @@ namespace com.lanritro.nirvana.client
                         }
                         return true;
                     }
-                case 0x42L:
+                case nEventFactory.SERVER_HANDSHAKE:
                     {
                         nServerHandshake handshake = (nServerHandshake)evt;
                         myServerSessionId = handshake.getSessionId();
@@ -413,7 +413,7 @@ namespace com.lanritro.nirvana.client
                         handshakeRecd = true;
                         return true;
                     }
-                case 12L:
+                case nEventFactory.USER_SUBSCRIBE:
                     {
                         nUserSubscribe subscribe = (nUserSubscribe)evt;
                         lock (channelList)

@@ -683,9 +683,9 @@ namespace com.lanritro.nirvana.client
             if (conflationAttributes != null)
             {
                 createReq.setConflationInterval(conflationAttributes.getInterval());
-                // Conflation merge is enabled only when the action is 1. For any other action only
+                // Conflation merge is enabled only for the merge action. For any other action only
                 // the interval is sent.
-                if (conflationAttributes.getAction() == 1)
+                if (conflationAttributes.getAction() == nConflationAttributes.sMergeEvents)
                 {
                     createReq.setConflationMerge(true);
                 }
