@@ -25,7 +25,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// When eid is -1 and an id list is given, the last entry of the list becomes the acked
         /// event id, so the list must be non-empty in that case.
         /// </summary>
-        public nAckEvent(nChannelAttributes attrib, long eid, long id, long[] eids, bool individual, bool commit) : base(86, attrib.getUniqueId())
+        public nAckEvent(nChannelAttributes attrib, long eid, long id, long[] eids, bool individual, bool commit) : base(nEventFactory.ACK_NAMEDSUB, attrib.getUniqueId())
         {
             myAckedEID = eid;
             myUniqueId = id;

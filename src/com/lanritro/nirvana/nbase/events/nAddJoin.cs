@@ -19,7 +19,7 @@ namespace com.lanritro.nirvana.nbase.events
         public nAddJoin()
         {
         }
-        public nAddJoin(nChannelAttributes source, nChannelAttributes destination, int hopCount, bool routable, string selector, bool purge, bool archival) : base(25, source.getUniqueId())
+        public nAddJoin(nChannelAttributes source, nChannelAttributes destination, int hopCount, bool routable, string selector, bool purge, bool archival) : base(nEventFactory.ADD_JOIN, source.getUniqueId())
         {
             // A null destination is logged and replaced with empty attributes here, since
             // performWrite calls writeExternal on it.

@@ -17,7 +17,7 @@ namespace com.lanritro.nirvana.nbase.events
         {
         }
 
-        public nAddRealm(nRealm newRealm) : base(30)
+        public nAddRealm(nRealm newRealm) : base(nEventFactory.ADD_REALM)
         {
             try
             {

@@ -52,7 +52,7 @@ namespace com.lanritro.nirvana.nbase.events
             _isRegistered = reg;
         }
         private bool _isPubToAll = true;
-        protected internal nBatchPublish() : base(99)
+        protected internal nBatchPublish() : base(nEventFactory.BATCH_PUBLISH)
         {
             setSynchronous(false);
         }

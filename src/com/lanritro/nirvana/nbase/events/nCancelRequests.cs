@@ -11,7 +11,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// <summary>
         /// 36 is the event id this request is sent and recognised under.
         /// </summary>
-        public nCancelRequests():base(36)
+        public nCancelRequests():base(nEventFactory.CLIENT_CANCEL_REQUESTS)
         {
 
         }

@@ -28,11 +28,11 @@ namespace com.lanritro.nirvana.nbase.events
         public nChangeAttributes()
         {
         }
-        public nChangeAttributes(nChannelAttributes attrib, nChannelAttributes newAttrib) : base(6, attrib.getUniqueId())
+        public nChangeAttributes(nChannelAttributes attrib, nChannelAttributes newAttrib) : base(nEventFactory.MOD_CHANNEL, attrib.getUniqueId())
         {
             myNewAttrib = newAttrib;
         }
-        public nChangeAttributes(nChannelAttributes attrib, nChannelAttributes newAttrib, int type) : base(6, attrib.getUniqueId())
+        public nChangeAttributes(nChannelAttributes attrib, nChannelAttributes newAttrib, int type) : base(nEventFactory.MOD_CHANNEL, attrib.getUniqueId())
         {
             myChanType = type;
             myNewAttrib = newAttrib;

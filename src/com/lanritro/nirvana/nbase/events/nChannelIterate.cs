@@ -49,7 +49,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// last field.
         /// </summary>
         public nChannelIterate(nChannelAttributes attrib, long eid, long timeout, int command, string selector, long nameId, long sessionId)
-            : base(89, attrib.getUniqueId())
+            : base(nEventFactory.CHANNEL_ITERATE, attrib.getUniqueId())
 		{
 			myTimeout = timeout;
 			myEID = eid;
@@ -60,7 +60,7 @@ namespace com.lanritro.nirvana.nbase.events
 		}
 
 		public nChannelIterate(nChannelAttributes attrib, long eid, long timeout, int command, string selector, long nameId, long sessionId, int prefetchSize)
-            : base(89, attrib.getUniqueId())
+            : base(nEventFactory.CHANNEL_ITERATE, attrib.getUniqueId())
 		{
 			myTimeout = timeout;
 			myEID = eid;

@@ -8,7 +8,7 @@ namespace com.lanritro.nirvana.nbase.events
 		private int myServerQueueSize;
 		private long myServerTime;
 
-		public nClientHeartBeat() : base(67)
+		public nClientHeartBeat() : base(nEventFactory.CLIENTHEARTBEAT)
 		{
 		}
 

@@ -12,7 +12,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// Event type 21. The request is asynchronous by default until setSynchronous changes it.
         /// </summary>
         public nConnectionSubscribe(nChannelAttributes attrib, bool updates)
-            :  base(21, attrib.getUniqueId())
+            :  base(nEventFactory.USER_CONNECTION_REQUEST, attrib.getUniqueId())
 		{
 			myUpdateFlag = updates;
 			isSync = false;

@@ -39,7 +39,7 @@ namespace com.lanritro.nirvana.nbase.events
 		}
 
 		public nConnectionUpdate(nChannelAttributes attrib, string protocol, string Id, fSubject subject, string selector, string name)
-            : base(76, attrib.getUniqueId())
+            : base(nEventFactory.CHANNEL_CONNECTION_UPDATE, attrib.getUniqueId())
 		{
 			myState = add;
 			mySubject = subject;
@@ -59,7 +59,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// no subject, selector or protocol.
         /// </summary>
         public nConnectionUpdate(nChannelAttributes attrib, string Id, string name, bool clientClosed)
-            : base(76, attrib.getUniqueId())
+            : base(nEventFactory.CHANNEL_CONNECTION_UPDATE, attrib.getUniqueId())
         {
             if (clientClosed)
             {

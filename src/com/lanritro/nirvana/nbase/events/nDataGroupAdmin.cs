@@ -39,7 +39,7 @@ namespace com.lanritro.nirvana.nbase.events
         private bool deleteReplacedEvents = false;
         private fEventDictionary myConflationConfig = null;
         private int priority = 4;
-        public nDataGroupAdmin() : base(92)
+        public nDataGroupAdmin() : base(nEventFactory.DATA_GROUP_ADMIN)
         {
         }
         public nDataGroupAdmin(int cmd, bool listener) : this()

@@ -140,7 +140,7 @@ namespace com.lanritro.nirvana.nbase.events
             isRegisteredEvent = reg;
         }
 
-        protected internal nDataStreamPublish() : base(91)
+        protected internal nDataStreamPublish() : base(nEventFactory.DATA_STREAM_PUBLISH)
         {
 
         }

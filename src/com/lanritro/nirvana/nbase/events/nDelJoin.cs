@@ -16,13 +16,13 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nDelJoin(string destinationChannelName, nChannelAttributes source)
-            : base(26, source.getUniqueId())
+            : base(nEventFactory.DEL_JOIN, source.getUniqueId())
         {
             myDestination = destinationChannelName;
         }
 
         public nDelJoin(nChannelAttributes destinationChannel, nChannelAttributes source)
-            : base(26, source.getUniqueId())
+            : base(nEventFactory.DEL_JOIN, source.getUniqueId())
         {
             myDestinationAttribs = destinationChannel;
         }

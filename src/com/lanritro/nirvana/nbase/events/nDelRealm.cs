@@ -15,7 +15,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nDelRealm(string name)
-            : base(31)
+            : base(nEventFactory.DEL_REALM)
         {
             myRealmName = name;
         }

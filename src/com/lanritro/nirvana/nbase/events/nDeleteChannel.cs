@@ -18,7 +18,7 @@ namespace com.lanritro.nirvana.nbase.events
 		/// Constructor to create a new nApplicationEvent used to delete channel in the realm
 		/// </summary>
 		/// <param name="attrib"> the channel attributes of the channel to delete </param>
-		public nDeleteChannel(nChannelAttributes attrib) : base(2, attrib)
+		public nDeleteChannel(nChannelAttributes attrib) : base(nEventFactory.DEL_CHANNEL, attrib)
 		{
 		}
 

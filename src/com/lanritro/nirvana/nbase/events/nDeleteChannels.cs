@@ -17,7 +17,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         }
         public nDeleteChannels(nDeleteChannel[] channels)
-            : base(38)
+            : base(nEventFactory.DEL_CHANNELS)
         {
             base.setRequestAttributes(channels);
         }

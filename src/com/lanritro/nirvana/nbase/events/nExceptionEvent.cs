@@ -17,7 +17,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nExceptionEvent(int exceptionId, string message, int id)
-            : base(75, id)
+            : base(nEventFactory.EXCEPTION, id)
         {
             myMessage = message;
             myExceptionId = exceptionId;

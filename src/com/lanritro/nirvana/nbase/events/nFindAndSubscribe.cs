@@ -9,7 +9,7 @@ namespace com.lanritro.nirvana.nbase.events
     public class nFindAndSubscribe : nBaseBatchedChannel
     {
         public nFindAndSubscribe()
-            : base(72)
+            : base(nEventFactory.FIND_SUBSCRIBE)
         {
 
         }

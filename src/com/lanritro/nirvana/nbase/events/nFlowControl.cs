@@ -16,13 +16,13 @@ namespace com.lanritro.nirvana.nbase.events
         /// Construct an event using the nRequestTypes unique ID.
         /// </summary>
         public nFlowControl()
-            : base(22)
+            : base(nEventFactory.USER_FLOW_CONTROL)
         {
 
         }
 
         public nFlowControl(long channelId, bool flag)
-            : base(22)
+            : base(nEventFactory.USER_FLOW_CONTROL)
         {
             myFlag = flag;
             myChannelId = channelId;

@@ -13,13 +13,13 @@ namespace com.lanritro.nirvana.nbase.events
         private string folder;
         protected List<nChannelAttributes> channelList = new List<nChannelAttributes>();
         public nGetChannelList() : 
-            base(23)
+            base(nEventFactory.USER_GET_CHANNEL_LIST)
         {
 
         }
 
         public nGetChannelList(string p_folder) :
-            base(23)
+            base(nEventFactory.USER_GET_CHANNEL_LIST)
         {
             folder = p_folder;
         }

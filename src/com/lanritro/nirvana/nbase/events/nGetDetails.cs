@@ -24,7 +24,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nGetDetails(nChannelAttributes attrib)
-            : base(34, attrib.getUniqueId())
+            : base(nEventFactory.QUEUE_DETAILS, attrib.getUniqueId())
         {
         }
 

@@ -18,7 +18,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nGetJoin(nChannelAttributes source)
-            : base(29, source.getUniqueId())
+            : base(nEventFactory.USER_GET_JOIN, source.getUniqueId())
         {
         }
 

@@ -18,7 +18,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nGetLastEID(nChannelAttributes attrib)
-            : base(3, attrib.getUniqueId())
+            : base(nEventFactory.GET_LAST_EID, attrib.getUniqueId())
         {
         }
 

@@ -14,7 +14,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nGetLastStoredEID(nChannelAttributes attrib)
-            : base(7, attrib.getUniqueId())
+            : base(nEventFactory.GET_LAST_STORED_EID, attrib.getUniqueId())
         {
         }
 

@@ -20,7 +20,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nGetRealm(String name)
-            : base(32)
+            : base(nEventFactory.GET_REALM)
         {
             myRealmName = name;
             myRealm = null;
@@ -28,7 +28,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nGetRealm(bool all)
-            : base(32)
+            : base(nEventFactory.GET_REALM)
         {
             myRealmName = null;
             myRealm = null;

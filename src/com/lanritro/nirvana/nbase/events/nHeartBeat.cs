@@ -12,12 +12,12 @@ namespace com.lanritro.nirvana.nbase.events
         private int myMin;
 
         public nHeartBeat()
-            : base(65)
+            : base(nEventFactory.HEARTBEAT)
         {
         }
 
         public nHeartBeat(int latency, int min, int max)
-            : base(65)
+            : base(nEventFactory.HEARTBEAT)
         {
             myLatency = latency;
             myMin = min;

@@ -20,7 +20,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nIndexedDurablePurgeEvent(int purgeType, long channelUniqueId, long durableId)
-            : base(79, channelUniqueId)
+            : base(nEventFactory.SHARED_DURABLE_PURGE, channelUniqueId)
         {
             myPurgeType = purgeType;
             myDurableId = durableId;

@@ -20,7 +20,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nIndexedDurableViewerEvent(int command, long channelUniqueId, long durableId)
-            : base(87, channelUniqueId)
+            : base(nEventFactory.SHARED_DURABLE_ITERATE, channelUniqueId)
         {
             myCommand = command;
             myDurableId = durableId;

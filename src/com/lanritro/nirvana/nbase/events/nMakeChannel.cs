@@ -27,7 +27,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nMakeChannel(nChannelAttributes attrib, long startEID, long mask)
-            : base(1, attrib)
+            : base(nEventFactory.ADD_CHANNEL, attrib)
         {
             myStartEID = startEID;
             myMask = mask;

@@ -16,7 +16,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         }
         public nMakeChannels(nMakeChannel[] channels)
-            : base(37)
+            : base(nEventFactory.ADD_CHANNELS)
         {
             base.setRequestAttributes(channels);
         }

@@ -76,7 +76,7 @@ namespace com.lanritro.nirvana.nbase.events
         public nManageNamedSub(nChannelAttributes attrib, byte cmd, String name,
                                           long sessionId, bool persistent, bool clusterWide,
                                           long startEID, bool shared, bool serial)
-            : base(85, attrib.getUniqueId())
+            : base(nEventFactory.MGR_NAMEDSUB, attrib.getUniqueId())
         {
             this.myName = name;
             this.myCommand = cmd;
@@ -90,7 +90,7 @@ namespace com.lanritro.nirvana.nbase.events
 
 
         public nManageNamedSub(nManageNamedSub copy)
-            : base(85, copy.myChannelAttributeId)
+            : base(nEventFactory.MGR_NAMEDSUB, copy.myChannelAttributeId)
         {
             myName = copy.myName;
             myCommand = copy.myCommand;
@@ -110,7 +110,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// Builds a rebuild request for an existing durable, identified by its id and selector. The
         /// name is set to empty so that performWrite has a string to send.
         /// </summary>
-        public nManageNamedSub(nChannelAttributes attrib, long durableId, String selector) : base(85, attrib.getUniqueId())
+        public nManageNamedSub(nChannelAttributes attrib, long durableId, String selector) : base(nEventFactory.MGR_NAMEDSUB, attrib.getUniqueId())
         {
             mySelector = selector;
             myUniqueId = durableId;

@@ -20,7 +20,7 @@ namespace com.lanritro.nirvana.nbase.events
         private fMulticastConfig myConfig;
         private long myResourceId;
         public nMulticastDetails()
-            : base(98)
+            : base(nEventFactory.MULTICAST_CONNECTION_DETAILS)
         {
             // The wire form is always sent asynchronously.
             setSynchronous(false);

@@ -8,7 +8,7 @@ namespace com.lanritro.nirvana.nbase.events
     public class nOOBPlaceHolder : nEvent
     {
         public nOOBPlaceHolder()
-            : base(150)
+            : base(nEventFactory.OOB_PLACEHOLDER)
         {
         }
 

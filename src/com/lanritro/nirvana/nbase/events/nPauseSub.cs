@@ -18,7 +18,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nPauseSub(long channelUniqueId, long subId, String subject, bool isPause)
-            : base(116, channelUniqueId)
+            : base(nEventFactory.USER_PAUSE, channelUniqueId)
         {
             mySubId = subId;
             mySubject = subject;

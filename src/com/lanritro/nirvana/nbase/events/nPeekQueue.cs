@@ -21,7 +21,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         public nPeekQueue(nChannelAttributes attrib, int idx, int size,
                                    bool more, String filter)
-            : base(35, attrib.getUniqueId())
+            : base(nEventFactory.QUEUE_PEEK, attrib.getUniqueId())
         {
             myCurrentIdx = idx;
             myWindowSize = size;

@@ -45,7 +45,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nPopQueue(nChannelAttributes attrib, String selector):
-            base(33, attrib.getUniqueId())
+            base(nEventFactory.QUEUE_POP, attrib.getUniqueId())
         {
             mySelector = selector;
             evt = null;
@@ -57,7 +57,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// Sets the reader id so the server can tell readers apart. isAutoAck defaults to false.
         /// </summary>
         public nPopQueue(nChannelAttributes attrib, Command command, long readerUniqueId, String selector, bool isAutoAck = false)
-            : base(33, attrib.getUniqueId())
+            : base(nEventFactory.QUEUE_POP, attrib.getUniqueId())
         {
             mySelector = selector;
             evt = null;
@@ -69,7 +69,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nPopQueue(nChannelAttributes attrib, Command command, long readerUniqueId)
-            : base(33, attrib.getUniqueId())
+            : base(nEventFactory.QUEUE_POP, attrib.getUniqueId())
         {
             evt = null;
 

@@ -20,7 +20,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         public nPublishRequest(long uniqueId, byte[] tag, byte[] data, byte dom,
                                fEventDictionary dictionary, long ttl, bool persist, byte[] signature)
-            : base(9, uniqueId, tag, data, dom, dictionary, ttl, persist, signature)
+            : base(nEventFactory.PUBLISH_REQUEST, uniqueId, tag, data, dom, dictionary, ttl, persist, signature)
         {
         }
 

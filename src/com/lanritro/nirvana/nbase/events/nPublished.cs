@@ -17,7 +17,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         public nPublished(long uniqueId, byte[] tag, byte[] data, byte dom,
                           fEventDictionary dictionary, long ttl, bool persist, byte[] signature)
-            : base(9, uniqueId, tag, data, dom, dictionary, ttl, persist, signature)
+            : base(nEventFactory.PUBLISH_REQUEST, uniqueId, tag, data, dom, dictionary, ttl, persist, signature)
         {
         }
 
@@ -26,7 +26,7 @@ namespace com.lanritro.nirvana.nbase.events
         /// is -1 until one is assigned.
         /// </summary>
         public nPublished(nPublishRequest request)
-            : base(10, request.getChannelAttributesId(), request.getTag(), request.getData(),
+            : base(nEventFactory.PUBLISHED, request.getChannelAttributesId(), request.getTag(), request.getData(),
                 request.getType(), request.getDictionary(), request.getTTL(), request.isPersistant(),
                 request.getSignature())
         {
@@ -44,7 +44,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nPublished(nPublished request)
-            : base(10, request.getChannelAttributesId(), request.getTag(), request.getData(),
+            : base(nEventFactory.PUBLISHED, request.getChannelAttributesId(), request.getTag(), request.getData(),
                 request.myType, request.getDictionary(), request.getTTL(),
                 request.MYisPersist, request.getSignature())
         {

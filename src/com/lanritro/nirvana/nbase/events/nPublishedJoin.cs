@@ -26,7 +26,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nPublishedJoin(nPublished request, int hopCount, byte[] joinInfo, long remoteID, bool routable)
-            : base(11, request)
+            : base(nEventFactory.PUBLISHED_JOIN, request)
         {
             myHopCount = hopCount;
             myJoinInfo = joinInfo;

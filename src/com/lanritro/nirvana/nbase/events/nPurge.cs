@@ -25,7 +25,7 @@ namespace com.lanritro.nirvana.nbase.events
 
         public nPurge(nChannelAttributes attrib, long start,
                       long end, String selector, bool purgeJoins)
-            : base(4, attrib.getUniqueId())
+            : base(nEventFactory.PURGE, attrib.getUniqueId())
         {
             myStartEID = start;
             myEndEID = end;

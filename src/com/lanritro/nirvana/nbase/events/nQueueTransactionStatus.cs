@@ -19,7 +19,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nQueueTransactionStatus(long uniqueId, long readerUniqueId, long eid, bool committed)
-            : base(90, uniqueId)
+            : base(nEventFactory.QUEUE_TRANSACTION, uniqueId)
         {
             myReaderUniqueId = readerUniqueId;
             myEid = eid;

@@ -15,7 +15,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nRedirection(nRealm realm, int id, String normalizedName)
-            : base(42, id)
+            : base(nEventFactory.REDIRECTION, id)
         {
             myRealm = realm;
             myNormalizedName = normalizedName;

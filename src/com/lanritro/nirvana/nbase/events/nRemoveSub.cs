@@ -16,7 +16,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nRemoveSub(long attrib, long nameId)
-            : base(17, attrib)
+            : base(nEventFactory.USER_UNSUBSCRIBE, attrib)
         {
             myNameId = nameId;
         }

@@ -15,7 +15,7 @@ namespace com.lanritro.nirvana.nbase.events
         }
 
         public nSecurity(String message, int id)
-            : base(40, id)
+            : base(nEventFactory.SECURITY_EXCEPTION, id)
         {
             myMessage = message;
         }

@@ -8,7 +8,7 @@ namespace com.lanritro.nirvana.nbase.events
     public class nServerDisconnect : nSynchronous
     {
         public nServerDisconnect()
-            : base(41)
+            : base(nEventFactory.SERVER_DISCONNECT)
         {
         }
 

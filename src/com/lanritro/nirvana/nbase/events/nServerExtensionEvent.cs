@@ -12,11 +12,11 @@ namespace com.lanritro.nirvana.nbase.events
 		private long uniqueId;
 		private byte[] payload;
 		
-		public nServerExtensionEvent() : base(88)
+		public nServerExtensionEvent() : base(nEventFactory.SERVER_EXTENSION)
 		{
 		}
 		
-		public nServerExtensionEvent(long id, byte[] data, fEventDictionary dic) : base(88)
+		public nServerExtensionEvent(long id, byte[] data, fEventDictionary dic) : base(nEventFactory.SERVER_EXTENSION)
 		{
 			uniqueId = id;
 			payload = data;

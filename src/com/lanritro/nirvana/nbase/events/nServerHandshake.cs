@@ -36,7 +36,7 @@ namespace com.lanritro.nirvana.nbase.events
 		{
 		}
 
-		public nServerHandshake(long sessionId, long transTTL, String realmName, String clientHostname, String clientuser) : base(66)
+		public nServerHandshake(long sessionId, long transTTL, String realmName, String clientHostname, String clientuser) : base(nEventFactory.SERVER_HANDSHAKE)
 		{
 			this.mySessionId = sessionId;
 			this.myTransactionTTL = transTTL;

@@ -9,7 +9,7 @@ namespace com.lanritro.nirvana.nbase.events
 	{
 		private string myRNames;
 
-		public nServerRedirect():base(47)
+		public nServerRedirect():base(nEventFactory.SERVER_REDIRECT)
 		{
 		}
 

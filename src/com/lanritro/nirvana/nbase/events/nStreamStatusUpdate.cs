@@ -27,11 +27,11 @@ namespace com.lanritro.nirvana.nbase.events
     private bool serverInduced = false;
     private bool _isAdmin = false;
 
-    public nStreamStatusUpdate() : base(93)
+    public nStreamStatusUpdate() : base(nEventFactory.DATA_GROUP_UPDATE)
     {
     }
 
-    public nStreamStatusUpdate(int action, long groupName, String streamId, String subject) : base(93)
+    public nStreamStatusUpdate(int action, long groupName, String streamId, String subject) : base(nEventFactory.DATA_GROUP_UPDATE)
     {
         this.myAction = action;
         this.mySubject = subject;
@@ -40,7 +40,7 @@ namespace com.lanritro.nirvana.nbase.events
         serverInduced = false;
     }
 
-    public nStreamStatusUpdate(int action, nDataGroup groupId, String subject) : base(93)
+    public nStreamStatusUpdate(int action, nDataGroup groupId, String subject) : base(nEventFactory.DATA_GROUP_UPDATE)
     {
         this.myAction = action;
         this.mySubject = subject;

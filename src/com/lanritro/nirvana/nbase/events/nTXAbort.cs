@@ -15,7 +15,7 @@ namespace com.lanritro.nirvana.nbase.events
 
 		}
 
-		public nTXAbort(long channelAttributeId, long id, long ttl) : base(15, channelAttributeId)
+		public nTXAbort(long channelAttributeId, long id, long ttl) : base(nEventFactory.USER_TX_ABORT, channelAttributeId)
 		{
 			myTXId = id;
 			myTTL = ttl;

@@ -19,14 +19,14 @@ namespace com.lanritro.nirvana.nbase.events
 		{
 		}
 
-		public nTXCommit(long channelId, long id, long ttl, long publishTime) : base(14)
+		public nTXCommit(long channelId, long id, long ttl, long publishTime) : base(nEventFactory.USER_TX_COMMIT)
 		{
 			myChannelAttributeId = channelId;
 			myTXId = id;
 			myTTL = ttl;
 			this.myPublishTime = publishTime;
 		}
-		public nTXCommit(long channelId, long id, int requestId, long ttl, long publishTime) : base(14, requestId)
+		public nTXCommit(long channelId, long id, int requestId, long ttl, long publishTime) : base(nEventFactory.USER_TX_COMMIT, requestId)
 		{
 			myChannelAttributeId = channelId;
 			myTXId = id;

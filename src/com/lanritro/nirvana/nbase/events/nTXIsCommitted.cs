@@ -22,7 +22,7 @@ namespace com.lanritro.nirvana.nbase.events
 		  myState = UNKNOWN;
 		}
 
-		public nTXIsCommitted(long id) : base(19)
+		public nTXIsCommitted(long id) : base(nEventFactory.USER_TX_ISCOMMITTED)
 		{
 			myTXId = id;
 			myState = UNKNOWN;
@@ -31,7 +31,7 @@ namespace com.lanritro.nirvana.nbase.events
 		/// <summary>
 		/// The attributes argument is ignored; only the id is kept.
 		/// </summary>
-		public nTXIsCommitted(nChannelAttributes attrib, long id) : base(19)
+		public nTXIsCommitted(nChannelAttributes attrib, long id) : base(nEventFactory.USER_TX_ISCOMMITTED)
 		{
 			myTXId = id;
 			myState = UNKNOWN;

@@ -18,7 +18,7 @@ namespace com.lanritro.nirvana.nbase.events
 		{
 		}
 
-		public nTXPublishCommit(long channelId, List<nPublished> events, long txid, long TTL, long publishTime) : base(20)
+		public nTXPublishCommit(long channelId, List<nPublished> events, long txid, long TTL, long publishTime) : base(nEventFactory.USER_TX_PUBLISH_COMMIT)
 		{
 			myTXId = txid;
 			myEvents = events;

@@ -17,7 +17,7 @@ namespace com.lanritro.nirvana.nbase.events
     {
     }
 
-    public nTXPublishRequest(long channelId, long txId, List<nPublished> nEvents, long ttl) : base(13)
+    public nTXPublishRequest(long channelId, long txId, List<nPublished> nEvents, long ttl) : base(nEventFactory.USER_TX_PUBLISH_REQUEST)
     {
       myTXId = txId;
       myEvents = nEvents;

@@ -26,7 +26,7 @@ namespace com.lanritro.nirvana.nbase.events
 		{
 		}
 		
-		public nTimeOutUpdate(long eventWait, long discWait, long txPubWait, long kaWait, int lowWater, int highWater, int blockWait, int accessWait, int pushWait) : base(58)
+		public nTimeOutUpdate(long eventWait, long discWait, long txPubWait, long kaWait, int lowWater, int highWater, int blockWait, int accessWait, int pushWait) : base(nEventFactory.TIMEOUT_VALUES)
 		{
 			myEventWait = eventWait;
 			myDiscWait = discWait;
@@ -39,7 +39,7 @@ namespace com.lanritro.nirvana.nbase.events
 			myPushWait = pushWait;
 		}
 
-		public nTimeOutUpdate(long eventWait, long discWait, long txPubWait, long kaWait, int lowWater, int highWater) : base(58)
+		public nTimeOutUpdate(long eventWait, long discWait, long txPubWait, long kaWait, int lowWater, int highWater) : base(nEventFactory.TIMEOUT_VALUES)
 		{
 			myEventWait = eventWait;
 			myDiscWait = discWait;

@@ -11,7 +11,7 @@ namespace com.lanritro.nirvana.nbase.events
 		{
 		}
 
-		public nUserFind(nChannelAttributes attrib) : base(5, attrib)
+		public nUserFind(nChannelAttributes attrib) : base(nEventFactory.USER_FIND, attrib)
 		{
 		}
 

@@ -30,7 +30,7 @@ namespace com.lanritro.nirvana.nbase.events
 		{
 		}
 
-		public nUserSubscribe(nChannelAttributes attrib, long startEID, String selector, long nameId, long sessionId, bool purge) : base(12, (attrib.getUniqueId()))
+		public nUserSubscribe(nChannelAttributes attrib, long startEID, String selector, long nameId, long sessionId, bool purge) : base(nEventFactory.USER_SUBSCRIBE, (attrib.getUniqueId()))
 		{
 			mySelector = selector;
 			myEID = startEID;
@@ -42,7 +42,7 @@ namespace com.lanritro.nirvana.nbase.events
 		/// <summary>
 		/// The reconnect and maintain priority flags are not copied and fall back to false.
 		/// </summary>
-		public nUserSubscribe(nUserSubscribe copy) : base(12, copy.myChannelAttributeId)
+		public nUserSubscribe(nUserSubscribe copy) : base(nEventFactory.USER_SUBSCRIBE, copy.myChannelAttributeId)
 		{
 			mySelector = copy.mySelector;
 			myEID = copy.myEID;
