@@ -82,13 +82,13 @@ namespace com.lanritro.nirvana.client
 					}
 				}
 			}
-			// Exception ids 0 and 1 map to specific exceptions. Any other server exception is
-			// reported as an illegal state.
+			// The channel-not-found and unknown-realm ids map to specific exceptions. Any other
+			// server exception is reported as an illegal state.
 			if(response is nExceptionEvent)
 			{
 				nExceptionEvent exception = (nExceptionEvent)response;
-				if(exception.getExceptionId() == 0) throw new nChannelNotFoundException(exception.getMessage());
-				if(exception.getExceptionId() == 1) throw new nUnknownRemoteRealmException(exception.getMessage());
+				if(exception.getExceptionId() == nbase.nExceptionFactory.nChannelNotFound) throw new nChannelNotFoundException(exception.getMessage());
+				if(exception.getExceptionId() == nbase.nExceptionFactory.nUnknownRealm) throw new nUnknownRemoteRealmException(exception.getMessage());
 				throw new nIllegalStateException(exception.getMessage());
 			}
 			return;

@@ -465,15 +465,15 @@ namespace com.lanritro.nirvana.client
 
         private void handleClusterNotReadyException(nExceptionEvent exEvent, bool initConnection)
         {
-            // Exception id 0x11 means the cluster is not ready. During the initial connection it
-            // is turned into exception id 40 and handled by the redirect path. Otherwise the
-            // factory only moves on to its next connection entry.
-            if (exEvent.getExceptionId() == 0x11)
+            // During the initial connection a cluster-not-ready exception is turned into a master
+            // redirect and handled by the redirect path. Otherwise the factory only moves on to its
+            // next connection entry.
+            if (exEvent.getExceptionId() == nExceptionFactory.nClusterNotReady)
             {
                 fLogger.log.report(fLogger.sInformative, "Cluster Not Ready received from " + this.connection.getID());
                 if (initConnection)
                 {
-                    this.handleMasterRedirectException(new nExceptionEvent(40, exEvent.getMessage(), 0), initConnection);
+                    this.handleMasterRedirectException(new nExceptionEvent(nExceptionFactory.nMasterRedirect, exEvent.getMessage(), 0), initConnection);
                 }
                 else
                 {
