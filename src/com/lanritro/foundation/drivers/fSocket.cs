@@ -234,7 +234,6 @@ namespace com.lanritro.foundation.drivers
                 if (!willRaiseEvent)
                 {
                     // A synchronous completion does not raise Completed, so the callback is run here.
-                    willRaiseEvent = true;
                     SendCallback(myActualSocket, _sendSocketArgs);
                 }
                 while (!_sendToken.SendComplete)
@@ -243,11 +242,6 @@ namespace com.lanritro.foundation.drivers
                 }
             }
                 }
-            // Reached only after the wait loop has seen SendComplete set.
-            if (!willRaiseEvent)
-            {
-                SendCallback(myActualSocket, _sendSocketArgs);
-            }
         }
 
         /// <summary>

@@ -678,14 +678,9 @@ namespace com.lanritro.nirvana.client
                     throw new nIllegalArgumentException(
                           "Must supply a valid filter");
                 }
-                // A disconnected session throws at once, as in the EID overloads, and any failure
-                // of the resubscribe is passed on to the caller.
-                if (myChannel.mySession.isConnected() == false)
-                {
-                    throw new nSessionNotConnectedException();
-                }
-                // -1 keeps the current position and changes only the selector.
-                this.myChannel.reSubscribe(selector, -1);
+                // -1 keeps the current position and changes only the selector; the EID overload
+                // throws at once for a disconnected session and passes any failure on.
+                reSubscribe(selector, -1);
             }
         }
 
