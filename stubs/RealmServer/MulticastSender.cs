@@ -87,7 +87,7 @@ namespace RealmServerStandIn
             myDigest = fCryptoHelper.getDigest(fMulticastConfig.sDigestNames[Config.getSignatureType()], myCookie);
             myKey = RandomNumberGenerator.GetBytes(fMulticastConfig.sEncryptionLevel[Config.getEncryptionLevel()] / 8);
             myIv = new byte[16];
-            for (int i = 0; i < myCookie.Length * 4; i++)
+            for (int i = 0; i < myCookie.Length; i++)
             {
                 myIv[i % myIv.Length] ^= myCookie[i % myCookie.Length];
             }

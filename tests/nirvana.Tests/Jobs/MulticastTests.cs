@@ -2,7 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Threading;
+using com.lanritro.foundation.drivers.multicast.crypto;
 using com.lanritro.nirvana.client;
 using GarnoNia.Nirvana;
 using RealmServerStandIn;
@@ -33,6 +35,18 @@ namespace nirvana.Tests.Jobs
     /// </summary>
     public class MulticastTests
     {
+        [Fact]
+        public void TheSessionCookieSetsTheDecodersStartingVector()
+        {
+            byte[] key = RandomNumberGenerator.GetBytes(16);
+            using Aes aes = Aes.Create();
+            aes.Key = key;
+            byte[] sent = aes.EncryptCbc(new byte[32], new byte[16], PaddingMode.PKCS7);
+            byte[] first = new fAESDecoder(key, RandomNumberGenerator.GetBytes(32)).decode(1, sent, sent.Length);
+            byte[] second = new fAESDecoder(key, RandomNumberGenerator.GetBytes(32)).decode(1, sent, sent.Length);
+            Assert.NotEqual(first.Take(16), second.Take(16));
+        }
+
         [MulticastFact]
         public void MulticastGroupEventsArriveOnceEachInOrder()
         {

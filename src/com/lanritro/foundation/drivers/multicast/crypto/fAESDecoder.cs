@@ -39,7 +39,7 @@ namespace com.lanritro.foundation.drivers.multicast.crypto
         public sealed override void changeKey(byte[] key, byte[] cookie)
         {
             byte[] iv = new byte[16];
-            for (int i = 0; i < cookie.Length * 4; i++)
+            for (int i = 0; i < cookie.Length; i++)
             {
                 iv[i % iv.Length] ^= cookie[i % cookie.Length];
             }
