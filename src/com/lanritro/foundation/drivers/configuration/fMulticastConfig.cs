@@ -67,7 +67,7 @@ namespace com.lanritro.foundation.drivers.configuration
 		/// <summary>User reability string for the encryption types</summary>
 		public static string[] sEncryptionName = { "None", "AES-128", "AES-192", "AES-256" };
 		/// <summary> Default encyption padding type</summary>
-		public static string sEncryptionAESEncryptionPadding = "AES/ECB/PKCS5Padding";
+		public static string sEncryptionAESEncryptionPadding = "AES/CBC/PKCS5Padding";
 		/// <summary>Use cluster binding</summary>
 		public static byte sClusterUse = 0x1;
 		/// <summary>Use data group binding</summary>
