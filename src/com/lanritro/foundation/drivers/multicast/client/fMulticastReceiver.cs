@@ -233,8 +233,9 @@ namespace com.lanritro.foundation.drivers.multicast.client {
         }
         public void scanForMissingEvents() {
             if (myBuffers.isMissingPacket()) {
+                bool queued = myMissingPacketTask.queue();
                 if (fMulticastConstants.sDebug) {
-				    fMulticastConstants.log((myMissingPacketTask.queue() ? "Rescan has found missed events has queued task" : "Rescan has found missed but task is not queued"));
+				    fMulticastConstants.log((queued ? "Rescan has found missed events has queued task" : "Rescan has found missed but task is not queued"));
                 }
 			} else if (fMulticastConstants.sDebug) {
 				fMulticastConstants.log("Rescan has found no missed events registered...");
@@ -280,14 +281,14 @@ namespace com.lanritro.foundation.drivers.multicast.client {
         public void OnReceive(object s, SocketAsyncEventArgs e) {
             if (s is Socket) {
                 try {
-                    //Copy data for processing
-                    fBuffer b = new fBuffer(e.Buffer, e.BytesTransferred, myDigest); 
-                    processPacket(b, (IPEndPoint)e.RemoteEndPoint);
-                   // Posts the next receive only after this packet is processed, so packets are
-                   // handled one at a time.
-                   if (isRunning && !((Socket)s).ReceiveFromAsync(e)) {
-                        OnReceive(s, e);
-                    }
+                    do {
+                        //Copy data for processing
+                        fBuffer b = new fBuffer(e.Buffer, e.BytesTransferred, myDigest); 
+                        processPacket(b, (IPEndPoint)e.RemoteEndPoint);
+                       // Posts the next receive only after this packet is processed, so packets are
+                       // handled one at a time; one that completes at once is handled by the next
+                       // pass of this loop rather than by a nested call.
+                    } while (isRunning && !((Socket)s).ReceiveFromAsync(e));
                 } catch (Exception ex) {
                     fLogger.log.report(fLogger.sInformative, ex.ToString());
                     // Any failure while processing stops this receiver completely.
