@@ -168,11 +168,12 @@ namespace com.lanritro.foundation.drivers
 
                 receivePending = myActualSocket.ReceiveAsync(recvArgs);
             }
-            // A synchronous completion does not raise Completed, so the callback is run directly.
-            // This happens outside the lock so the callback can take the lock itself.
+            // A synchronous completion does not raise Completed, so the callback is queued to the
+            // thread pool: the callback posts the next receive, and a direct call would nest one
+            // level deeper for each receive that completes at once.
             if (!receivePending)
             {
-                ReceiveCallback(myActualSocket, _receiveSocketArgs);
+                ThreadPool.QueueUserWorkItem(state => ReceiveCallback(myActualSocket, _receiveSocketArgs));
             }
         }
 
