@@ -1,6 +1,7 @@
 using System.IO;
 using com.lanritro.foundation.fbase;
 using com.lanritro.foundation.io;
+using com.lanritro.foundation.security;
 using Xunit;
 
 namespace nirvana.Tests.Foundation
@@ -78,6 +79,17 @@ namespace nirvana.Tests.Foundation
             Assert.Equal(0.25, copy.getDouble("ratio"));
             Assert.Equal(new byte[] { 9, 8 }, copy.getByteArray("bytes"));
             Assert.Equal(2, copy.getDictionary("inner").getInt("depth"));
+        }
+
+        [Fact]
+        public void ASubjectsSizeIsWhatItWrites()
+        {
+            fSubject subject = new fSubject("alice", "127.0.0.1");
+            MemoryStream buffer = new MemoryStream();
+            fEventOutputStream output = new fEventOutputStream(buffer, false);
+            subject.writeExternal(output);
+            output.flush();
+            Assert.Equal(buffer.Length, subject.getSize());
         }
 
         [Fact]

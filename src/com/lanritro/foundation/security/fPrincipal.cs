@@ -113,7 +113,7 @@ namespace com.lanritro.foundation.security
 
         public int getSize()
         {
-            return 4 + m_NameBytes.Length;
+            return 4 + m_NameBytes.Length + 4;
         }
     }
 }

@@ -341,12 +341,18 @@ namespace com.lanritro.foundation.security {
         }
 
         public int getSize() {
-            // Adds only the header and credential flag parts; principals and credentials are not
-            // counted.
-            int size = 4; // mask int
+            // Counts what writeExternalfSubject writes: tag, mask, principal count, principals,
+            // the credential flag and any credentials with their count.
+            int size = sIntSize + sLongSize + sIntSize; // tag, mask and principal count
+            foreach (fPrincipal aPrincipal in m_Principals) {
+                size += aPrincipal.getSize();
+            }
             if (m_PubCredentials != null) {
                 size++;
                 size += sIntSize;
+                foreach (fCredential aCredential in m_PubCredentials) {
+                    size += aCredential.getSize();
+                }
             } else {
                 size++;
             }
