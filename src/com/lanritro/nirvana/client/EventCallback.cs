@@ -14,6 +14,11 @@ namespace com.lanritro.nirvana.client
         private bool isClosed = false;
         nSession mySess;
 
+        internal EventCallback(nSession session)
+        {
+            mySess = session;
+        }
+
         public void closeHandler(object s)
         {
             if (isClosed) //prevent multiple erm... "instances" of this...
@@ -21,8 +26,6 @@ namespace com.lanritro.nirvana.client
                 return;
             }
             isClosed = true;
-            // The session is only stored here, so events read before a close call would find it
-            // null.
             mySess = (nSession)s;
             mySess.close();
         }
