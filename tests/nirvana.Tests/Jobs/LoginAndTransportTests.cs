@@ -129,6 +129,13 @@ namespace nirvana.Tests.Jobs
             Assert.Throws<nRealmUnreachableException>(() => plain.init());
         }
 
+        [Fact]
+        public void ARealmOfAnOlderReleaseIsRefused()
+        {
+            Assert.False(com.lanritro.nirvana.nbase.nRuntime.acceptClientVersion("10.6.0.1.1", false));
+            Assert.True(com.lanritro.nirvana.nbase.nRuntime.acceptClientVersion("10.8.0.1.1", false));
+        }
+
         [Theory]
         [InlineData(0)]
         [InlineData(1)]

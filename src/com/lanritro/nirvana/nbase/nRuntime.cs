@@ -167,12 +167,6 @@ namespace com.lanritro.nirvana.nbase
 		/// </returns>
         public static bool acceptClientVersion(string serverVersion, bool isAdmin)
         {
-            // While sReleaseDetails still holds this build's own string, every server version is
-            // accepted and the comparison below is skipped.
-            if (sReleaseDetails.Equals("10.7.0.3.140269"))
-            {
-                return true;
-            }
             // Empty strings on either side are rejected. A null serverVersion throws here.
             if (sReleaseDetails.Trim().Length > 0 && serverVersion.Trim().Length > 0)
             {
