@@ -89,7 +89,7 @@ namespace RealmServerStandIn
             myIv = new byte[16];
             for (int i = 0; i < myCookie.Length; i++)
             {
-                myIv[i % myIv.Length] ^= myCookie[i % myCookie.Length];
+                myIv[i % myIv.Length] ^= myCookie[i];
             }
             if (myKey.Length > 0)
             {

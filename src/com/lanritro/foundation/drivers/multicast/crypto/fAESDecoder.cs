@@ -41,7 +41,7 @@ namespace com.lanritro.foundation.drivers.multicast.crypto
             byte[] iv = new byte[16];
             for (int i = 0; i < cookie.Length; i++)
             {
-                iv[i % iv.Length] ^= cookie[i % cookie.Length];
+                iv[i % iv.Length] ^= cookie[i];
             }
 
             myCipher = new RijndaelManaged();
